@@ -1,0 +1,261 @@
+namespace App.Session
+{
+    /// <summary>
+    /// Wire record of a header, three flag bytes, a counter and three bounded lists, each list sent
+    /// as a UInt16 count followed by that many elements.
+    /// </summary>
+    internal class RecordBlock
+    {
+        /// <summary>
+        /// Each list's backing array is always allocated at its maximum length; the matching count
+        /// field says how many leading entries are live.
+        /// </summary>
+        private const ushort MaxSlots = 255;
+        private const ushort MaxGroups = 15;
+        private const ushort MaxTags = 15;
+
+        public WireString Header;
+        public byte Flags1;
+        public byte Flags2;
+        public byte Flags3;
+        public int Counter;
+        public IntWithString[] Slots;
+        public ushort SlotCount;
+        public StringAndBlock[] Groups;
+        public ushort GroupCount;
+        public WireString[] Tags;
+        public ushort TagCount;
+
+        /// <summary>
+        /// Pre-fills every slot, group and tag entry so Read can decode into existing objects
+        /// without allocating.
+        /// </summary>
+        public RecordBlock()
+        {
+            Header = new WireString();
+            Flags1 = 0;
+            Flags2 = 0;
+            Flags3 = 0;
+            Counter = 0;
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < MaxSlots; index++)
+            {
+                Slots[index] = new IntWithString();
+            }
+            SlotCount = 0;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < MaxGroups; index++)
+            {
+                Groups[index] = new StringAndBlock();
+            }
+            GroupCount = 0;
+            Tags = new WireString[MaxTags];
+            for (ushort index = 0; index < MaxTags; index++)
+            {
+                Tags[index] = new WireString();
+            }
+            TagCount = 0;
+        }
+
+        /// <summary>
+        /// Rejects oversize counts before copying so no array is ever indexed past its fixed
+        /// length; a count of zero copies nothing.
+        /// </summary>
+        public RecordBlock(ref WireString header, ref byte flags1, ref byte flags2, ref byte flags3, ref int counter,
+            ref IntWithString[] slots, ref ushort slotCount, ref StringAndBlock[] groups, ref ushort groupCount,
+            ref WireString[] tags, ref ushort tagCount)
+        {
+            if (slotCount > MaxSlots)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.o());
+            }
+            if (groupCount > MaxGroups)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m());
+            }
+            if (tagCount > MaxTags)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.N());
+            }
+            Header = new WireString(ref header);
+            Flags1 = flags1;
+            Flags2 = flags2;
+            Flags3 = flags3;
+            Counter = counter;
+            SlotCount = slotCount;
+            // Entries past SlotCount stay null here, unlike the default constructor, so a later
+            // Read into this instance with a larger count would reach null entries.
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                Slots[index] = new IntWithString(ref slots[index]);
+            }
+            GroupCount = groupCount;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                Groups[index] = new StringAndBlock(ref groups[index]);
+            }
+            TagCount = tagCount;
+            Tags = new WireString[MaxTags];
+            for (ushort index = 0; index < TagCount; index++)
+            {
+                Tags[index] = new WireString(ref tags[index]);
+            }
+        }
+
+        /// <summary>
+        /// Deep copy: each live element is rebuilt through its own copy constructor, so the new
+        /// block shares no element objects with the source.
+        /// </summary>
+        public RecordBlock(ref RecordBlock other)
+        {
+            if (other.SlotCount > MaxSlots)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.P());
+            }
+            if (other.GroupCount > MaxGroups)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.n());
+            }
+            if (other.TagCount > MaxTags)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.O());
+            }
+            Header = new WireString(ref other.Header);
+            Flags1 = other.Flags1;
+            Flags2 = other.Flags2;
+            Flags3 = other.Flags3;
+            Counter = other.Counter;
+            SlotCount = other.SlotCount;
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                Slots[index] = new IntWithString(ref other.Slots[index]);
+            }
+            GroupCount = other.GroupCount;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                Groups[index] = new StringAndBlock(ref other.Groups[index]);
+            }
+            TagCount = other.TagCount;
+            Tags = new WireString[MaxTags];
+            for (ushort index = 0; index < TagCount; index++)
+            {
+                Tags[index] = new WireString(ref other.Tags[index]);
+            }
+        }
+
+        /// <summary>
+        /// Returns false instead of throwing when a count exceeds its limit, leaving the buffer
+        /// untouched in that case.
+        /// </summary>
+        public bool Write(ref Protocol2.Buffer buffer)
+        {
+            if (SlotCount > MaxSlots || GroupCount > MaxGroups || TagCount > MaxTags)
+            {
+                return false;
+            }
+            // Field order here defines the wire layout and must match Read exactly: header, three
+            // flags, Int32 counter, then each count with its elements.
+            if (!Header.Write(ref buffer)
+                || !buffer.WriteUInt8(Flags1)
+                || !buffer.WriteUInt8(Flags2)
+                || !buffer.WriteUInt8(Flags3)
+                || !buffer.WriteInt32(Counter)
+                || !buffer.WriteUInt16(SlotCount))
+            {
+                // A false return after this point can leave a partly written record in the buffer.
+                return false;
+            }
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                if (!Slots[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            if (!buffer.WriteUInt16(GroupCount))
+            {
+                return false;
+            }
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                if (!Groups[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            if (!buffer.WriteUInt16(TagCount))
+            {
+                return false;
+            }
+            for (ushort index = 0; index < TagCount; index++)
+            {
+                if (!Tags[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Each count is checked against its limit before the loop, so a hostile count such as 300
+        /// slots fails instead of indexing past the 255-entry array.
+        /// </summary>
+        public bool Read(ref Protocol2.Buffer buffer)
+        {
+            if (!Header.Read(ref buffer))
+            {
+                return false;
+            }
+            // These fixed-width reads return no status, so only the header and element reads can
+            // report failure.
+            Flags1 = buffer.ReadUInt8();
+            Flags2 = buffer.ReadUInt8();
+            Flags3 = buffer.ReadUInt8();
+            Counter = buffer.ReadInt32();
+            SlotCount = buffer.ReadUInt16();
+            // Fields read before a failed check keep their new values; the instance is partly
+            // overwritten when Read returns false.
+            if (SlotCount > MaxSlots)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                if (!Slots[index].Read(ref buffer))
+                {
+                    return false;
+                }
+            }
+            GroupCount = buffer.ReadUInt16();
+            if (GroupCount > MaxGroups)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                if (!Groups[index].Read(ref buffer))
+                {
+                    return false;
+                }
+            }
+            TagCount = buffer.ReadUInt16();
+            if (TagCount > MaxTags)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < TagCount; index++)
+            {
+                if (!Tags[index].Read(ref buffer))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

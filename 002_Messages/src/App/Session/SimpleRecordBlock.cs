@@ -1,0 +1,187 @@
+namespace App.Session
+{
+    /// <summary>
+    /// Same layout as RecordBlock without the trailing tag list.
+    /// </summary>
+    internal class SimpleRecordBlock
+    {
+        private const ushort MaxSlots = 255;
+        private const ushort MaxGroups = 15;
+
+        public WireString Header;
+        public byte Flags1;
+        public byte Flags2;
+        public byte Flags3;
+        public int Counter;
+        public IntWithString[] Slots;
+        public ushort SlotCount;
+        public StringAndBlock[] Groups;
+        public ushort GroupCount;
+
+        /// <summary>
+        /// Fills all 255 slots and 15 groups so Read can decode in place.
+        /// </summary>
+        public SimpleRecordBlock()
+        {
+            Header = new WireString();
+            Flags1 = 0;
+            Flags2 = 0;
+            Flags3 = 0;
+            Counter = 0;
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < MaxSlots; index++)
+            {
+                Slots[index] = new IntWithString();
+            }
+            SlotCount = 0;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < MaxGroups; index++)
+            {
+                Groups[index] = new StringAndBlock();
+            }
+            GroupCount = 0;
+        }
+
+        /// <summary>
+        /// Throws on oversize counts before copying anything.
+        /// </summary>
+        public SimpleRecordBlock(ref WireString header, ref byte flags1, ref byte flags2, ref byte flags3, ref int counter,
+            ref IntWithString[] slots, ref ushort slotCount, ref StringAndBlock[] groups, ref ushort groupCount)
+        {
+            if (slotCount > MaxSlots)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.o());
+            }
+            if (groupCount > MaxGroups)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m());
+            }
+            Header = new WireString(ref header);
+            Flags1 = flags1;
+            Flags2 = flags2;
+            Flags3 = flags3;
+            Counter = counter;
+            SlotCount = slotCount;
+            // Slots beyond SlotCount are left null in this and the copy constructor.
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                Slots[index] = new IntWithString(ref slots[index]);
+            }
+            GroupCount = groupCount;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                Groups[index] = new StringAndBlock(ref groups[index]);
+            }
+        }
+
+        /// <summary>
+        /// Deep copy of the live prefix of each list.
+        /// </summary>
+        public SimpleRecordBlock(ref SimpleRecordBlock other)
+        {
+            if (other.SlotCount > MaxSlots)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.P());
+            }
+            if (other.GroupCount > MaxGroups)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.n());
+            }
+            Header = new WireString(ref other.Header);
+            Flags1 = other.Flags1;
+            Flags2 = other.Flags2;
+            Flags3 = other.Flags3;
+            Counter = other.Counter;
+            SlotCount = other.SlotCount;
+            Slots = new IntWithString[MaxSlots];
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                Slots[index] = new IntWithString(ref other.Slots[index]);
+            }
+            GroupCount = other.GroupCount;
+            Groups = new StringAndBlock[MaxGroups];
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                Groups[index] = new StringAndBlock(ref other.Groups[index]);
+            }
+        }
+
+        /// <summary>
+        /// Wire order must match Read: header, flags, counter, slot count and slots, group count
+        /// and groups.
+        /// </summary>
+        public bool Write(ref Protocol2.Buffer buffer)
+        {
+            if (SlotCount > MaxSlots || GroupCount > MaxGroups)
+            {
+                return false;
+            }
+            if (!Header.Write(ref buffer)
+                || !buffer.WriteUInt8(Flags1)
+                || !buffer.WriteUInt8(Flags2)
+                || !buffer.WriteUInt8(Flags3)
+                || !buffer.WriteInt32(Counter)
+                || !buffer.WriteUInt16(SlotCount))
+            {
+                return false;
+            }
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                if (!Slots[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            if (!buffer.WriteUInt16(GroupCount))
+            {
+                return false;
+            }
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                if (!Groups[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Counts are bounded before indexing, so oversize counts return false.
+        /// </summary>
+        public bool Read(ref Protocol2.Buffer buffer)
+        {
+            if (!Header.Read(ref buffer))
+            {
+                return false;
+            }
+            Flags1 = buffer.ReadUInt8();
+            Flags2 = buffer.ReadUInt8();
+            Flags3 = buffer.ReadUInt8();
+            Counter = buffer.ReadInt32();
+            SlotCount = buffer.ReadUInt16();
+            if (SlotCount > MaxSlots)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < SlotCount; index++)
+            {
+                // Element read results are ignored here, so a failed slot or group read does not
+                // make this method return false.
+                Slots[index].Read(ref buffer);
+            }
+            GroupCount = buffer.ReadUInt16();
+            if (GroupCount > MaxGroups)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < GroupCount; index++)
+            {
+                Groups[index].Read(ref buffer);
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,983 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using System.Collections;
+using System.Runtime.InteropServices;
+using PelnoTia;
+using UnityEngine;
+using mrs;
+using Buffer = mrs.Buffer;
+
+#pragma warning disable 414
+namespace App.Session
+{
+	internal class ValueSerializer
+	{
+		public ValueSerializer()
+		{
+		}
+
+		static void WriteBool(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 129;
+			block.Payload = new WireBytes( 
+				new byte[]{
+					(byte)((bool)obj? 1:0)
+				});
+		}
+
+		static void WriteSByte(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 130;
+			block.Payload = new WireBytes( 
+				new byte[]{
+					(byte)((sbyte)obj)
+				});
+		}
+
+		static void WriteChar(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 131;
+			block.Payload = new WireBytes( 
+				new byte[]{
+					(byte)((char)obj)
+				});
+		}
+
+		static void WriteInt16(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 132;
+			block.Payload = new WireBytes(BitConverter.GetBytes((Int16)obj));
+		}
+
+		static void WriteInt32(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 133;
+			block.Payload = new WireBytes(BitConverter.GetBytes((Int32)obj));
+		}
+
+		static void WriteInt64(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 134;
+			block.Payload = new WireBytes(BitConverter.GetBytes((Int64)obj));
+		}
+
+		static void WriteByte(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 135;
+			block.Payload = new WireBytes( 
+				new byte[]{
+					(byte)obj
+				});
+		}
+
+		static void WriteUInt16(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 136;
+			block.Payload = new WireBytes(BitConverter.GetBytes((UInt16)obj));
+		}
+
+		static void WriteUInt32(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 137;
+			block.Payload = new WireBytes(BitConverter.GetBytes((UInt32)obj));
+		}
+
+		static void WriteUInt64(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 138;
+			block.Payload = new WireBytes(BitConverter.GetBytes((ulong)obj));
+		}
+
+		static void WriteSingle(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 139;
+			block.Payload = new WireBytes(BitConverter.GetBytes((float)obj));
+		}
+
+		static void WriteDouble(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 140;
+			block.Payload = new WireBytes(BitConverter.GetBytes((double)obj));
+		}
+
+		static void WriteString(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 141;
+			block.Payload = new WireBytes( 
+				Encoding.UTF8.GetBytes((string)obj));
+		}
+
+		static void WriteHashtable(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 225;
+			block.Payload = new WireBytes(HashtableCodec.Serialize((System.Collections.Hashtable)obj));
+		}
+
+		static void WriteObjectArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 192;
+			object[] value = (object[])obj;
+
+			WireByteBlock[] blocks = ToWireValues(ref value);
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32(blocks.Length))
+					return;
+
+				var writer = buffer;
+				for (int i = 0; i < blocks.Length; ++i) {
+					if (!blocks[i].Write(ref writer))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteBoolArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 193;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((bool[])obj).Length ))
+					return;
+
+				foreach (bool item in ((bool[])obj)) {
+					if (!buffer.WriteInt8((sbyte)(item?1:0)))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteSByteArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 194;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((sbyte[])obj).Length ))
+					return;
+
+				foreach (sbyte item in ((sbyte[])obj)) {
+					byte[] bytes = {(byte)item};
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteInt16Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 196;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((short[])obj).Length ))
+					return;
+
+				foreach (short item in ((short[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteInt32Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 197;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((int[])obj).Length ))
+					return;
+
+				foreach (int item in ((int[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteInt64Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 198;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((Int64[])obj).Length ))
+					return;
+
+				foreach (Int64 item in ((Int64[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+		static void WriteByteArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 199;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((Byte[])obj).Length ))
+					return;
+
+				foreach (Byte item in ((Byte[])obj)) {
+					Byte bytes = item;
+					if (!buffer.WriteUInt8(bytes))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+		static void WriteUInt16Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 200;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((UInt16[])obj).Length ))
+					return;
+
+				foreach (UInt16 item in ((UInt16[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+
+		static void WriteUInt32Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 201;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((UInt32[])obj).Length ))
+					return;
+
+				foreach (UInt32 item in ((UInt32[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+
+
+		static void WriteUInt64Array(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 202;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((ulong[])obj).Length ))
+					return;
+
+				foreach (ulong item in ((ulong[])obj)) {
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+
+		static void WriteSingleArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 203;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((float[])obj).Length ))
+					return;
+
+				foreach (float element in ((float[])obj)) {
+					float item = (float)element;
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+
+		static void WriteDoubleArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 204;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((double[])obj).Length ))
+					return;
+
+				foreach (double element in ((double[])obj)) {
+					double item = (double)element;
+					byte[] bytes = BitConverter.GetBytes(item);
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+
+
+
+		static void WriteStringArray(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 205;
+			using (var buffer = new Buffer(1024)) {
+				if (!buffer.WriteInt32( ((string[])obj).Length ))
+					return;
+
+				foreach (string item in ((string[])obj)) {
+					byte[] bytes = Encoding.UTF8.GetBytes(item);
+					if (!buffer.WriteInt32(bytes.Length))
+						return;
+					if (!buffer.Write(bytes, (uint)bytes.Length))
+						return;
+				}
+
+				int length = (int)buffer.GetDataLen();
+				IntPtr data = Marshal.AllocHGlobal(length);
+				if (buffer.GetData(data, length))
+					block.Payload = new WireBytes(data, length);
+
+				Marshal.FreeHGlobal(data);
+			}
+		}
+	
+
+
+		static void WriteVector2(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 112;
+
+			Vector2 value = (Vector2)obj;
+			using (var buffer = new Buffer(1024))
+			{
+				object[] components = { value.x, value.y };
+				WireByteBlock[] blocks = ToWireValues(ref components);
+
+				var writer = buffer;
+				if (!blocks[ 0 ].Write(ref writer))
+					return;
+				if (!blocks[ 1 ].Write(ref writer))
+					return;
+
+				block.Payload = new WireBytes(buffer.GetData());
+			}
+		}
+		
+		static void WriteVector3(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 113;
+
+			Vector3 value = (Vector3)obj;
+			using (var buffer = new Buffer(1024))
+			{
+				object[] components = { value.x, value.y, value.z };
+				WireByteBlock[] blocks = ToWireValues(ref components);
+
+				var writer = buffer;
+				if (!blocks[ 0 ].Write(ref writer))
+					return;
+				if (!blocks[ 1 ].Write(ref writer))
+					return;
+				if( !blocks[2].Write(ref writer))
+					return;
+
+				block.Payload = new WireBytes(buffer.GetData());
+			}
+		}
+		
+		static void WriteVector4(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 114;
+
+			Vector4 value = (Vector4)obj;
+			using (var buffer = new Buffer(1024))
+			{
+				object[] components = { value.x, value.y, value.z, value.w };
+				WireByteBlock[] blocks = ToWireValues(ref components);
+
+				var writer = buffer;
+				if (!blocks[ 0 ].Write(ref writer))
+					return;
+				if (!blocks[ 1 ].Write(ref writer))
+					return;
+				if (!blocks[2].Write(ref writer))
+					return;
+				if (!blocks[3].Write(ref writer))
+					return;
+
+				block.Payload = new WireBytes(buffer.GetData());
+			}
+		}
+		
+		static void WriteQuaternion(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 115;
+
+			Quaternion value = (Quaternion)obj;
+			using (var buffer = new Buffer(1024))
+			{
+				object[] components = { value.x, value.y, value.z,value.w };
+				WireByteBlock[] blocks = ToWireValues(ref components);
+
+				var writer = buffer;
+				if (!blocks[0].Write(ref writer))
+					return;
+				if (!blocks[1].Write(ref writer))
+					return;
+				if (!blocks[2].Write(ref writer))
+					return;
+				if (!blocks[3].Write(ref writer))
+					return;
+
+				block.Payload = new WireBytes(buffer.GetData());
+			}
+		}
+
+		static void WritePlayer(object obj, ref WireByteBlock block)
+		{
+			block.Tag = 116;
+
+			var value = (PelnoTia.NormerelPlayer)obj;
+			block.Payload = new WireBytes(BitConverter.GetBytes(value.ID));
+		}
+		delegate void WriteAction(object value, ref WireByteBlock block);
+
+		static readonly Dictionary<Type, WriteAction>
+			writers = new Dictionary<Type, WriteAction>
+			{
+				{ typeof(bool), WriteBool },
+				{ typeof(sbyte), WriteSByte },
+				{ typeof(Char), WriteChar },
+				{ typeof(Int16), WriteInt16 },
+				{ typeof(Int32), WriteInt32 },
+				{ typeof(Int64), WriteInt64 },
+				{ typeof(byte), WriteByte },
+				{ typeof(UInt16), WriteUInt16 },
+				{ typeof(UInt32), WriteUInt32 },
+				{ typeof(UInt64), WriteUInt64 },
+				{ typeof(float), WriteSingle },
+				{ typeof(double), WriteDouble },
+				{ typeof(string), WriteString },
+				{ typeof(Hashtable), WriteHashtable },
+				{ typeof(object[]), WriteObjectArray },
+				{ typeof(bool[]), WriteBoolArray },
+				{ typeof(sbyte[]), WriteSByteArray },
+				{ typeof(Int16[]), WriteInt16Array },
+				{ typeof(int[]), WriteInt32Array },
+				{ typeof(Int64[]), WriteInt64Array },
+				{ typeof(byte[]), WriteByteArray },
+				{ typeof(UInt16[]), WriteUInt16Array },
+				{ typeof(UInt32[]), WriteUInt32Array },
+				{ typeof(UInt64[]), WriteUInt64Array },
+				{ typeof(Single[]), WriteSingleArray },
+				{ typeof(double[]), WriteDoubleArray },
+				{ typeof(string[]), WriteStringArray },
+				{ typeof(Vector2), WriteVector2 },
+				{ typeof(Vector3), WriteVector3 },
+				{ typeof(Vector4), WriteVector4 },
+				{ typeof(Quaternion), WriteQuaternion },
+				{ typeof(PelnoTia.NormerelPlayer), WritePlayer },
+			};
+		public static WireByteBlock[] ToWireValues(ref object[] value)
+		{
+			WireByteBlock[] blocks = new WireByteBlock[value.Length];
+
+			int index = 0;
+			foreach (object item in value)
+			{
+				WireByteBlock block = new WireByteBlock();
+
+				if (item == null)
+				{
+					block.Tag = 0;
+					block.Payload = new WireBytes();
+				} else
+				if (item.GetType().IsGenericType &&
+				    item.GetType().GetGenericTypeDefinition().Equals(typeof(Dictionary<,>).GetGenericTypeDefinition()) )
+				{
+					block.Tag = 224;
+					block.Payload = new WireBytes(DictionaryCodec.SerializeDictionary(item.GetType(), (IDictionary)item));
+				}
+				else
+				{
+					var type = item.GetType();
+					writers[type].Invoke(item, ref block);
+				}
+				blocks[index++] = block;
+			}
+
+			return blocks;
+		}
+
+		private static bool IsCountInPayload(int count, int elementSize, byte[] payload)
+		{
+			return count >= 0 && payload != null && count <= payload.Length / elementSize;
+		}
+
+		public static object[] FromWireValues(ref WireByteBlock[] value)
+		{
+			object[] results = new object[value.Length];
+
+			int index = 0;
+			foreach (WireByteBlock block in value)
+			{
+				object result = new object();
+				switch (block.Tag)
+				{
+					case 129:
+						result = block.Payload.Bytes[0]==0?false:true;
+						break;
+					case 130:
+						result = (sbyte)block.Payload.Bytes[0];
+						break;
+					case 131:
+						result = (char)block.Payload.Bytes[0];
+						break;
+					case 132:
+						result = FastConverter.ToInt16(block.Payload.Bytes, 0);
+						break;
+					case 133:
+						result = FastConverter.ToInt32(block.Payload.Bytes, 0);
+						break;
+					case 134:
+						result = FastConverter.ToInt64(block.Payload.Bytes, 0);
+						break;
+					case 135:
+						result = block.Payload.Bytes[0];
+						break;
+					case 136:
+						result = FastConverter.ToUInt16(block.Payload.Bytes, 0);
+						break;
+					case 137:
+						result = FastConverter.ToUInt32(block.Payload.Bytes, 0);
+						break;
+					case 138:
+						result = FastConverter.ToUInt64(block.Payload.Bytes, 0);
+						break;
+					case 139:
+						result = FastConverter.ToSingle(block.Payload.Bytes, 0);
+						break;
+					case 140:
+						result = FastConverter.ToDouble(block.Payload.Bytes, 0);
+						break;
+					case 141:
+						result = Encoding.UTF8.GetString(block.Payload.Bytes);
+						break;
+					case 224:
+						result = DictionaryCodec.DeserializeDictionary(block.Payload.Bytes);
+						break;
+					case 225:
+						result = HashtableCodec.Deserialize(block.Payload.Bytes);
+						break;
+					case 192:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							var count = buffer.ReadInt32();
+							if (!IsCountInPayload(count, 1, block.Payload.Bytes))
+								return new object[0];
+
+							var blocks = new WireByteBlock[count];
+							int i;
+
+							var reader = buffer;
+							for( i=0; i<count; ++i)
+							{
+								blocks[i] = new WireByteBlock();
+								if( !blocks[i].Read(ref reader))
+									return new object[0];
+							}
+							result = FromWireValues(ref blocks);
+						}
+						break;
+					case 193:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
+								return new object[0];
+
+							bool[] values = buffer.ReadBoolArray ((uint) length);
+
+							result = values;
+						}
+						break;
+					case 194:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
+								return new object[0];
+
+							sbyte[] values = buffer.ReadInt8Array ((uint) length);
+
+							result = values;
+						}
+						break;
+					case 196:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 2, block.Payload.Bytes))
+								return new object[0];
+
+							short[] values = buffer.ReadInt16Array ((uint) length);
+
+							result = values;
+						}
+						break;
+					case 197:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
+								return new object[0];
+
+							int[] values = buffer.ReadInt32Array ((uint) length);
+
+							result = values;
+						}
+						break;
+					case 198:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 8, block.Payload.Bytes))
+								return new object[0];
+
+							Int64[] values = buffer.ReadInt64Array((uint)length);
+
+							result = values;
+						}
+						break;
+					case 199:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
+								return new object[0];
+
+							Byte[] values = buffer.ReadUInt8Array ((uint) length);
+
+							result = values;
+						}
+						break;
+
+
+					case 200:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 2, block.Payload.Bytes))
+								return new object[0];
+
+							UInt16[] values = buffer.ReadUInt16Array ((uint) length);
+
+							result = values;
+						}
+						break;
+
+
+
+
+					case 201:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
+								return new object[0];
+
+							UInt32[] values = buffer.ReadUInt32Array ((uint) length);
+
+							result = values;
+						}
+						break;
+
+
+
+
+					case 202:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 8, block.Payload.Bytes))
+								return new object[0];
+
+							ulong[] values = buffer.ReadUInt64Array ((uint) length);
+
+							result = values;
+						}
+						break;
+
+
+
+					case 203:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
+								return new object[0];
+
+							Single[] values = new Single[length];
+							int i;
+							for( i=0; i<length; ++i)
+							{
+								byte[] bytes = new byte[4];
+								buffer.Read(ref bytes, 4);
+								values[i] = BitConverter.ToSingle(bytes,0);
+							}
+
+							result = values;
+						}
+						break;
+
+
+
+					case 204:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 8, block.Payload.Bytes))
+								return new object[0];
+
+							double[] values = new double[length];
+							int i;
+							for( i=0; i<length; ++i)
+							{
+								byte[] bytes = new byte[8];
+								buffer.Read(ref bytes, 8);
+								values[i] = BitConverter.ToDouble(bytes,0);
+							}
+
+							result = values;
+						}
+						break;
+
+
+
+					case 205:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							int length = buffer.ReadInt32();
+							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
+								return new object[0];
+
+							string[] values = new string[length];
+							int i,j;
+							for( i=0; i<length; ++i)
+							{
+								j = buffer.ReadInt32();
+								if (!IsCountInPayload(j, 1, block.Payload.Bytes))
+									return new object[0];
+								byte[] bytes = new byte[j];
+								buffer.Read(ref bytes, (uint)j);
+								values[i] = Encoding.UTF8.GetString(bytes);
+							}
+
+							result = values;
+						}
+						break;
+
+
+
+					case 112:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							WireByteBlock[] blocks = new WireByteBlock[ 2 ];
+							int i;
+
+							var reader = buffer;
+							for( i=0; i<2; ++i)
+							{
+								blocks[i] = new WireByteBlock();
+								if( !blocks[i].Read(ref reader))
+									return new object[0];
+							}
+							object[] components = FromWireValues(ref blocks);
+							result = new Vector2((float)components[0], (float)components[1]);
+						}
+						break;
+						
+					case 113:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							WireByteBlock[] blocks = new WireByteBlock[ 3 ];
+							int i;
+
+							var reader = buffer;
+							for( i=0; i<3; ++i)
+							{
+								blocks[i] = new WireByteBlock();
+								if( !blocks[i].Read(ref reader))
+									return new object[0];
+							}
+							object[] components = FromWireValues(ref blocks);
+							result = new Vector3((float)components[0], (float)components[1], (float)components[2]);
+						}
+						break;
+						
+					case 114:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							WireByteBlock[] blocks = new WireByteBlock[ 4 ];
+							int i;
+
+							var reader = buffer;
+							for( i=0; i<4; ++i)
+							{
+								blocks[i] = new WireByteBlock();
+								if( !blocks[i].Read(ref reader))
+									return new object[0];
+							}
+							object[] components = FromWireValues(ref blocks);
+							result = new Vector4((float)components[0], (float)components[1], (float)components[2], (float)components[3]);
+						}
+						break;
+						
+					case 115:
+						using (var buffer = new Buffer (1024)) {
+							if (!buffer.Write(block.Payload.Bytes))
+								return new object[0];
+
+							WireByteBlock[] blocks = new WireByteBlock[ 4 ];
+							int i;
+
+							var reader = buffer;
+							for( i=0; i<4; ++i)
+							{
+								blocks[i] = new WireByteBlock();
+								if( !blocks[i].Read(ref reader))
+									return new object[0];
+							}
+							object[] components = FromWireValues(ref blocks);
+							result = new Quaternion((float)components[0], (float)components[1], (float)components[2], (float)components[3]);
+						}
+						break;
+						
+					case 116:
+						{
+							int id = BitConverter.ToInt32(block.Payload.Bytes, 0);
+							result = PlayerLookup.d(id);
+						}
+						break;
+					default:
+						if( block.Tag == 0 )
+							result = null;
+						break;
+				}
+				results[index++] = result;
+			}
+
+			return results;
+		}
+	}
+}
+#pragma warning restore 414

@@ -1,0 +1,128 @@
+using App.Session;
+
+namespace Messages
+{
+    /// <summary>
+    /// Opcode 2007: Int32 number, header, UInt32 checksum, then up to 255 items behind a UInt16
+    /// count.
+    /// </summary>
+    internal class ChecksumMessage
+    {
+        private const ushort MaxItems = 255;
+
+        public int Number;
+        public WireString Header;
+        public uint Checksum;
+        public StringWithHeaderInts[] Items;
+        public ushort ItemCount;
+
+        public ChecksumMessage()
+        {
+            Number = 0;
+            Header = new WireString();
+            Checksum = 0u;
+            Items = new StringWithHeaderInts[MaxItems];
+            for (ushort index = 0; index < MaxItems; index++)
+            {
+                Items[index] = new StringWithHeaderInts();
+            }
+            ItemCount = 0;
+        }
+
+        /// <summary>
+        /// The reserved argument is accepted but not stored and never written.
+        /// </summary>
+        public ChecksumMessage(ref int number, ref WireString header, ref uint checksum, ref ulong reserved,
+            ref StringWithHeaderInts[] items, ref ushort itemCount)
+        {
+            if (itemCount > MaxItems)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.r());
+            }
+            Number = number;
+            Header = new WireString(ref header);
+            Checksum = checksum;
+            ItemCount = itemCount;
+            // Items past ItemCount are left null, unlike the default constructor.
+            Items = new StringWithHeaderInts[MaxItems];
+            for (ushort index = 0; index < ItemCount; index++)
+            {
+                Items[index] = new StringWithHeaderInts(ref items[index]);
+            }
+        }
+
+        public ChecksumMessage(ref ChecksumMessage other)
+        {
+            if (other.ItemCount > MaxItems)
+            {
+                throw new System.ArgumentOutOfRangeException(Private.PrivateClass.S());
+            }
+            Number = other.Number;
+            Header = new WireString(ref other.Header);
+            Checksum = other.Checksum;
+            ItemCount = other.ItemCount;
+            Items = new StringWithHeaderInts[MaxItems];
+            for (ushort index = 0; index < ItemCount; index++)
+            {
+                Items[index] = new StringWithHeaderInts(ref other.Items[index]);
+            }
+        }
+
+        public ushort GetOpcode()
+        {
+            return 2007;
+        }
+
+        /// <summary>
+        /// Returns false on an oversize count without writing anything.
+        /// </summary>
+        public bool Write(ref Protocol2.Buffer buffer)
+        {
+            if (ItemCount > MaxItems)
+            {
+                return false;
+            }
+            // Wire order: number, header, checksum, count, items; Read must follow it.
+            if (!buffer.WriteInt32(Number)
+                || !Header.Write(ref buffer)
+                || !buffer.WriteUInt32(Checksum)
+                || !buffer.WriteUInt16(ItemCount))
+            {
+                return false;
+            }
+            for (ushort index = 0; index < ItemCount; index++)
+            {
+                if (!Items[index].Write(ref buffer))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public bool Read(ref Protocol2.Buffer buffer)
+        {
+            // Number is overwritten before the header read can fail.
+            Number = buffer.ReadInt32();
+            if (!Header.Read(ref buffer))
+            {
+                return false;
+            }
+            Checksum = buffer.ReadUInt32();
+            ItemCount = buffer.ReadUInt16();
+            // Bounds the count before indexing the 255-entry array.
+            if (ItemCount > MaxItems)
+            {
+                return false;
+            }
+            for (ushort index = 0; index < ItemCount; index++)
+            {
+                if (!Items[index].Read(ref buffer))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using App.Session;
+
+namespace Messages
+{
+    /// <summary>
+    /// Carries its opcode as the field OpcodeId; layout is UInt64 id, Int32 count, then header.
+    /// </summary>
+    internal class TimedHeaderMessage
+    {
+        public ulong Id;
+        public int Count;
+        public WireString Header;
+        public ushort OpcodeId = 2005;
+
+        public TimedHeaderMessage()
+        {
+            Id = 0ul;
+            Count = 0;
+            Header = new WireString();
+        }
+
+        public TimedHeaderMessage(ulong id, int count, ref WireString header)
+        {
+            Id = id;
+            Count = count;
+            Header = new WireString(header.Value);
+        }
+
+        public TimedHeaderMessage(ref TimedHeaderMessage other)
+        {
+            Count = other.Count;
+            Id = other.Id;
+            Header = new WireString(other.Header.Value);
+        }
+
+        public bool Write(ref Protocol2.Buffer buffer)
+        {
+            return buffer.WriteUInt64(Id)
+                && buffer.WriteInt32(Count)
+                && Header.Write(ref buffer);
+        }
+
+        /// <summary>
+        /// Id and Count are overwritten even when the header read fails.
+        /// </summary>
+        public bool Read(ref Protocol2.Buffer buffer)
+        {
+            Id = buffer.ReadUInt64();
+            Count = buffer.ReadInt32();
+            return Header.Read(ref buffer);
+        }
+    }
+}

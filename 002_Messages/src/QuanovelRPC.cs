@@ -1,0 +1,9 @@
+using System;
+
+
+/// <summary>
+/// Marker attribute with no members.
+/// </summary>
+public class QuanovelRPC : Attribute
+{
+}

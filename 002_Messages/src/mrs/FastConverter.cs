@@ -1,0 +1,63 @@
+using System;
+
+namespace mrs
+{
+    /// <summary>
+    /// 循環バッファ クラス
+    /// Attention:スレッドを介した場合、挙動を保障しない。
+    /// </summary>
+    public class RingBuffer<Type>
+    {
+        /// <summary>
+        /// Static, so all RingBuffer instances of one Type share these arrays, and each new
+        /// instance replaces them for the others.
+        /// </summary>
+        private static Type[][] s_ring_buffer = null;
+        uint m_array_size = 0;
+        uint m_buf_len = 0;
+        uint m_position = 0;
+
+        public RingBuffer(uint length, uint arraySize)
+        {
+            s_ring_buffer = new Type[arraySize][];
+            for (uint i = 0; i < arraySize; ++i)
+            {
+                s_ring_buffer[i] = new Type[length];
+            }
+            this.m_array_size = arraySize;
+            this.m_buf_len = length;
+            return;
+        }
+
+        public uint array_size { get { return this.m_array_size; } }
+        public uint buf_len { get { return this.m_buf_len; } }
+        public Type[] IndexOf(int index)
+        {
+            return s_ring_buffer[index];
+        }
+
+        public Type[] Get()
+        {
+            // Advances before reading, so with arraySize 3 calls return slots 1, 2, 0, 1; each
+            // array is handed out again, old contents intact, after array_size calls.
+            this.m_position = (this.m_position + 1) % this.m_array_size;
+            return s_ring_buffer[this.m_position];
+        }
+    };
+
+    /// <summary>
+    /// valueを変換するクラス
+    /// 型を知っている場合はこちらが適しています（もともとUnityがだめなだけ）
+    /// </summary>
+    public static class FastConverter
+    {
+        private static void Validate(int valueSize, byte[] value, int startIndex)
+        {
+            if (value == null) throw new ArgumentNullException();
+            if (valueSize > value.Length) throw new ArithmeticException();
+            // startIndex must name an existing byte, 0 to Length-1.
+            if ((startIndex < 0) || (value.Length < startIndex + 1))
+                throw new ArgumentOutOfRangeException();
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+
+namespace VoiceCore
+{
+    /// <summary>
+    /// 登録された関数を別スレッドで順に実行するキュー
+    /// </summary>
+    public class ThreadActionQueue : IDisposable
+    {
+        private bool disposed = false;
+        private Thread workerThread;
+        /// <summary>
+        /// 複数スレッドから呼び出したいため
+        /// </summary>
+        private Queue<KeyValuePair<Action,Action>> queue = new Queue<KeyValuePair<Action, Action>>();
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public ThreadActionQueue()
+        {
+            StartThread();
+        }
+        /// <summary>
+        /// スレッドを開始する
+        /// </summary>
+        private void StartThread()
+        {
+            workerThread = new Thread(Run);
+            workerThread.Start();
+        }
+        /// <summary>
+        /// スレッドから呼び出す関数
+        /// </summary>
+        private void Run()
+        {
+            while (true)
+            {
+                // Null here means the queue was empty on this pass; a nullable pair is used
+                // because KeyValuePair is a struct and has no empty value of its own.
+                KeyValuePair<Action, Action>? item = null;
+                lock(queue)
+                {
+                    if (queue.Count > 0)
+                    {
+                        item = queue.Dequeue();
+                    }
+                }
+                if (item != null)
+                {
+                    if (item.Value.Key != null)
+                    {
+                        // The action runs outside the lock, so other threads can keep enqueuing
+                        // while a long action executes.
+                        item.Value.Key();
+                    }
+                    // The callback always runs after its action, on the same worker thread.
+                    if (item.Value.Value != null)
+                    {
+                        item.Value.Value();
+                    }
+                }
+                // With an empty queue this loop never blocks; Sleep(0) only yields the time slice,
+                // so the thread keeps spinning until it is aborted.
+                Thread.Sleep(0);
+            }
+        }
+        /// <summary>
+        /// 関数をキューに登録する
+        /// </summary>
+        public void Enqueue(Action action, Action callback = null)
+        {
+            // Enqueue locks the same queue object that Run locks, which is what lets several
+            // threads call it at once.
+            lock (queue)
+            {
+                KeyValuePair<Action, Action> pair = new KeyValuePair<Action, Action>(action, callback);
+                queue.Enqueue(pair);
+            }
+        }
+        /// <summary>
+        /// Dispose 利用完了時に呼ぶ。
+        /// </summary>
+        public void Dispose()
+        {
+            // マネージドリソースの解放
+            // アンマネージドリソースの解放
+            Dispose(true);
+
+            // ファイナライザの抑制
+            GC.SuppressFinalize(this);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            // すでに解放済みならば終了
+            if (this.disposed)
+            {
+                return;
+            }
+            // リソース開放フラグがtrueならば
+            if (disposing)
+            {
+                // マネージドリソースの解放
+                this.queue.Clear();
+                // The queue is set to null here, so any later Enqueue or Run pass would fail on
+                // it.
+                this.queue = null;
+                this.workerThread.Abort();
+                this.workerThread = null;
+            }
+
+            // 解放済みフラグを設定
+            this.disposed = disposing;
+        }
+    }
+}
