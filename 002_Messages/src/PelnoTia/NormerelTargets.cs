@@ -20,6 +20,8 @@ namespace PelnoTia
         /// <summary>Invokes the RPC on all clients via the server.</summary>
         AllViaServer,
         /// <summary>Invokes the RPC on all clients via the server. The RPC call is also added to a server-side buffer and is applied to players that join later.</summary>
-        AllBufferedViaServer
+        AllBufferedViaServer,
+        /// <summary>Invokes the RPC on the sending client only.</summary>
+        SenderOnly
     }
 }

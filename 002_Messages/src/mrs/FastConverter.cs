@@ -59,5 +59,53 @@ namespace mrs
             if ((startIndex < 0) || (value.Length < startIndex + 1))
                 throw new ArgumentOutOfRangeException();
         }
+
+        public static short ToInt16(byte[] value, int startIndex)
+        {
+            Validate(sizeof(short), value, startIndex);
+            return BitConverter.ToInt16(value, startIndex);
+        }
+
+        public static int ToInt32(byte[] value, int startIndex)
+        {
+            Validate(sizeof(int), value, startIndex);
+            return BitConverter.ToInt32(value, startIndex);
+        }
+
+        public static long ToInt64(byte[] value, int startIndex)
+        {
+            Validate(sizeof(long), value, startIndex);
+            return BitConverter.ToInt64(value, startIndex);
+        }
+
+        public static ushort ToUInt16(byte[] value, int startIndex)
+        {
+            Validate(sizeof(ushort), value, startIndex);
+            return BitConverter.ToUInt16(value, startIndex);
+        }
+
+        public static uint ToUInt32(byte[] value, int startIndex)
+        {
+            Validate(sizeof(uint), value, startIndex);
+            return BitConverter.ToUInt32(value, startIndex);
+        }
+
+        public static ulong ToUInt64(byte[] value, int startIndex)
+        {
+            Validate(sizeof(ulong), value, startIndex);
+            return BitConverter.ToUInt64(value, startIndex);
+        }
+
+        public static float ToSingle(byte[] value, int startIndex)
+        {
+            Validate(sizeof(float), value, startIndex);
+            return BitConverter.ToSingle(value, startIndex);
+        }
+
+        public static double ToDouble(byte[] value, int startIndex)
+        {
+            Validate(sizeof(double), value, startIndex);
+            return BitConverter.ToDouble(value, startIndex);
+        }
     }
 }

@@ -73,7 +73,7 @@ namespace quanovel
         {
             // The wait time comes from the shared network settings, unlike the resolver's UDP
             // connect, which uses a fixed value.
-            s_pConnectModule = Mrs.mrs_connect(type, host, port, NetworkSettings.GetSettings().ServerConnectWaitTime);
+            s_pConnectModule = Mrs.mrs_connect(type, host, port, NormerelNetworkSettings.NormerelServerSettings.ServerConnectWaitTime);
 
             if(s_pConnectModule == IntPtr.Zero) {
                 if(type == Mrs.MrsConnectionType.TCP) {
@@ -466,10 +466,10 @@ namespace quanovel
 
             // The log uses the protocol from the settings, not the type given to Connect, so the
             // two can disagree.
-            if(NetworkSettings.GetSettings().HostProtocol == ConnectionProtocol.TCP) {
+            if(NormerelNetworkSettings.NormerelServerSettings.HostProtocol == ConnectionProtocol.TCP) {
                 QuanovelLogger.MRSEXT_LOG_DEBUG("TCP connect succeeded to quanovel_proxy_server.");
             }
-            else if(NetworkSettings.GetSettings().HostProtocol == ConnectionProtocol.UDP) {
+            else if(NormerelNetworkSettings.NormerelServerSettings.HostProtocol == ConnectionProtocol.UDP) {
                 QuanovelLogger.MRSEXT_LOG_DEBUG("UDP connect succeeded to quanovel_proxy_server.");
             }
 

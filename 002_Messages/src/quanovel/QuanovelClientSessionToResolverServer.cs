@@ -41,11 +41,11 @@ namespace quanovel
         public static bool Connect(Mrs.MrsConnectionType type, string host, UInt16 port)
         {
             if(type == Mrs.MrsConnectionType.TCP) {
-                s_pConnectModule = Mrs.mrs_connect(type, host, port, NetworkSettings.GetSettings().ServerConnectWaitTime);
+                s_pConnectModule = Mrs.mrs_connect(type, host, port, NormerelNetworkSettings.NormerelServerSettings.ServerConnectWaitTime);
 
                 if(s_pConnectModule == IntPtr.Zero) {
                     // Host and port are logged only for self-hosted servers.
-                    if(NetworkSettings.Current.HostType == ServerSettings.QuanovelHostingOption.SelfServer) {
+                    if(NormerelNetworkSettings.NormerelServerSettings.HostType == ServerConnection.SelfServer) {
                         QuanovelLogger.MRSEXT_LOG_ERR("TCP connection failed to quanovel_resolver_server. host={0} port={1} last error={2}", host, port, Mrs.mrs_get_last_error());
                     }
                     else {
@@ -60,7 +60,7 @@ namespace quanovel
                 s_pConnectModule = Mrs.mrs_connect(type, host, port, 5000);
 
                 if(s_pConnectModule == IntPtr.Zero) {
-                    if(NetworkSettings.Current.HostType == ServerSettings.QuanovelHostingOption.SelfServer) {
+                    if(NormerelNetworkSettings.NormerelServerSettings.HostType == ServerConnection.SelfServer) {
                         QuanovelLogger.MRSEXT_LOG_ERR("UDP connection failed to quanovel_resolver_server. host={0} port={1} last error={2}", host, port, Mrs.mrs_get_last_error());
                     }
                     else {

@@ -55,7 +55,7 @@ namespace quanovel
         {
             // Returns a zero handle on immediate failure. Success here only means the connect has
             // started; completion arrives in OnConnectCallback.
-            s_pConnectModule = Mrs.mrs_connect(type, host, port, App.Session.g.A().ServerConnectWaitTime);
+            s_pConnectModule = Mrs.mrs_connect(type, host, port, NormerelNetworkSettings.NormerelServerSettings.ServerConnectWaitTime);
             if (s_pConnectModule == IntPtr.Zero) {
                 if (type == Mrs.MrsConnectionType.TCP) {
                     QuanovelLogger.MRSEXT_LOG_ERR("TCP connection failed to quanovel_room_server. last error={0}", Mrs.mrs_get_last_error());
@@ -199,9 +199,9 @@ namespace quanovel
             // size.
             Mrs.mrs_connection_set_readbuf_max_size(pQuanovelRoom, uint.MaxValue);
 
-            if (App.Session.g.A().HostProtocol == ConnectionProtocol.TCP) {
+            if (NormerelNetworkSettings.NormerelServerSettings.HostProtocol == ConnectionProtocol.TCP) {
                 QuanovelLogger.MRSEXT_LOG_DEBUG("TCP connect succeeded to quanovel_room_server.");
-            } else if (App.Session.g.A().HostProtocol == ConnectionProtocol.UDP) {
+            } else if (NormerelNetworkSettings.NormerelServerSettings.HostProtocol == ConnectionProtocol.UDP) {
                 QuanovelLogger.MRSEXT_LOG_DEBUG("UDP connect succeeded to quanovel_room_server.");
             }
 

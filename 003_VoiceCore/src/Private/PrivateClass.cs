@@ -144,6 +144,124 @@ namespace Private
                 PrivateData[n] = (byte)(PrivateData[n] ^ n ^ 0xAA);
             }
         }
+        // These accessors belong to the networking library's string table, which is not part of
+        // this code, so they return string.Empty.
+        internal static string A()
+        {
+            return string.Empty;
+        }
+        internal static string H()
+        {
+            return string.Empty;
+        }
+        internal static string h()
+        {
+            return string.Empty;
+        }
+        internal static string I()
+        {
+            return string.Empty;
+        }
+        internal static string i()
+        {
+            return string.Empty;
+        }
+        internal static string J()
+        {
+            return string.Empty;
+        }
+        internal static string j()
+        {
+            return string.Empty;
+        }
+        internal static string K()
+        {
+            return string.Empty;
+        }
+        internal static string k()
+        {
+            return string.Empty;
+        }
+        internal static string L()
+        {
+            return string.Empty;
+        }
+        internal static string l()
+        {
+            return string.Empty;
+        }
+        internal static string M()
+        {
+            return string.Empty;
+        }
+        internal static string m()
+        {
+            return string.Empty;
+        }
+        internal static string N()
+        {
+            return string.Empty;
+        }
+        internal static string n()
+        {
+            return string.Empty;
+        }
+        internal static string O()
+        {
+            return string.Empty;
+        }
+        internal static string o()
+        {
+            return string.Empty;
+        }
+        internal static string P()
+        {
+            return string.Empty;
+        }
+        internal static string p()
+        {
+            return string.Empty;
+        }
+        internal static string Q()
+        {
+            return string.Empty;
+        }
+        internal static string q()
+        {
+            return string.Empty;
+        }
+        internal static string R()
+        {
+            return string.Empty;
+        }
+        internal static string r()
+        {
+            return string.Empty;
+        }
+        internal static string S()
+        {
+            return string.Empty;
+        }
+        internal static string s()
+        {
+            return string.Empty;
+        }
+        internal static string T()
+        {
+            return string.Empty;
+        }
+        internal static string t()
+        {
+            return string.Empty;
+        }
+        internal static string U()
+        {
+            return string.Empty;
+        }
+        internal static string u()
+        {
+            return string.Empty;
+        }
     }
 }
 #pragma warning restore

@@ -62,7 +62,7 @@ namespace VoiceCore
             IntPtr error = IntPtr.Zero;
             m_decoder = OpusApi.opus_decoder_create(samplingRate, channels, out error);
             CodecResult _result = (CodecResult)error.ToInt32();
-            if (_result != CodecResult.OK)
+            if (_result != CodecResult.Success)
             {
                 Debug.LogError(PrivateClass.Text21());
                 return false;

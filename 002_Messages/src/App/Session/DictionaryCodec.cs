@@ -30,7 +30,7 @@ namespace App.Session
 				foreach (object key in dictionary.Keys)
 				{
 					object[] keyItems = new object[] { key };
-					foreach (WireByteBlock keyBlock in ItemConverter.A(ref keyItems))
+					foreach (WireByteBlock keyBlock in ValueSerializer.ToWireValues(ref keyItems))
 					{
 						if (!keyBlock.Write(ref buffer))
 						{
@@ -42,7 +42,7 @@ namespace App.Session
 				foreach (object value in dictionary.Values)
 				{
 					object[] valueItems = new object[] { value };
-					foreach (WireByteBlock valueBlock in ItemConverter.A(ref valueItems))
+					foreach (WireByteBlock valueBlock in ValueSerializer.ToWireValues(ref valueItems))
 					{
 						if (!valueBlock.Write(ref buffer))
 						{
@@ -60,13 +60,13 @@ namespace App.Session
 			var buffer = new Protocol2.Buffer(1024);
 			if (!buffer.Write(data))
 			{
-				throw new InvalidOperationException(PelnoTia.Private.PrivateClass.A());
+				throw new InvalidOperationException(Private.PrivateClass.A());
 			}
 
 			uint typeNameLength = buffer.ReadUInt32();
 			if (data == null || typeNameLength > (uint)data.Length)
 			{
-				throw new InvalidOperationException(PelnoTia.Private.PrivateClass.A());
+				throw new InvalidOperationException(Private.PrivateClass.A());
 			}
 
 			var typeNameBytes = new byte[typeNameLength];
@@ -75,7 +75,7 @@ namespace App.Session
 			Type dictionaryType = Type.GetType(typeName);
 			if (dictionaryType == null || !typeof(IDictionary).IsAssignableFrom(dictionaryType))
 			{
-				throw new InvalidOperationException(PelnoTia.Private.PrivateClass.A());
+				throw new InvalidOperationException(Private.PrivateClass.A());
 			}
 
 			IDictionary dictionary = (IDictionary)Activator.CreateInstance(dictionaryType);
@@ -92,7 +92,7 @@ namespace App.Session
 					}
 
 					WireByteBlock[] keyBlocks = new WireByteBlock[] { keyBlock };
-					keys.Add(ItemConverter.A(ref keyBlocks)[0]);
+					keys.Add(ValueSerializer.FromWireValues(ref keyBlocks)[0]);
 				}
 
 				var values = new List<Object>();
@@ -105,7 +105,7 @@ namespace App.Session
 					}
 
 					WireByteBlock[] valueBlocks = new WireByteBlock[] { valueBlock };
-					values.Add(ItemConverter.A(ref valueBlocks)[0]);
+					values.Add(ValueSerializer.FromWireValues(ref valueBlocks)[0]);
 				}
 
 				for (int index = 0; index < count; ++index)

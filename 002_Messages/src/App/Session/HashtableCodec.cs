@@ -19,7 +19,7 @@ namespace App.Session
 				foreach (object key in table.Keys)
 				{
 					object[] keyItems = new object[] { key };
-					foreach (WireByteBlock keyBlock in ItemConverter.A(ref keyItems))
+					foreach (WireByteBlock keyBlock in ValueSerializer.ToWireValues(ref keyItems))
 					{
 						if (!keyBlock.Write(ref buffer))
 						{
@@ -31,7 +31,7 @@ namespace App.Session
 				foreach (object value in table.Values)
 				{
 					object[] valueItems = new object[] { value };
-					foreach (WireByteBlock valueBlock in ItemConverter.A(ref valueItems))
+					foreach (WireByteBlock valueBlock in ValueSerializer.ToWireValues(ref valueItems))
 					{
 						if (!valueBlock.Write(ref buffer))
 						{
@@ -50,7 +50,7 @@ namespace App.Session
 			var buffer = new Protocol2.Buffer(1024);
 			if (!buffer.Write(data))
 			{
-				throw new InvalidOperationException(PelnoTia.Private.PrivateClass.A());
+				throw new InvalidOperationException(Private.PrivateClass.A());
 			}
 
 			int count = buffer.ReadInt32();
@@ -66,7 +66,7 @@ namespace App.Session
 					}
 
 					WireByteBlock[] keyBlocks = new WireByteBlock[] { keyBlock };
-					keys.Add(ItemConverter.A(ref keyBlocks)[0]);
+					keys.Add(ValueSerializer.FromWireValues(ref keyBlocks)[0]);
 				}
 
 				var values = new List<Object>();
@@ -79,7 +79,7 @@ namespace App.Session
 					}
 
 					WireByteBlock[] valueBlocks = new WireByteBlock[] { valueBlock };
-					values.Add(ItemConverter.A(ref valueBlocks)[0]);
+					values.Add(ValueSerializer.FromWireValues(ref valueBlocks)[0]);
 				}
 
 				for (int index = 0; index < count; ++index)

@@ -40,7 +40,7 @@ namespace App.Session
 		private int pendingRequestId;
 		private bool joinPending;
 		private PelnoTia.Definitions.PeerStateValue peerState;
-		private ConnectionState connectionState;
+		private OptionKind connectionState;
 
 		//-------------------------------------------------------------
 		protected MrsClientBase() {
@@ -93,6 +93,16 @@ namespace App.Session
             this.peerState = state;
         }
 		//-------------------------------------------------------------
+		internal void Change_Master_State_to_Idle() {
+			// The master link is gone: the peer is idle and out of any room, and the game is told.
+			this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
+			this.connectionState = OptionKind.Option0;
+			quanovel.MrsMethods methods = new quanovel.MrsMethods();
+			methods.A( (byte)254 );
+			this.DispatchMethods( methods );
+			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnDisconnectedFromServer );
+		}
+		//-------------------------------------------------------------
 		protected internal void SendResponseCode( byte code, short result ) {
 			this.DispatchMessage( ErrorMessageFactory.A( code, result ) );
 		}
@@ -115,7 +125,7 @@ namespace App.Session
 			this.pendingRequestId = 0;
 			this.joinPending = false;
             this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
-			this.connectionState = ConnectionState.FR;
+			this.connectionState = OptionKind.Option0;
 		}
 		//-------------------------------------------------------------
 		public bool ConnectToResolverServer( string host, ushort port, string appIdVal, string appVersionVal, string clientNameVal, Hashtable authParametersVal ) {
@@ -126,9 +136,9 @@ namespace App.Session
 
 			// Protocol value 0 maps to TCP and UDP maps to UDP. Any other value leaves
 			// connectionType unchanged, which after ResetState is NONE.
-			if( 0 == (byte)NetworkSettings.A().HostProtocol ) {
+			if( 0 == (byte)PelnoTia.NormerelNetworkSettings.NormerelServerSettings.HostProtocol ) {
 				this.connectionType = Mrs.MrsConnectionType.TCP;
-			} else if( NetworkSettings.A().HostProtocol == PelnoTia.Definitions.ConnectionProtocol.UDP ) {
+			} else if( PelnoTia.NormerelNetworkSettings.NormerelServerSettings.HostProtocol == PelnoTia.Definitions.ConnectionProtocol.UDP ) {
 				this.connectionType = Mrs.MrsConnectionType.UDP;
 			}
 
@@ -200,15 +210,15 @@ namespace App.Session
 			// The timestamp is whatever was last stored. On a first connect it is still 0 from
 			// ResetState, and HandleMasterConnected sets it afterwards.
 			masterCheck.Id = GetServerTimestamp();
-			masterCheck.Flag = !AlneTec.NormerelNetwork.EnableGetLobbyData ? (byte)0 : (byte)1;
+			masterCheck.Flag = !PelnoTia.NormerelNetwork.EnableGetLobbyData ? (byte)0 : (byte)1;
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Check( true, true, ref masterCheck );
 		}
 		//-------------------------------------------------------------
 		private void HandleMasterConnected( uint timestamp ) {
             this.peerState = PelnoTia.Definitions.PeerStateValue.Connected;
             this.serverTimestamp = timestamp;
-			if( AlneTec.NormerelNetwork.autoJoinLobby ) {
-				this.SendMasterLobbyForceJoin( AlneTec.NormerelNetwork.lobby.Name, AlneTec.NormerelNetwork.lobby.Kind );
+			if( PelnoTia.NormerelNetwork.autoJoinLobby ) {
+				this.SendMasterLobbyForceJoin( PelnoTia.NormerelNetwork.lobby.Name, PelnoTia.NormerelNetwork.lobby.Kind );
 			} else {
 				MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
 			}
@@ -222,7 +232,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void OnSceneLoaded() {
-			if( connectionState == ConnectionState.Fv ) {
+			if( connectionState == OptionKind.Option254 ) {
 				quanovel.MrsMethods methods = new quanovel.MrsMethods();
 				methods.A( (byte)254 );
 				this.DispatchMethods( methods );
@@ -233,8 +243,8 @@ namespace App.Session
 				}
 
 				loadedLevelName = UnityEngine.Application.loadedLevelName;
-				if( AlneTec.NormerelNetwork.autoJoinLobby ) {
-					this.SendMasterLobbyForceJoin( AlneTec.NormerelNetwork.lobby.Name, AlneTec.NormerelNetwork.lobby.Kind );
+				if( PelnoTia.NormerelNetwork.autoJoinLobby ) {
+					this.SendMasterLobbyForceJoin( PelnoTia.NormerelNetwork.lobby.Name, PelnoTia.NormerelNetwork.lobby.Kind );
 				} else {
 					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
 				}
@@ -245,15 +255,15 @@ namespace App.Session
 		//-------------------------------------------------------------
 		protected internal void SendMasterLobbyForceJoin( string lobbyName, PelnoTia.LobbyKind lobbyKind ) {
 			PayloadMessage forceJoin = new PayloadMessage();
-			forceJoin.Payload.cQ = new WireString( lobbyName );
+			forceJoin.Payload.Text = new WireString( lobbyName );
 			// Lobby kinds are encoded on the wire as Query=2, Random=3 and anything else 0. The
 			// same mapping is repeated in the room create, force-join and random-join requests.
 			if( lobbyKind == PelnoTia.LobbyKind.Query ) {
-				forceJoin.Payload.cq = 2;
+				forceJoin.Payload.Flag = 2;
 			} else if( lobbyKind == PelnoTia.LobbyKind.Random ) {
-				forceJoin.Payload.cq = 3;
+				forceJoin.Payload.Flag = 3;
             } else {
-				forceJoin.Payload.cq = 0;
+				forceJoin.Payload.Flag = 0;
 			}
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Lobby_ForceJoin( true, true, ref forceJoin );
 		}
@@ -304,7 +314,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		protected internal void DisconnectFromRoom() {
-			this.connectionState = ConnectionState.Ft;
+			this.connectionState = OptionKind.Option228;
 			quanovel.QuanovelClientSessionToRoomServer.Disconnect();
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
 			methods.A( (byte)228 );
@@ -324,20 +334,20 @@ namespace App.Session
 			// The transport flag is 0 only for TCP. UDP, or a connectionType that was never set,
 			// sends 1.
 			createRoom.Flag = this.connectionType != Mrs.MrsConnectionType.TCP ? (byte)1 : (byte)0;
-			createRoom.Header.cU = new WireString( roomName );
-			createRoom.Header.cu = maxPlayers;
-			createRoom.Header.cV = !isVisible ? (byte)0 : (byte)1;
-			createRoom.Header.cv = !isOpen ? (byte)0 : (byte)1;
-			createRoom.Header.cW = ParameterSerializer.A( ref roomParameters );
-			createRoom.Header.cw = (ushort)createRoom.Header.cW.Length;
-			createRoom.Header.cX = NamedElementConverter.CreateElements( ref lobbyParameters );
-			createRoom.Header.cx = (ushort)createRoom.Header.cX.Length;
-			createRoom.Body.cQ = new WireString( lobbyInfo.Name );
-			createRoom.Body.cq = 0;
+			createRoom.Header.Title = new WireString( roomName );
+			createRoom.Header.Kind = maxPlayers;
+			createRoom.Header.Level = !isVisible ? (byte)0 : (byte)1;
+			createRoom.Header.Flags = !isOpen ? (byte)0 : (byte)1;
+			createRoom.Header.Entries = ParameterSerializer.A( ref roomParameters );
+			createRoom.Header.EntryCount = (ushort)createRoom.Header.Entries.Length;
+			createRoom.Header.Labels = NamedElementConverter.CreateElements( ref lobbyParameters );
+			createRoom.Header.LabelCount = (ushort)createRoom.Header.Labels.Length;
+			createRoom.Body.Text = new WireString( lobbyInfo.Name );
+			createRoom.Body.Flag = 0;
 			if( lobbyInfo.Kind == PelnoTia.LobbyKind.Query ) {
-				createRoom.Body.cq = 2;
+				createRoom.Body.Flag = 2;
 			} else if( lobbyInfo.Kind == PelnoTia.LobbyKind.Random ) {
-				createRoom.Body.cq = 3;
+				createRoom.Body.Flag = 3;
 			}
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Room_Create( true, true, ref createRoom );
 		}
@@ -355,20 +365,20 @@ namespace App.Session
 			}
 			FlaggedBodyMessage forceJoin = new FlaggedBodyMessage();
 			forceJoin.Flag = this.connectionType != Mrs.MrsConnectionType.TCP ? (byte)1 : (byte)0;
-			forceJoin.Header.cU = new WireString( roomName );
-			forceJoin.Header.cu = maxPlayers;
-			forceJoin.Header.cV = !isVisible ? (byte)0 : (byte)1;
-			forceJoin.Header.cv = !isOpen ? (byte)0 : (byte)1;
-			forceJoin.Header.cW = ParameterSerializer.A( ref roomParameters );
-			forceJoin.Header.cw = (ushort)forceJoin.Header.cW.Length;
-			forceJoin.Header.cX = NamedElementConverter.CreateElements( ref lobbyParameters );
-			forceJoin.Header.cx = (ushort)forceJoin.Header.cX.Length;
-			forceJoin.Body.cQ = new WireString( lobbyInfo.Name );
-			forceJoin.Body.cq = 0;
+			forceJoin.Header.Title = new WireString( roomName );
+			forceJoin.Header.Kind = maxPlayers;
+			forceJoin.Header.Level = !isVisible ? (byte)0 : (byte)1;
+			forceJoin.Header.Flags = !isOpen ? (byte)0 : (byte)1;
+			forceJoin.Header.Entries = ParameterSerializer.A( ref roomParameters );
+			forceJoin.Header.EntryCount = (ushort)forceJoin.Header.Entries.Length;
+			forceJoin.Header.Labels = NamedElementConverter.CreateElements( ref lobbyParameters );
+			forceJoin.Header.LabelCount = (ushort)forceJoin.Header.Labels.Length;
+			forceJoin.Body.Text = new WireString( lobbyInfo.Name );
+			forceJoin.Body.Flag = 0;
 			if( lobbyInfo.Kind == PelnoTia.LobbyKind.Query ) {
-				forceJoin.Body.cq = 2;
+				forceJoin.Body.Flag = 2;
 			} else if( lobbyInfo.Kind == PelnoTia.LobbyKind.Random ) {
-				forceJoin.Body.cq = 3;
+				forceJoin.Body.Flag = 3;
 			}
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Room_ForceJoin( true, true, ref forceJoin );
 		}
@@ -392,12 +402,12 @@ namespace App.Session
 			randomJoin.PrimaryFlag = this.connectionType != Mrs.MrsConnectionType.TCP ? (byte)1 : (byte)0;
 			randomJoin.SecondaryFlag = maxPlayers;
 			randomJoin.TertiaryFlag = (byte)matchmakingMode;
-			randomJoin.Header.cR = new WireString( lobbyInfo.Name );
-			randomJoin.Header.cr = 0;
+			randomJoin.Header.Text = new WireString( lobbyInfo.Name );
+			randomJoin.Header.Flag = 0;
 			if( lobbyInfo.Kind == PelnoTia.LobbyKind.Query ) {
-				randomJoin.Header.cr = 2;
+				randomJoin.Header.Flag = 2;
 			} else if( lobbyInfo.Kind == PelnoTia.LobbyKind.Random ) {
-				randomJoin.Header.cr = 3;
+				randomJoin.Header.Flag = 3;
 			}
 			randomJoin.Stats = new WireString( queryText );
 			randomJoin.Slots = ParameterSerializer.A( ref roomParameters );
@@ -410,7 +420,7 @@ namespace App.Session
 			this.roomId = roomIdVal;
 			quanovel.MrsMethods mrsMethods = new quanovel.MrsMethods();
 			// The current connectionState byte is used as the method code. Its value depends on
-			// which room response set it: FU, Fu or FV.
+			// which room response set it: Option227, Option226 or Option225.
 			mrsMethods.A( (byte)this.connectionState );
 			mrsMethods.A( (short)0 );
 			mrsMethods.C()[H.aa] = roomData.Header.Value;
@@ -635,7 +645,7 @@ namespace App.Session
 				case PelnoTia.NormerelTargets.All:
 				case PelnoTia.NormerelTargets.Others:
 					convTargetType = 0;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.AllViaServer:
@@ -646,12 +656,12 @@ namespace App.Session
 					break;
 				case PelnoTia.NormerelTargets.Host:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.LimitedPlayer:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = targetIds;
 					break;
 			}
@@ -672,7 +682,7 @@ namespace App.Session
 					return;
 				}
 				Protocol2.Buffer buf0 = buf;
-				WireByteBlock[] param_array = b.A( ref args );
+				WireByteBlock[] param_array = ValueSerializer.ToWireValues( ref args );
 				for( int i=0; i<param_array.Length; ++i ) {
 					WireByteBlock param = param_array[i];
 					if( false == param.Write( ref buf0 ) ) {
@@ -705,7 +715,7 @@ namespace App.Session
 				case PelnoTia.NormerelTargets.All:
 				case PelnoTia.NormerelTargets.Others:
 					convTargetType = 0;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.AllViaServer:
@@ -716,12 +726,12 @@ namespace App.Session
 					break;
 				case PelnoTia.NormerelTargets.Host:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.LimitedPlayer:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = targetIds;
 					break;
 			}
@@ -737,7 +747,7 @@ namespace App.Session
 					return;
 				}
 				Protocol2.Buffer buf0 = buf;
-				WireByteBlock[] param_array = b.A( ref args );
+				WireByteBlock[] param_array = ValueSerializer.ToWireValues( ref args );
 				for( int i = 0; i < param_array.Length; ++i ) {
 					WireByteBlock param = param_array[ i ];
 					if( false == param.Write( ref buf0 ) ) {
@@ -766,7 +776,7 @@ namespace App.Session
 					return;
 				}
 				Protocol2.Buffer buf0 = buf;
-				WireByteBlock[] param_array = b.A( ref args );
+				WireByteBlock[] param_array = ValueSerializer.ToWireValues( ref args );
 				for( int i = 0; i < param_array.Length; ++i ) {
 					WireByteBlock param = param_array[ i ];
 					if( false == param.Write( ref buf0 ) ) {
@@ -794,7 +804,7 @@ namespace App.Session
 				case PelnoTia.NormerelTargets.All:
 				case PelnoTia.NormerelTargets.Others:
 					convTargetType = 0;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.AllViaServer:
@@ -805,12 +815,12 @@ namespace App.Session
 					break;
 				case PelnoTia.NormerelTargets.Host:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = new int[ 0 ];
 					break;
 				case PelnoTia.NormerelTargets.LimitedPlayer:
 					convTargetType = 2;
-					convViewId = AlneTec.NormerelNetwork.player.ID;
+					convViewId = PelnoTia.NormerelNetwork.player.ID;
 					convTargetIdArray = targetIds;
 					break;
 			}
@@ -845,7 +855,7 @@ namespace App.Session
 					return;
 				}
 				Protocol2.Buffer buffer = buf;
-				WireByteBlock[] param_tmp_array = b.A( ref param_array );
+				WireByteBlock[] param_tmp_array = ValueSerializer.ToWireValues( ref param_array );
 				for( int j = 0; j < param_tmp_array.Length; ++j ) {
 					WireByteBlock param = param_tmp_array[ j ];
 					if( false == param.Write( ref buffer ) ) {
@@ -860,7 +870,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		protected internal bool SendMessageDictionary( bool reliableVal, byte protocalVal, Dictionary<byte, object> dic, bool isNewVal, bool isDiscardableVal ) {
 			byte convTargetType = 0;
-			int convViewId = AlneTec.NormerelNetwork.player.ID;
+			int convViewId = PelnoTia.NormerelNetwork.player.ID;
 			int[] convTargetIdArray = new int[ 0 ];
 			// Key 246 optionally carries a receiver group. All clears the view id, and Host
 			// switches to target type 2. Any other group keeps the local player id with target
@@ -913,7 +923,7 @@ namespace App.Session
 
 		//-------------------------------------------------------------
 		protected internal void DisconnectFromRoomServer() {
-			this.connectionState = ConnectionState.Fv;
+			this.connectionState = OptionKind.Option254;
 			quanovel.QuanovelClientSessionToRoomServer.Disconnect();
 		}
 
@@ -923,7 +933,7 @@ namespace App.Session
 			if( 0 <= message.Sequence ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 
-				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Dl.Value, message.Anchor.DM ) ) {
+				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
 					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
@@ -935,7 +945,7 @@ namespace App.Session
 		public void HandleProxyUdpConnect( ref KeyedMessage message ) {
 			if( 0 <= message.Key ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
-				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Dl.Value, message.Anchor.DM ) ) {
+				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
 					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
@@ -961,12 +971,12 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleAuthResponse( ref ChecksumMessage message ) {
 			// On success the status change is raised before the lobby join or connect
-			// notification, and the listed rooms are reported after that.
+			// notification, and the listed lobby statistics are reported after that.
 			if( 0 <= message.Number ) {
 				this.OnStatusChanged( PelnoTia.Definitions.StatusCode.Connect );
 				this.HandleMasterConnected( message.Checksum );
 				for( int i=0; i<message.ItemCount; ++i ) {
-					this.SendInstantiatedObject( message.Items[i], false );
+					this.SendPlayerProperties( message.Items[i], false );
 				}
             } else {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( message.Header.Value );
@@ -999,8 +1009,8 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRoomConnectResponse( ref NumberedMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = ConnectionState.FU;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Dl.Value, message.Anchor.DM );
+				this.connectionState = OptionKind.Option227;
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
                 // -403 is forwarded as 32766 without a warning. Every other failure is logged and
@@ -1016,8 +1026,8 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRoomReconnect( ref NumberedIdMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = ConnectionState.Fu;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Dl.Value, message.Anchor.DM );
+				this.connectionState = OptionKind.Option226;
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.K(), message.Number );
@@ -1027,8 +1037,8 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRoomJoinError( ref NumberedAnchorMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = ConnectionState.Fu;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Dl.Value, message.Anchor.DM );
+				this.connectionState = OptionKind.Option226;
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
 				// Known join failures are translated to fixed result codes and sent under 226.
@@ -1053,8 +1063,8 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRoomCreateError( ref TimedEvent message ) {
 			if( 0 <= message.Tick ) {
-				this.connectionState = ConnectionState.FV;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Dl.Value, message.Channel.DM );
+				this.connectionState = OptionKind.Option225;
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Header.Value, message.Channel.Id );
 			} else {
 				// Stats holds server text that is logged only when non-empty.
 				if( 0 < message.Stats.Value.Length ) {
@@ -1077,7 +1087,7 @@ namespace App.Session
 			if( 0 <= message.Sequence ) {
                 // Without a current room there is nothing to leave, so the success response is
                 // ignored.
-                if( AlneTec.NormerelNetwork.room == null ) {
+                if( PelnoTia.NormerelNetwork.room == null ) {
 					return;
 				}
 
@@ -1089,7 +1099,7 @@ namespace App.Session
 				// The current room is announced as removed before the room server is disconnected
 				// and the new room list is delivered.
 				roomProperties.Add( (byte)251, true );
-				roomTable.Add( AlneTec.NormerelNetwork.room.name, roomProperties );
+				roomTable.Add( PelnoTia.NormerelNetwork.room.name, roomProperties );
 				roomMessage.Parameters.Add( (byte)222, roomTable );
 				this.DispatchMessage( roomMessage );
 
@@ -1155,9 +1165,9 @@ namespace App.Session
 			PelnoTia.Definitions.MessageData resultMessage = new PelnoTia.Definitions.MessageData();
 			resultMessage.Code = 226;
 			resultMessage.Parameters = new Dictionary<byte, object>();
-			resultMessage.Parameters.Add( (byte)227, message.Zone.DK );
-			resultMessage.Parameters.Add( (byte)228, message.Zone.Dk );
-			resultMessage.Parameters.Add( (byte)229, message.Zone.DL );
+			resultMessage.Parameters.Add( (byte)227, message.Zone.Left );
+			resultMessage.Parameters.Add( (byte)228, message.Zone.Top );
+			resultMessage.Parameters.Add( (byte)229, message.Zone.Depth );
 			this.DispatchMessage( resultMessage );
 		}
 		//-------------------------------------------------------------
@@ -1235,10 +1245,10 @@ namespace App.Session
 							// The sender is looked up by id, and a null sender is passed through
 							// when no matching player is found, so receivers must accept a null
 							// sender.
-							if( E.h.c( senderId ) != null ) {
-								this.OnHashtableRpcReceived( b.A( ref param_array ), E.h.c( senderId ), t_body_size, packet_seq );
+							if( PelnoTia.NormerelPlayer.Find( senderId ) != null ) {
+								this.OnHashtableRpcReceived( ValueSerializer.FromWireValues( ref param_array ), PelnoTia.NormerelPlayer.Find( senderId ), t_body_size, packet_seq );
 							} else {
-								this.OnHashtableRpcReceived( b.A( ref param_array ), null, t_body_size, packet_seq );
+								this.OnHashtableRpcReceived( ValueSerializer.FromWireValues( ref param_array ), null, t_body_size, packet_seq );
 							}
 						}
 					}
@@ -1254,7 +1264,7 @@ namespace App.Session
 							param_array[ i ] = new WireByteBlock();
 							if( false == param_array[ i ].Read( ref buf0 ) ) break;
 						}
-						object[] args = b.A( ref param_array );
+						object[] args = ValueSerializer.FromWireValues( ref param_array );
 						this.OnRpcReceived( msgType, args );
 					}
 					break;
@@ -1269,7 +1279,7 @@ namespace App.Session
 							param_array[ i ] = new WireByteBlock();
 							if( false == param_array[ i ].Read( ref buf0 ) ) break;
 						}
-						object[] s2 = b.A( ref param_array );
+						object[] s2 = ValueSerializer.FromWireValues( ref param_array );
 						WireBytes outValue = new WireBytes();
 						// A binary RPC whose trailing byte block cannot be read is dropped, even
 						// though its parameters were already decoded.
@@ -1320,7 +1330,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleSceneInstantiate( ref CompositeMessage instantiateObjVal ) {
             // Scene objects are created only on the host. Other clients ignore the request.
-            if( false == AlneTec.NormerelNetwork.isHost ) {
+            if( false == PelnoTia.NormerelNetwork.isHost ) {
 				return;
 			}
 			string s1 = instantiateObjVal.First.Value;
@@ -1368,16 +1378,16 @@ namespace App.Session
 				rotation.z = wkf_array[ 2 ];
 				rotation.w = wkf_array[ 3 ];
 			}
-            AlneTec.NormerelNetwork.InstantiateSceneObject( s1, position, rotation, 0, null );
+            PelnoTia.NormerelNetwork.InstantiateSceneObject( s1, position, rotation, 0, null );
         }
         //-------------------------------------------------------------
         public void HandleSceneDestroy( ref CounterPacket destroyVal ) {
             // Only the host destroys scene objects. The view is looked up by the packet's counter.
-            if( false == AlneTec.NormerelNetwork.isHost ) {
+            if( false == PelnoTia.NormerelNetwork.isHost ) {
 				return;
 			}
             AlneTec.NormerelView view = AlneTec.NormerelView.Find( destroyVal.Counter );
-            AlneTec.NormerelNetwork.Destroy( view );
+            PelnoTia.NormerelNetwork.Destroy( view );
         }
         //-------------------------------------------------------------
         public void HandleRemoteRpc( ref WrappedPacket rpcVal ) {
@@ -1403,7 +1413,7 @@ namespace App.Session
                         return;
                     }
                 }
-                object[] args = b.A( ref param_array );
+                object[] args = ValueSerializer.FromWireValues( ref param_array );
                 this.OnRpcReceived( eventCode, args );
             }
         }

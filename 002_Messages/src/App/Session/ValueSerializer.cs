@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using PelnoTia;
 using UnityEngine;
 using mrs;
-using Buffer = mrs.Buffer;
+using Buffer = Protocol2.Buffer;
 
 #pragma warning disable 414
 namespace App.Session
@@ -965,7 +965,7 @@ namespace App.Session
 					case 116:
 						{
 							int id = BitConverter.ToInt32(block.Payload.Bytes, 0);
-							result = PlayerLookup.d(id);
+							result = PelnoTia.NormerelPlayer.Find(id);
 						}
 						break;
 					default:

@@ -167,7 +167,7 @@ namespace PelnoTia.VoiceChat
                 
                 // With no targets, nothing is sent.
                 if(targetPlayerIds.Count > 0) {
-                    NormerelNetwork.SendVoice(base.normerelView, NormerelTargets.SelectedPlayer, targetPlayerIds.ToArray(), header, voice);
+                    NormerelNetwork.SendVoice(base.normerelView, NormerelTargets.LimitedPlayer, targetPlayerIds.ToArray(), header, voice);
                 }
                 break;
             }

@@ -175,7 +175,7 @@ namespace PelnoTia.VoiceChat
             }
 
             // サンプリングレート取得
-            int playerSampling = m_player.a();
+            int playerSampling = m_player.DecodeSamplingRate;
             if (playerSampling != samplingRate)
             {
                 bool bStartPlayer = m_player.SetSamplingRate(samplingRate);

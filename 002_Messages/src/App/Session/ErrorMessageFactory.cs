@@ -1,0 +1,16 @@
+namespace App.Session
+{
+	/// <summary>
+	/// Builds the failure response of an operation: its code and result, and no parameters.
+	/// </summary>
+	internal static class ErrorMessageFactory
+	{
+		public static PelnoTia.Definitions.MessageData A(byte code, short result)
+		{
+			quanovel.MrsMethods methods = new quanovel.MrsMethods();
+			methods.A(code);
+			methods.A(result);
+			return methods;
+		}
+	}
+}

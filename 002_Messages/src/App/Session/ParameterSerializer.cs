@@ -1,0 +1,79 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace App.Session
+{
+	/// <summary>
+	/// Turns parameter tables into the keyed wire entries of the requests and events, and back.
+	/// Each key becomes the entry's Head text and each value its Body block (ValueSerializer).
+	/// </summary>
+	internal static class ParameterSerializer
+	{
+		public static StringAndBlock[] A(ref Hashtable table)
+		{
+			// A missing table sends no entries.
+			if (table == null)
+			{
+				return new StringAndBlock[0];
+			}
+			StringAndBlock[] entries = new StringAndBlock[table.Count];
+			int i = 0;
+			foreach (DictionaryEntry pair in table)
+			{
+				entries[i++] = CreateEntry(pair.Key.ToString(), pair.Value);
+			}
+			return entries;
+		}
+
+		public static Hashtable A(ref StringAndBlock[] entries, ushort count)
+		{
+			Hashtable table = new Hashtable();
+			for (int i = 0; i < count && i < entries.Length; ++i)
+			{
+				table[entries[i].Head.Value] = ReadValue(entries[i]);
+			}
+			return table;
+		}
+
+		public static StringAndBlock[] A(ref Dictionary<byte, object> parameters)
+		{
+			StringAndBlock[] entries = new StringAndBlock[parameters.Count];
+			int i = 0;
+			foreach (KeyValuePair<byte, object> pair in parameters)
+			{
+				entries[i++] = CreateEntry(pair.Key.ToString(), pair.Value);
+			}
+			return entries;
+		}
+
+		public static Dictionary<byte, object> A(ref StringAndBlock[] entries)
+		{
+			Dictionary<byte, object> parameters = new Dictionary<byte, object>();
+			foreach (StringAndBlock entry in entries)
+			{
+				byte key;
+				// Entries whose head is not a byte key are skipped.
+				if (entry.Head.Value != null && byte.TryParse(entry.Head.Value, out key))
+				{
+					parameters[key] = ReadValue(entry);
+				}
+			}
+			return parameters;
+		}
+
+		private static StringAndBlock CreateEntry(string key, object value)
+		{
+			object[] values = new object[] { value };
+			WireString head = new WireString(key);
+			WireByteBlock body = ValueSerializer.ToWireValues(ref values)[0];
+			return new StringAndBlock(ref head, ref body);
+		}
+
+		private static object ReadValue(StringAndBlock entry)
+		{
+			WireByteBlock[] blocks = new WireByteBlock[] { entry.Body };
+			return ValueSerializer.FromWireValues(ref blocks)[0];
+		}
+	}
+}
