@@ -6,7 +6,7 @@ namespace App.Session
 	/// <summary>
 	/// Calls the callback named by a NormerelNetworkingMessage on every live behaviour that
 	/// declares it, as the engine's SendMessage does. A callback that takes no parameters is
-	/// called without the arguments.
+	/// called without the arguments. The client core itself is not a listener.
 	/// </summary>
 	internal static class MessageDispatcher
 	{
@@ -19,7 +19,7 @@ namespace App.Session
 		{
 			foreach (UnityEngine.MonoBehaviour behaviour in behaviours)
 			{
-				if (!behaviour)
+				if (!behaviour || behaviour is MrsClientBase)
 				{
 					continue;
 				}
