@@ -116,6 +116,8 @@ public class NetworkScript : PelnoTia.MonoBehaviour {
 	// モノビット切断完了
 	void OnDisconnectedFromServer() {
 		message = "サーバー切断";
+		// The room was left with the connection, so the avatar is spawned again on the next join.
+		playerInstanceOk = false;
 	}
 
 	// ルーム接続メソッド
