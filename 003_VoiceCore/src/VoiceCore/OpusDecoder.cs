@@ -59,9 +59,9 @@ namespace VoiceCore
         public override bool Configure(int channels, int samplingRate, int frameSize, int bitrate, int frameSizeMs)
         {
             // デコーダ生成
-            IntPtr error = IntPtr.Zero;
+            int error = 0;
             m_decoder = OpusApi.opus_decoder_create(samplingRate, channels, out error);
-            CodecResult _result = (CodecResult)error.ToInt32();
+            CodecResult _result = (CodecResult)error;
             if (_result != CodecResult.Success)
             {
                 Debug.LogError(PrivateClass.Text21());

@@ -70,11 +70,11 @@ namespace VoiceCore
         {
             // This receives the native error code, which is cast to CodecResult below. Zero means
             // success.
-            IntPtr error = IntPtr.Zero;
+            int error = 0;
 
             // エンコーダーの作成
             encoder = OpusApi.opus_encoder_create(rate, channelCount, 2048, out error);
-            CodecResult result = (CodecResult)error.ToInt32();
+            CodecResult result = (CodecResult)error;
             if (result != CodecResult.Success)
             {
                 Debug.LogError(Private.PrivateClass.Text22() + result.ToString() + Private.PrivateClass.Text23());

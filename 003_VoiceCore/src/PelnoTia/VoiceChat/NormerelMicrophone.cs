@@ -311,7 +311,7 @@ namespace PelnoTia.VoiceChat
 				}
 			}
 
-            if (!onPreEncode(voice, Channels, m_captureSamplingRate))
+            if (!onPreEncode(voice, Channels, SampleRate))
 			{
 				return false;
 			}

@@ -218,12 +218,12 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
         // 288000.
         m_nSampleLength = SampleRate * 3 * Channels;
         m_clip = AudioClipBuffer.Create(m_nSampleLength, Channels, SampleRate);
-        m_clipSamples = m_clip.Samples;
         if (m_clip == null)
         {
             Debug.LogError((object)Private.PrivateClass.Text12());
             return false;
         }
+        m_clipSamples = m_clip.Samples;
 
         // Check AudioSource existence.
         m_audioSource = GetComponent<AudioSource>();

@@ -209,6 +209,11 @@ namespace PelnoTia.VoiceChat
                 Debug.LogError(PrivateClass.Text16());
                 return false;
             }
+            if (dVoice == null)
+            {
+                // The packet failed to decode (Decode logged it): skip it.
+                return false;
+            }
 
             // デコード後処理
             if (!OnPreDecode(dVoice, channels, samplingRate))

@@ -66,7 +66,7 @@ namespace PelnoTia.VoiceChat.Codec.Opus
 			    Int32 Fs, 
 			    Int32 channels, 
 			    Int32 application, 
-			    out IntPtr error);
+			    out Int32 error);
 
 			[DllImport("opus.dll", EntryPoint = "opus_encoder_destroy", CallingConvention = CallingConvention.Cdecl)]
 			internal static extern void opus_encoder_destroy(
@@ -109,7 +109,7 @@ namespace PelnoTia.VoiceChat.Codec.Opus
 			internal static extern IntPtr opus_decoder_create(
 				Int32 Fs, 
 				Int32 channels, 
-				out IntPtr error);
+				out Int32 error);
 			
 			[DllImport("opus.dll", EntryPoint = "opus_decoder_destroy", CallingConvention = CallingConvention.Cdecl)]
 			internal static extern void opus_decoder_destroy(
