@@ -42,10 +42,10 @@ namespace Tests
             return Events.Contains(callback);
         }
 
-        public void Connect(ushort port, bool udp = false, string authType = "None")
+        public void Connect(ushort port, bool udp = false, string authType = "None", string host = "localhost")
         {
             ServerSettings settings = NormerelNetworkSettings.NormerelServerSettings;
-            settings.ServerAddress = "localhost";
+            settings.ServerAddress = host;
             settings.ServerPort = port;
             settings.HostProtocol = udp ? ConnectionProtocol.UDP : ConnectionProtocol.TCP;
             settings.CustomAuthType = Enum.Parse<ServerSettings.CustomAuthenticationType>(authType);

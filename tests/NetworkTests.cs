@@ -83,6 +83,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAddressThatCannotBeResolvedFailsAtOnce()
+        {
+            dynamic client = NewClient();
+            client.Connect((ushort)5055, false, "None", "host.invalid");
+            Assert.Equal(new[] { "OnConnectToServerFailed:ExceptionOnConnect" }, ((List<string>)client.Events).ToArray());
+            Assert.False(client.IsConnect);
+        }
+
+        [Fact]
         public void SameNameMeetsInOneRoomAndHostMovesOnLeave()
         {
             ushort port;
