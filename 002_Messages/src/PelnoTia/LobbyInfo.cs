@@ -45,6 +45,5 @@ namespace PelnoTia
         Connecting,
         JoinedLobby,
         Joined,
-        Disconnected,
     }
 }
