@@ -17,13 +17,7 @@ namespace App.Session
 			{
 				return new StringAndBlock[0];
 			}
-			StringAndBlock[] entries = new StringAndBlock[table.Count];
-			int i = 0;
-			foreach (DictionaryEntry pair in table)
-			{
-				entries[i++] = CreateEntry(pair.Key.ToString(), pair.Value);
-			}
-			return entries;
+			return CreateEntries(table);
 		}
 
 		public static Hashtable A(ref StringAndBlock[] entries, ushort count)
@@ -38,13 +32,7 @@ namespace App.Session
 
 		public static StringAndBlock[] A(ref Dictionary<byte, object> parameters)
 		{
-			StringAndBlock[] entries = new StringAndBlock[parameters.Count];
-			int i = 0;
-			foreach (KeyValuePair<byte, object> pair in parameters)
-			{
-				entries[i++] = CreateEntry(pair.Key.ToString(), pair.Value);
-			}
-			return entries;
+			return CreateEntries(parameters);
 		}
 
 		public static Dictionary<byte, object> A(ref StringAndBlock[] entries)
@@ -62,12 +50,18 @@ namespace App.Session
 			return parameters;
 		}
 
-		private static StringAndBlock CreateEntry(string key, object value)
+		private static StringAndBlock[] CreateEntries(IDictionary table)
 		{
-			object[] values = new object[] { value };
-			WireString head = new WireString(key);
-			WireByteBlock body = ValueSerializer.ToWireValues(ref values)[0];
-			return new StringAndBlock(ref head, ref body);
+			StringAndBlock[] entries = new StringAndBlock[table.Count];
+			int i = 0;
+			foreach (DictionaryEntry pair in table)
+			{
+				object[] values = new object[] { pair.Value };
+				WireString head = new WireString(pair.Key.ToString());
+				WireByteBlock body = ValueSerializer.ToWireValues(ref values)[0];
+				entries[i++] = new StringAndBlock(ref head, ref body);
+			}
+			return entries;
 		}
 
 		private static object ReadValue(StringAndBlock entry)
