@@ -20,8 +20,8 @@ namespace PelnoTia.VoiceChat.Codec.Opus
 		private static IntPtr Resolve(string libraryName, Assembly assembly, DllImportSearchPath? searchPath)
 		{
 			IntPtr handle;
-			if (libraryName == "opus.dll" && !NativeLibrary.TryLoad(libraryName, assembly, searchPath, out handle)
-				&& NativeLibrary.TryLoad("libopus.so.0", out handle))
+			if (libraryName == "opus.dll" && (NativeLibrary.TryLoad(libraryName, assembly, searchPath, out handle)
+				|| NativeLibrary.TryLoad("libopus.so.0", out handle)))
 			{
 				return handle;
 			}
