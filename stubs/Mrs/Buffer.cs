@@ -228,73 +228,21 @@ namespace Protocol2
         // has min(count, unread / size + 1) elements, so a bogus count never forces a huge
         // allocation. None of them throws.
 
-        private int ArrayLength(uint count, int size)
+        private T[] ReadArray<T>(uint count, int size, Func<Buffer, T> read)
         {
-            long limit = (long)GetDataLen() / size + 1;
-            return (int)Math.Min((long)count, limit);
-        }
-
-        public bool[] ReadBoolArray(uint count)
-        {
-            var a = new bool[ArrayLength(count, 1)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadUInt8() != 0;
+            var a = new T[(int)Math.Min((long)count, (long)GetDataLen() / size + 1)];
+            for (int i = 0; i < a.Length; ++i) a[i] = read(this);
             return a;
         }
 
-        public sbyte[] ReadInt8Array(uint count)
-        {
-            var a = new sbyte[ArrayLength(count, 1)];
-            for (int i = 0; i < a.Length; ++i) a[i] = (sbyte)ReadUInt8();
-            return a;
-        }
-
-        public byte[] ReadUInt8Array(uint count)
-        {
-            var a = new byte[ArrayLength(count, 1)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadUInt8();
-            return a;
-        }
-
-        public short[] ReadInt16Array(uint count)
-        {
-            var a = new short[ArrayLength(count, 2)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadInt16();
-            return a;
-        }
-
-        public ushort[] ReadUInt16Array(uint count)
-        {
-            var a = new ushort[ArrayLength(count, 2)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadUInt16();
-            return a;
-        }
-
-        public int[] ReadInt32Array(uint count)
-        {
-            var a = new int[ArrayLength(count, 4)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadInt32();
-            return a;
-        }
-
-        public uint[] ReadUInt32Array(uint count)
-        {
-            var a = new uint[ArrayLength(count, 4)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadUInt32();
-            return a;
-        }
-
-        public long[] ReadInt64Array(uint count)
-        {
-            var a = new long[ArrayLength(count, 8)];
-            for (int i = 0; i < a.Length; ++i) a[i] = (long)ReadUInt64();
-            return a;
-        }
-
-        public ulong[] ReadUInt64Array(uint count)
-        {
-            var a = new ulong[ArrayLength(count, 8)];
-            for (int i = 0; i < a.Length; ++i) a[i] = ReadUInt64();
-            return a;
-        }
+        public bool[] ReadBoolArray(uint count) { return ReadArray(count, 1, b => b.ReadUInt8() != 0); }
+        public sbyte[] ReadInt8Array(uint count) { return ReadArray(count, 1, b => (sbyte)b.ReadUInt8()); }
+        public byte[] ReadUInt8Array(uint count) { return ReadArray(count, 1, b => b.ReadUInt8()); }
+        public short[] ReadInt16Array(uint count) { return ReadArray(count, 2, b => b.ReadInt16()); }
+        public ushort[] ReadUInt16Array(uint count) { return ReadArray(count, 2, b => b.ReadUInt16()); }
+        public int[] ReadInt32Array(uint count) { return ReadArray(count, 4, b => b.ReadInt32()); }
+        public uint[] ReadUInt32Array(uint count) { return ReadArray(count, 4, b => b.ReadUInt32()); }
+        public long[] ReadInt64Array(uint count) { return ReadArray(count, 8, b => (long)b.ReadUInt64()); }
+        public ulong[] ReadUInt64Array(uint count) { return ReadArray(count, 8, b => b.ReadUInt64()); }
     }
 }
