@@ -114,7 +114,6 @@ namespace UnityEngine
         int m_pos;
         double m_acc;
         public readonly List<float> Played = new List<float>();
-        public readonly List<string> OneShots = new List<string>();
         public int PlayedFrequency { get; private set; }
         /// <summary>Simulated time of the first played sample.</summary>
         public double PlayedStart { get; private set; }
@@ -134,7 +133,7 @@ namespace UnityEngine
         public void Play() { if (clip) isPlaying = true; }
         public void Pause() => isPlaying = false;
         public void Stop() { isPlaying = false; m_pos = 0; m_acc = 0; }
-        public void PlayOneShot(AudioClip clip) { if (clip) OneShots.Add(clip.name); }
+        public void PlayOneShot(AudioClip clip) { }
 
         internal void Advance(float dt)
         {
@@ -152,8 +151,6 @@ namespace UnityEngine
                 if (++m_pos >= c.samples) { m_pos = 0; if (!loop) { isPlaying = false; m_acc = 0; break; } }
             }
         }
-
-        public void WriteWav(string path) => Wav.Write(path, Played.ToArray(), PlayedFrequency > 0 ? PlayedFrequency : 16000);
 
         /// <summary>Writes to OutputWavFile the sum of every source that played, each placed at its start time, at the first one's frequency.</summary>
         public static void WriteOutput()

@@ -36,7 +36,6 @@ namespace UnityEngine
         /// <summary>Live components of type T on active objects (or the active GameObjects when T is GameObject).</summary>
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindAll(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => EngineLoop.FindAll(type).ToArray();
-        public static T FindObjectOfType<T>() where T : Object => EngineLoop.FindAll(typeof(T)).Cast<T>().FirstOrDefault();
 
         /// <summary>A new live copy built by the original's prefab factory, named "name(Clone)"; Awake runs.</summary>
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => EngineLoop.Instantiate(original, position, rotation);
@@ -53,7 +52,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string tag) => go.tag == tag;
         internal override string GetName() => go != null ? go.name : base.GetName();
         internal override void SetName(string value) { if (go != null) go.name = value; else base.SetName(value); }
         public T GetComponent<T>() => go.GetComponent<T>();
@@ -64,14 +62,12 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && go != null && go.activeInHierarchy;
     }
 
     /// <summary>Awake, Start, Update, OnGUI, OnDestroy, OnTriggerEnter/Exit(Collider) are found by name (public or not).</summary>
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -98,7 +94,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool activeSelf { get => m_active; set => SetActive(value); }
         public bool activeInHierarchy => m_active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public GameObject gameObject => this;
 
@@ -107,8 +102,6 @@ namespace UnityEngine
             m_active = value;
             if (value) EngineLoop.AwakeTree(this);
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T GetComponent<T>()
         {
@@ -160,8 +153,6 @@ namespace UnityEngine
         }
         public Transform parent { get => m_parent; set => SetParent(value); }
         public Transform root => m_parent == null ? this : m_parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform parent) => SetParent(parent, true);
@@ -179,7 +170,6 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool isTrigger { get; set; }
     }
 
     /// <summary>Keeps its points so a host can read the line back (positionCount, GetPosition).</summary>

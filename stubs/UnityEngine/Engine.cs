@@ -33,10 +33,6 @@ namespace UnityEngine
         public static readonly List<string> GuiLabels = new List<string>();
         public static event Action<GameObject> ObjectCreated;
         public static event Action<GameObject> ObjectDestroyed;
-        /// <summary>False (the engine's way): an exception in a script is logged as "Exception" and the loop goes on. True: it is rethrown.</summary>
-        public static bool RethrowExceptions;
-        /// <summary>A snapshot of the GameObjects in the scene (active or not; prefabs excluded).</summary>
-        public static IReadOnlyList<GameObject> Objects => s_objects.ToArray();
 
         public static void PressKey(KeyCode key) => s_queued.Add(key);
 
@@ -182,7 +178,7 @@ namespace UnityEngine
             var m = Method(c.GetType(), name, oneArg);
             if (m == null) return;
             try { m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, oneArg ? new[] { arg } : null, null); }
-            catch (Exception e) { if (RethrowExceptions) throw; Debug.LogException(e); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         static MethodInfo Method(Type type, string name, bool oneArg)
@@ -264,11 +260,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in s_coroutines) if (co.owner == owner) co.done = true;
-        }
-
         static void Step(Coroutine co)
         {
             while (co.stack.Count > 0)
@@ -276,7 +267,7 @@ namespace UnityEngine
                 var top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { co.done = true; co.stack.Clear(); if (RethrowExceptions) throw; Debug.LogException(e); return; }
+                catch (Exception e) { co.done = true; co.stack.Clear(); Debug.LogException(e); return; }
                 if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;
                 co.resumeFrame = frame + 1; co.resumeAt = 0; co.waitFor = null;
@@ -365,7 +356,6 @@ namespace UnityEngine
         public static float time => (float)EngineLoop.clock;
         public static float realtimeSinceStartup => (float)EngineLoop.clock;
         public static float deltaTime => EngineLoop.deltaTime;
-        public static int frameCount => EngineLoop.frame;
     }
 
     public static class Input
