@@ -94,7 +94,7 @@ namespace Example
         }
 
         /// <summary>Every line reported so far.</summary>
-        public List<string> Output { get { return new List<string>(m_Output); } }
+        public IReadOnlyList<string> Output { get { return m_Output; } }
         /// <summary>The OnGUI label of the last frame.</summary>
         public string Label { get { return m_Label; } }
         public string RoomText { get { return m_RoomText.text; } }

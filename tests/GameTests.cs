@@ -43,9 +43,9 @@ namespace Tests
             }
         }
 
-        private static List<string> Output(object player)
+        private static IReadOnlyList<string> Output(object player)
         {
-            return (List<string>)((dynamic)player).Output;
+            return (IReadOnlyList<string>)((dynamic)player).Output;
         }
 
         private static string[] Lines(object player, string prefix)

@@ -76,11 +76,11 @@ namespace Tests
         /// <summary>Calls Said(text, position, numbers, player) on the scene view of the targets.</summary>
         public void Rpc(string target, string text, int targetPlayerId = 0)
         {
-            object[] args = { text, new Vector3(1, 2, 3), new int[] { 4, 5 }, NormerelNetwork.player };
+            List<object> args = new List<object> { text, new Vector3(1, 2, 3), new int[] { 4, 5 }, NormerelNetwork.player };
             if (targetPlayerId != 0) {
-                args = new object[] { text, new Vector3(1, 2, 3), new int[] { 4, 5 }, NormerelNetwork.player, NormerelPlayer.Find(targetPlayerId) };
+                args.Add(NormerelPlayer.Find(targetPlayerId));
             }
-            m_View.RPC("Said", Enum.Parse<NormerelTargets>(target), args);
+            m_View.RPC("Said", Enum.Parse<NormerelTargets>(target), args.ToArray());
         }
 
         public int Spawn()
