@@ -80,6 +80,12 @@ namespace Tests
             m_Voices[viewId].SetMulticastTarget(playerIds);
         }
 
+        /// <summary>Turns the sender's debug mode on or off, as the microphone hands it to each send.</summary>
+        public void SetDebug(int viewId, bool debug)
+        {
+            m_Voices[viewId].GetComponent<NormerelMicrophone>().DebugModeProp = debug;
+        }
+
         public void SetGain(int viewId, int decibel)
         {
             m_Voices[viewId].GetComponent<NormerelStreamingPlayer>().m_CurrentGainDecibel = decibel;

@@ -139,6 +139,25 @@ namespace Tests
         }
 
         [Fact]
+        public void MulticastDebugModeEndsWhenItIsTurnedOff()
+        {
+            dynamic[] players = Players(m_Tone, null);
+            foreach (dynamic player in players) {
+                player.AddVoice(View, players[0].Id, debug: true);
+            }
+            players[0].SetMulticast(View, new int[] { players[1].Id });
+            Run(players, 1);
+            Assert.True(players[0].Received(View) > 0);
+
+            players[0].SetDebug(View, false);
+            Run(players, 0.2);
+            int heard = players[0].Received(View), received = players[1].Received(View);
+            Run(players, 0.5);
+            Assert.Equal(heard, players[0].Received(View));
+            Assert.True(players[1].Received(View) > received + 5);
+        }
+
+        [Fact]
         public void VoiceActivityDetectionSendsLessOfSilence()
         {
             // 0.5 s of tone, then 1.5 s of silence, looped; player 0 detects, player 1 does not.
@@ -204,6 +223,26 @@ namespace Tests
             Assert.Single(logged, line => line.StartsWith("Error: "));
             Assert.DoesNotContain(logged, line => line.StartsWith("Exception: "));
             AssertTone(players[1], 0.5);
+        }
+    }
+
+    /// <summary>What the voice chat's helpers release when they are disposed.</summary>
+    public class VoiceReleaseTests
+    {
+        [Fact]
+        public void DisposeDestroysTheClipAndStopsTheWorker()
+        {
+            VoiceCore.AudioClipBuffer buffer = VoiceCore.AudioClipBuffer.Create(480, 1, 48000);
+            UnityEngine.AudioClip clip = buffer.Clip;
+            buffer.Dispose();
+            Assert.True(clip == null);
+
+            VoiceCore.ThreadActionQueue queue = new VoiceCore.ThreadActionQueue();
+            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim()) {
+                queue.Enqueue(() => { }, done.Set);
+                Assert.True(done.Wait(5000));
+            }
+            queue.Dispose();
         }
     }
 }

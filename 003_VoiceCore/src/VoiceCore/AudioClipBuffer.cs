@@ -104,6 +104,8 @@ namespace VoiceCore
             if (disposing == true)
             {
                 // マネージドリソースの解放
+                // The clip's sample memory is the engine's, so the clip is destroyed, not only dropped.
+                UnityEngine.Object.Destroy(this.clip);
                 this.clip = null;
             }
 

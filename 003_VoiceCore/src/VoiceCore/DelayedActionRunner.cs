@@ -65,6 +65,7 @@ namespace VoiceCore
         /// </summary>
         private IEnumerator RunActions()
         {
+            isRunning = true;
             yield return new WaitForSeconds(interval);
             // Dequeue throws if Start was called more times than actions were enqueued.
             Action currentAction = actions.Dequeue();
@@ -72,6 +73,7 @@ namespace VoiceCore
             {
                 currentAction();
             }
+            isRunning = false;
         }
     }
 }

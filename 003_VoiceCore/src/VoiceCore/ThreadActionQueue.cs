@@ -35,7 +35,7 @@ namespace VoiceCore
         /// </summary>
         private void Run()
         {
-            while (true)
+            while (!disposed)
             {
                 // Null here means the queue was empty on this pass; a nullable pair is used
                 // because KeyValuePair is a struct and has no empty value of its own.
@@ -62,7 +62,7 @@ namespace VoiceCore
                     }
                 }
                 // With an empty queue this loop never blocks; Sleep(0) only yields the time slice,
-                // so the thread keeps spinning until it is aborted.
+                // so the thread keeps spinning until Dispose stops it.
                 Thread.Sleep(0);
             }
         }
@@ -103,11 +103,15 @@ namespace VoiceCore
             if (disposing)
             {
                 // マネージドリソースの解放
-                this.queue.Clear();
-                // The queue is set to null here, so any later Enqueue or Run pass would fail on
-                // it.
+                // The worker is stopped under the queue's lock and waited for before the queue is
+                // set to null, so no Run pass can reach it; a later Enqueue fails on it.
+                lock (this.queue)
+                {
+                    this.queue.Clear();
+                    this.disposed = true;
+                }
+                this.workerThread.Join();
                 this.queue = null;
-                this.workerThread.Abort();
                 this.workerThread = null;
             }
 

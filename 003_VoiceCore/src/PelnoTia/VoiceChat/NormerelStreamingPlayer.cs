@@ -156,6 +156,12 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
             m_RingBuf = null;
         }
 
+        if (m_clip != null)
+        {
+            m_clip.Dispose();
+            m_clip = null;
+        }
+
         //----------------------
         // Opus codec init
         if (null != m_decoder)
@@ -348,12 +354,12 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
             if (m_audioSource.clip != null)
             {
                 GameObject.Destroy(m_audioSource.clip);
-			    if (m_RingBuf != null)
-        		{
-            		m_RingBuf.Dispose();
-            		m_RingBuf = null;
-        		}
             }
+        }
+        if (m_RingBuf != null)
+        {
+            m_RingBuf.Dispose();
+            m_RingBuf = null;
         }
     }
 
@@ -367,7 +373,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
     /// <returns>The decoded data / return null if the decoding error</returns>
     public float[] Decode(byte[] voice)
     {
-        if (m_decoder == null)
+        if (m_decoder == null || m_RingBuf == null)
         {
             return null;
         }

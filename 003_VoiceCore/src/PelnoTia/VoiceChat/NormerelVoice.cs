@@ -84,8 +84,7 @@ namespace PelnoTia.VoiceChat
         }
 
         public List<int> GetMulticastTarget() {
-            // Returns the live list, so changes by the caller, including OnSendVoice adding the
-            // local player, remain as targets.
+            // Returns the live list, so changes by the caller remain as targets.
             return m_MulticastPlayerIdList;
         }
 
@@ -145,7 +144,7 @@ namespace PelnoTia.VoiceChat
                 break;
                 
                 case StreamType.MULTICAST:
-                List<int> targetPlayerIds = GetMulticastTarget();
+                List<int> targetPlayerIds = new List<int>(GetMulticastTarget());
                 
                 // m_DebugMode ends up true exactly when the local player is among the multicast
                 // targets, whether listed or added for debug.
@@ -155,8 +154,8 @@ namespace PelnoTia.VoiceChat
                 
                 if(debugMode == true) {
                     if(!targetPlayerIds.Contains(NormerelNetwork.player.ID)) {
-                        // The local player is added to the stored target list and stays after
-                        // debug mode ends.
+                        // The local player is added to this send's copy only, so it is no
+                        // longer a target once debug mode ends.
                         targetPlayerIds.Add(NormerelNetwork.player.ID);
                     }
                 }

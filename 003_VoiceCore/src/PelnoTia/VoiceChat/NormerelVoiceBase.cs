@@ -242,6 +242,11 @@ namespace PelnoTia.VoiceChat
                 Debug.LogError(PrivateClass.Text16());
                 return false;
             }
+            if (dVoice == null)
+            {
+                // The packet failed to decode or the player could not switch rate: skip it.
+                return false;
+            }
 
             // デコードデータをキューに積む
             lock (m_decodeQueue)
