@@ -30,6 +30,14 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ServerTimeIsTheMillisecondsSince1970WrappedToInt()
+        {
+            long before = (long)(System.DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMilliseconds;
+            int time = new PelnoTia.NetworkingPeer("").GetServerTimeMs();
+            Assert.InRange(unchecked(time - (int)before), 0, 1000);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

@@ -46,6 +46,80 @@ namespace Tests
             SequencedMessage read = new SequencedMessage();
             Assert.False(read.Read(ref buffer));
             Assert.Equal(0, buffer.ReadInt32());
+
+            // A slot cut short fails the whole record.
+            SimpleRecordBlock sent = new SimpleRecordBlock();
+            sent.Slots[0].Label = new WireString("first");
+            sent.SlotCount = 1;
+            Protocol2.Buffer whole = new Protocol2.Buffer(64);
+            Assert.True(sent.Write(ref whole));
+            byte[] bytes = whole.GetData();
+            Protocol2.Buffer cut = new Protocol2.Buffer(64);
+            cut.Write(bytes, (uint)bytes.Length - 7);   // the label's length stays, its text and the group count go
+            Assert.False(new SimpleRecordBlock().Read(ref cut));
+        }
+
+        [Fact]
+        public void CopiedRecordsReadLargerListsIntoEntriesOfTheirOwn()
+        {
+            Dictionary<byte, object> parameters = new Dictionary<byte, object> { { 1, "one" }, { 2, "two" } };
+            StringAndBlock[] entries = ParameterSerializer.A(ref parameters);
+            WireString[] tags = { new WireString("a"), new WireString("b") };
+            ushort two = 2;
+            byte flag = 0;
+            WireString header = new WireString("h");
+
+            RecordBlock record = new RecordBlock();
+            record.Slots[1].Label = new WireString("second");
+            record.SlotCount = 2;
+            record.Groups = entries;
+            record.GroupCount = 2;
+            record.Tags = tags;
+            record.TagCount = 2;
+            Protocol2.Buffer buffer = new Protocol2.Buffer(64);
+            Assert.True(record.Write(ref buffer));
+            RecordBlock emptyRecord = new RecordBlock();
+            RecordBlock copiedRecord = new RecordBlock(ref emptyRecord);
+            Assert.True(copiedRecord.Read(ref buffer));
+            Assert.Equal("b", copiedRecord.Tags[1].Value);
+
+            SimpleRecordBlock simple = new SimpleRecordBlock();
+            simple.Groups = entries;
+            simple.GroupCount = 2;
+            Assert.True(simple.Write(ref buffer));
+            SimpleRecordBlock emptySimple = new SimpleRecordBlock();
+            SimpleRecordBlock copiedSimple = new SimpleRecordBlock(ref emptySimple);
+            Assert.True(copiedSimple.Read(ref buffer));
+            Assert.Equal(entries[1].Head.Value, copiedSimple.Groups[1].Head.Value);
+
+            Assert.True(new SlotList(ref entries, ref two).Write(ref buffer));
+            SlotList emptySlots = new SlotList();
+            Assert.True(new SlotList(ref emptySlots).Read(ref buffer));
+            Assert.True(new TagList(ref tags, ref two).Write(ref buffer));
+            TagList emptyTags = new TagList();
+            Assert.True(new TagList(ref emptyTags).Read(ref buffer));
+
+            // A copied block reads into entries of its own, leaving the original as it was.
+            LabeledBlock original = new LabeledBlock(ref flag, ref flag, ref header, ref flag, ref entries, ref two);
+            LabeledBlock copy = new LabeledBlock(ref original);
+            string head = entries[0].Head.Value;
+            StringAndBlock[] others = ParameterSerializer.A(ref parameters);
+            others[0].Head = new WireString("other");
+            Assert.True(new LabeledBlock(ref flag, ref flag, ref header, ref flag, ref others, ref two).Write(ref buffer));
+            Assert.True(copy.Read(ref buffer));
+            Assert.Equal("other", copy.Entries[0].Head.Value);
+            Assert.Equal(head, original.Entries[0].Head.Value);
+            Assert.Equal(head, entries[0].Head.Value);
+            Assert.Equal(0u, buffer.GetDataLen());
+        }
+
+        [Fact]
+        public void RingBuffersOfOneTypeKeepTheirOwnArrays()
+        {
+            mrs.RingBuffer<float> first = new mrs.RingBuffer<float>(4, 2);
+            mrs.RingBuffer<float> second = new mrs.RingBuffer<float>(1, 1);
+            Assert.Equal(4, first.Get().Length);
+            Assert.NotSame(first.IndexOf(0), second.IndexOf(0));
         }
 
         [Fact]
@@ -74,6 +148,10 @@ namespace Tests
             Assert.Equal(5, readTable["key"]);
             Assert.Equal("three", readTable[(byte)3]);
             Assert.Equal(4, ((Dictionary<string, int>)read[20])["d"]);
+
+            object[] letters = new object[] { 'A', 'é', 'ж' };
+            blocks = ValueSerializer.ToWireValues(ref letters);
+            Assert.Equal(letters, ValueSerializer.FromWireValues(ref blocks));
         }
 
         [Fact]

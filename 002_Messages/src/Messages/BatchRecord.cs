@@ -24,12 +24,12 @@ namespace Messages {
 			// The cap is checked before any copy. Entries past ItemCount stay null in the new
 			// array.
 			if (p_ItemCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.s()); }
-			Sequence = p_Sequence; ItemCount = p_ItemCount; Items=new SimpleRecordBlock[255]; for (UInt16 i=0; i < ItemCount; ++i) {Items[i] = new SimpleRecordBlock(ref p_Items[i]);}
+			Sequence = p_Sequence; ItemCount = p_ItemCount; Items=new SimpleRecordBlock[255]; for (UInt16 i=0; i < 255; ++i) {Items[i] = (i < ItemCount) ? new SimpleRecordBlock(ref p_Items[i]) : new SimpleRecordBlock();}
 		}
 
 		public BatchRecord(ref BatchRecord p_packet) {
 			if (p_packet.ItemCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.T()); }
-			Sequence = p_packet.Sequence; ItemCount = p_packet.ItemCount; Items=new SimpleRecordBlock[255]; for (UInt16 i=0; i < ItemCount; ++i) {Items[i] = new SimpleRecordBlock(ref p_packet.Items[i]);}
+			Sequence = p_packet.Sequence; ItemCount = p_packet.ItemCount; Items=new SimpleRecordBlock[255]; for (UInt16 i=0; i < 255; ++i) {Items[i] = (i < ItemCount) ? new SimpleRecordBlock(ref p_packet.Items[i]) : new SimpleRecordBlock();}
 		}
 
     public UInt16 MessageId() { return 2022; }

@@ -22,12 +22,12 @@ namespace Messages {
         public BigEntryList(ref ByteWithString[] p_Entries, ref UInt16 p_EntryCount) {
 			// The cap is checked before copying. Only the first EntryCount entries are copied.
 			if (p_EntryCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.u()); }
-			EntryCount = p_EntryCount; Entries=new ByteWithString[255]; for (UInt16 i=0; i < EntryCount; ++i) {Entries[i] = new ByteWithString(ref p_Entries[i]);}
+			EntryCount = p_EntryCount; Entries=new ByteWithString[255]; for (UInt16 i=0; i < 255; ++i) {Entries[i] = (i < EntryCount) ? new ByteWithString(ref p_Entries[i]) : new ByteWithString();}
 		}
 
 		public BigEntryList(ref BigEntryList p_packet) {
 			if (p_packet.EntryCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.U()); }
-			EntryCount = p_packet.EntryCount; Entries=new ByteWithString[255]; for (UInt16 i=0; i < EntryCount; ++i) {Entries[i] = new ByteWithString(ref p_packet.Entries[i]);}
+			EntryCount = p_packet.EntryCount; Entries=new ByteWithString[255]; for (UInt16 i=0; i < 255; ++i) {Entries[i] = (i < EntryCount) ? new ByteWithString(ref p_packet.Entries[i]) : new ByteWithString();}
 		}
 
     public UInt16 MessageId() { return 2035; }

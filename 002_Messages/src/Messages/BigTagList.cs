@@ -22,12 +22,12 @@ namespace Messages {
         public BigTagList(ref WireString[] p_Tags, ref UInt16 p_TagCount) {
 			// The cap is checked first. Entries past TagCount stay null in the copy.
 			if (p_TagCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.t()); }
-			TagCount = p_TagCount; Tags=new WireString[255]; for (UInt16 i=0; i < TagCount; ++i) {Tags[i] = new WireString(ref p_Tags[i]);}
+			TagCount = p_TagCount; Tags=new WireString[255]; for (UInt16 i=0; i < 255; ++i) {Tags[i] = (i < TagCount) ? new WireString(ref p_Tags[i]) : new WireString();}
 		}
 
 		public BigTagList(ref BigTagList p_packet) {
 			if (p_packet.TagCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.U()); }
-			TagCount = p_packet.TagCount; Tags=new WireString[255]; for (UInt16 i=0; i < TagCount; ++i) {Tags[i] = new WireString(ref p_packet.Tags[i]);}
+			TagCount = p_packet.TagCount; Tags=new WireString[255]; for (UInt16 i=0; i < 255; ++i) {Tags[i] = (i < TagCount) ? new WireString(ref p_packet.Tags[i]) : new WireString();}
 		}
 
     public UInt16 MessageId() { return 2034; }

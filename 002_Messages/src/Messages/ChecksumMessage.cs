@@ -43,11 +43,11 @@ namespace Messages
             Header = new WireString(ref header);
             Checksum = checksum;
             ItemCount = itemCount;
-            // Items past ItemCount are left null, unlike the default constructor.
+            // Items past ItemCount are filled empty, as in the default constructor.
             Items = new StringWithHeaderInts[MaxItems];
-            for (ushort index = 0; index < ItemCount; index++)
+            for (ushort index = 0; index < MaxItems; index++)
             {
-                Items[index] = new StringWithHeaderInts(ref items[index]);
+                Items[index] = (index < ItemCount) ? new StringWithHeaderInts(ref items[index]) : new StringWithHeaderInts();
             }
         }
 
@@ -62,9 +62,9 @@ namespace Messages
             Checksum = other.Checksum;
             ItemCount = other.ItemCount;
             Items = new StringWithHeaderInts[MaxItems];
-            for (ushort index = 0; index < ItemCount; index++)
+            for (ushort index = 0; index < MaxItems; index++)
             {
-                Items[index] = new StringWithHeaderInts(ref other.Items[index]);
+                Items[index] = (index < ItemCount) ? new StringWithHeaderInts(ref other.Items[index]) : new StringWithHeaderInts();
             }
         }
 

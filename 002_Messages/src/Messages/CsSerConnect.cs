@@ -200,9 +200,9 @@ internal class SyncPacketBatch
         PacketCount     =   packetCount;
 
         Packets         =   new SyncPacket[255];
-            for (ushort i = 0; i < PacketCount; i++)
+            for (ushort i = 0; i < 255; i++)
             {
-                Packets[i]  =   new SyncPacket(ref packets[i]);
+                Packets[i]  =   (i < PacketCount) ? new SyncPacket(ref packets[i]) : new SyncPacket();
             }
     }
     public  SyncPacketBatch(ref SyncPacketBatch other)
@@ -215,9 +215,9 @@ internal class SyncPacketBatch
         PacketCount     =   other.PacketCount;
 
         Packets         =   new SyncPacket[255];
-            for (ushort i = 0; i < PacketCount; i++)
+            for (ushort i = 0; i < 255; i++)
             {
-                Packets[i]  =   new SyncPacket(ref other.Packets[i]);
+                Packets[i]  =   (i < PacketCount) ? new SyncPacket(ref other.Packets[i]) : new SyncPacket();
             }
     }
 

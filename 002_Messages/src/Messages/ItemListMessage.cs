@@ -30,7 +30,7 @@ namespace Messages
 
         /// <summary>
         /// Throws on oversize counts; only the first itemCount blocks are deep-copied and the rest
-        /// stay null.
+        /// are empty.
         /// </summary>
         public ItemListMessage(ref int number, ref SimpleRecordBlock[] items, ref ushort itemCount)
         {
@@ -41,9 +41,9 @@ namespace Messages
             Number = number;
             ItemCount = itemCount;
             Items = new SimpleRecordBlock[MaxItems];
-            for (ushort index = 0; index < ItemCount; index++)
+            for (ushort index = 0; index < MaxItems; index++)
             {
-                Items[index] = new SimpleRecordBlock(ref items[index]);
+                Items[index] = (index < ItemCount) ? new SimpleRecordBlock(ref items[index]) : new SimpleRecordBlock();
             }
         }
 
@@ -56,9 +56,9 @@ namespace Messages
             Number = other.Number;
             ItemCount = other.ItemCount;
             Items = new SimpleRecordBlock[MaxItems];
-            for (ushort index = 0; index < ItemCount; index++)
+            for (ushort index = 0; index < MaxItems; index++)
             {
-                Items[index] = new SimpleRecordBlock(ref other.Items[index]);
+                Items[index] = (index < ItemCount) ? new SimpleRecordBlock(ref other.Items[index]) : new SimpleRecordBlock();
             }
         }
 

@@ -32,12 +32,12 @@ namespace Messages {
 			if (p_SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m()); }
 			// Only the first SlotCount entries are copied, and each is a new object, so later
 			// edits to the source do not reach this message. Unused slots stay null here.
-			PrimaryFlag = p_PrimaryFlag; SecondaryFlag = p_SecondaryFlag; TertiaryFlag = p_TertiaryFlag; Header = new StringWithFlagStrict(ref p_Header); Stats = new WireString(ref p_Stats); SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < SlotCount; ++i) {Slots[i] = new StringAndBlock(ref p_Slots[i]);}
+			PrimaryFlag = p_PrimaryFlag; SecondaryFlag = p_SecondaryFlag; TertiaryFlag = p_TertiaryFlag; Header = new StringWithFlagStrict(ref p_Header); Stats = new WireString(ref p_Stats); SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_Slots[i]) : new StringAndBlock();}
 		}
 
 		public ItemSlotSet(ref ItemSlotSet p_packet) {
 			if (p_packet.SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.n()); }
-			PrimaryFlag = p_packet.PrimaryFlag; SecondaryFlag = p_packet.SecondaryFlag; TertiaryFlag = p_packet.TertiaryFlag; Header = new StringWithFlagStrict(ref p_packet.Header); Stats = new WireString(ref p_packet.Stats); SlotCount = p_packet.SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < SlotCount; ++i) {Slots[i] = new StringAndBlock(ref p_packet.Slots[i]);}
+			PrimaryFlag = p_packet.PrimaryFlag; SecondaryFlag = p_packet.SecondaryFlag; TertiaryFlag = p_packet.TertiaryFlag; Header = new StringWithFlagStrict(ref p_packet.Header); Stats = new WireString(ref p_packet.Stats); SlotCount = p_packet.SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_packet.Slots[i]) : new StringAndBlock();}
 		}
 
     public UInt16 MessageId() { return 2019; }

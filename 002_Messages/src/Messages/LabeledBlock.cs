@@ -47,11 +47,11 @@ namespace Messages
             Flag3 = flag3;
             EntryCount = entryCount;
             Entries = new StringAndBlock[MaxEntries];
-            for (ushort index = 0; index < EntryCount; index++)
+            for (ushort index = 0; index < MaxEntries; index++)
             {
-                // Entries are shared with the source array, not copied, so changes to one entry
-                // show in both blocks.
-                Entries[index] = entries[index];
+                // Entries are copied, not shared with the source array, so reading into one block
+                // leaves the other as it was.
+                Entries[index] = (index < EntryCount) ? new StringAndBlock(ref entries[index]) : new StringAndBlock();
             }
         }
 
@@ -67,9 +67,9 @@ namespace Messages
             Flag3 = other.Flag3;
             EntryCount = other.EntryCount;
             Entries = new StringAndBlock[MaxEntries];
-            for (ushort index = 0; index < EntryCount; index++)
+            for (ushort index = 0; index < MaxEntries; index++)
             {
-                Entries[index] = other.Entries[index];
+                Entries[index] = (index < EntryCount) ? new StringAndBlock(ref other.Entries[index]) : new StringAndBlock();
             }
         }
 

@@ -22,12 +22,12 @@ namespace Messages {
         public SlotList(ref StringAndBlock[] p_Slots, ref UInt16 p_SlotCount) {
 			// The cap is checked first. Only the first SlotCount slots are deep-copied.
 			if (p_SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m()); }
-			SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < SlotCount; ++i) {Slots[i] = new StringAndBlock(ref p_Slots[i]);}
+			SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_Slots[i]) : new StringAndBlock();}
 		}
 
 		public SlotList(ref SlotList p_packet) {
 			if (p_packet.SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.n()); }
-			SlotCount = p_packet.SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < SlotCount; ++i) {Slots[i] = new StringAndBlock(ref p_packet.Slots[i]);}
+			SlotCount = p_packet.SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_packet.Slots[i]) : new StringAndBlock();}
 		}
 
     public UInt16 MessageId() { return 2029; }

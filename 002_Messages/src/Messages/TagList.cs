@@ -22,12 +22,12 @@ namespace Messages {
         public TagList(ref WireString[] p_Tags, ref UInt16 p_TagCount) {
 			// The cap is checked before copying. Only the first TagCount strings are copied.
 			if (p_TagCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.N()); }
-			TagCount = p_TagCount; Tags=new WireString[15]; for (UInt16 i=0; i < TagCount; ++i) {Tags[i] = new WireString(ref p_Tags[i]);}
+			TagCount = p_TagCount; Tags=new WireString[15]; for (UInt16 i=0; i < 15; ++i) {Tags[i] = (i < TagCount) ? new WireString(ref p_Tags[i]) : new WireString();}
 		}
 
 		public TagList(ref TagList p_packet) {
 			if (p_packet.TagCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.O()); }
-			TagCount = p_packet.TagCount; Tags=new WireString[15]; for (UInt16 i=0; i < TagCount; ++i) {Tags[i] = new WireString(ref p_packet.Tags[i]);}
+			TagCount = p_packet.TagCount; Tags=new WireString[15]; for (UInt16 i=0; i < 15; ++i) {Tags[i] = (i < TagCount) ? new WireString(ref p_packet.Tags[i]) : new WireString();}
 		}
 
     public UInt16 MessageId() { return 2031; }

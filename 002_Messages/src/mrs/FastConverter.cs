@@ -9,20 +9,19 @@ namespace mrs
     public class RingBuffer<Type>
     {
         /// <summary>
-        /// Static, so all RingBuffer instances of one Type share these arrays, and each new
-        /// instance replaces them for the others.
+        /// Each instance holds its own arrays, sized by its own constructor arguments.
         /// </summary>
-        private static Type[][] s_ring_buffer = null;
+        private Type[][] m_ring_buffer = null;
         uint m_array_size = 0;
         uint m_buf_len = 0;
         uint m_position = 0;
 
         public RingBuffer(uint length, uint arraySize)
         {
-            s_ring_buffer = new Type[arraySize][];
+            m_ring_buffer = new Type[arraySize][];
             for (uint i = 0; i < arraySize; ++i)
             {
-                s_ring_buffer[i] = new Type[length];
+                m_ring_buffer[i] = new Type[length];
             }
             this.m_array_size = arraySize;
             this.m_buf_len = length;
@@ -33,7 +32,7 @@ namespace mrs
         public uint buf_len { get { return this.m_buf_len; } }
         public Type[] IndexOf(int index)
         {
-            return s_ring_buffer[index];
+            return m_ring_buffer[index];
         }
 
         public Type[] Get()
@@ -41,7 +40,7 @@ namespace mrs
             // Advances before reading, so with arraySize 3 calls return slots 1, 2, 0, 1; each
             // array is handed out again, old contents intact, after array_size calls.
             this.m_position = (this.m_position + 1) % this.m_array_size;
-            return s_ring_buffer[this.m_position];
+            return m_ring_buffer[this.m_position];
         }
     };
 

@@ -27,7 +27,7 @@ namespace quanovel
         private static IntPtr                       s_pConnectModule      = IntPtr.Zero;
         /// <summary>
         /// Handle given to the key exchange callback; every send writes to it, so sends before the
-        /// key exchange finishes go to IntPtr.Zero.
+        /// key exchange finishes, or after Disconnect, go to IntPtr.Zero.
         /// </summary>
         private static IntPtr                       s_pProxyModule        = IntPtr.Zero;
 
@@ -118,6 +118,7 @@ namespace quanovel
                 Mrs.mrs_close(s_pConnectModule);
                 s_pConnectModule = IntPtr.Zero;
             }
+            s_pProxyModule = IntPtr.Zero;
         }
 
 

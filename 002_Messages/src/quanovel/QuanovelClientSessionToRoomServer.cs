@@ -23,7 +23,8 @@ namespace quanovel
 		private static App.Session.MrsClientBase s_Database = null;
         private static IntPtr s_pConnectModule = IntPtr.Zero;
         /// <summary>
-        /// Set only after key exchange completes, so sends before then go to a zero handle.
+        /// Set only after key exchange completes and cleared by Disconnect, so sends before then or
+        /// after it go to a zero handle.
         /// </summary>
         private static IntPtr s_pRoomModule = IntPtr.Zero;
 
@@ -103,6 +104,7 @@ namespace quanovel
                 Mrs.mrs_close(s_pConnectModule);
                 s_pConnectModule = IntPtr.Zero; // クローズ後発生しうるアクセスを防ぐためNULLで初期化する
             }
+            s_pRoomModule = IntPtr.Zero;
         }
 
         public static void Update()

@@ -54,7 +54,7 @@ namespace App.Session
 			// The time is in milliseconds since 1970 truncated to int, so it wraps and does not
 			// preserve the full value.
 			TimeSpan ts = DateTime.UtcNow - new DateTime( 1970, 1, 1 );
-			return (int)ts.TotalMilliseconds;
+			return (int)(long)ts.TotalMilliseconds;
 		}
 		//-------------------------------------------------------------
 		protected internal ulong GetSessionId() {
@@ -825,7 +825,7 @@ namespace App.Session
 					break;
 			}
 
-			Protocol2.Buffer buf = new Protocol2.Buffer( 1024 );
+			using Protocol2.Buffer buf = new Protocol2.Buffer( 1024 );
 			if( !buf.WriteUInt8( (byte)218 ) ) {
 				return;
 			}
@@ -889,15 +889,16 @@ namespace App.Session
 
 			StringAndBlock[] param_array = ParameterSerializer.A( ref dic );
 
-			Protocol2.Buffer buf = new Protocol2.Buffer(1024);
+			using Protocol2.Buffer buf = new Protocol2.Buffer(1024);
 			if( !buf.WriteUInt8( protocalVal ) ) {
 				return false;
 			}
 			if( !buf.WriteInt32( param_array.Length ) ) {
 				return false;
 			}
+			Protocol2.Buffer buf0 = buf;
 			foreach( StringAndBlock param in param_array ) {
-				if( !param.Write( ref buf ) ) {
+				if( !param.Write( ref buf0 ) ) {
 					return false;
 				}
 			}

@@ -128,8 +128,8 @@ System.Runtime.InteropServices.Marshal.Copy(data, Bytes, 0, length);
 
 public override Boolean Equals(Object obj)
 {
-// Compares array references, not contents, so two copies holding the same bytes are not equal.
-return typeof(WireBytes) == obj.GetType() && Bytes == ((WireBytes)obj).Bytes;
+// Compares contents, so two copies holding the same bytes are equal.
+return typeof(WireBytes) == obj.GetType() && System.Linq.Enumerable.SequenceEqual(Bytes, ((WireBytes)obj).Bytes);
 }
 
 public override Int32 GetHashCode()
@@ -546,16 +546,16 @@ Kind = kind;
 Level = level;
 Flags = flags;
 EntryCount = entryCount;
-// Slots past the count are left null in this constructor, unlike the default one, so reading into
-// an instance built this way can fail on those slots.
+// Slots past the count are filled empty in this constructor, as in the default one, so reading into
+// an instance built this way has slots to decode into.
 Entries = new StringAndBlock[15];
-for (UInt16 i = 0; i < EntryCount; ++i) {
-Entries[i] = new StringAndBlock(ref entries[i]);
+for (UInt16 i = 0; i < 15; ++i) {
+Entries[i] = (i < EntryCount) ? new StringAndBlock(ref entries[i]) : new StringAndBlock();
 }
 LabelCount = labelCount;
 Labels = new WireString[15];
-for (UInt16 i = 0; i < LabelCount; ++i) {
-Labels[i] = new WireString(ref labels[i]);
+for (UInt16 i = 0; i < 15; ++i) {
+Labels[i] = (i < LabelCount) ? new WireString(ref labels[i]) : new WireString();
 }
 }
 
@@ -573,13 +573,13 @@ Level = other.Level;
 Flags = other.Flags;
 EntryCount = other.EntryCount;
 Entries = new StringAndBlock[15];
-for (UInt16 i = 0; i < EntryCount; ++i) {
-Entries[i] = new StringAndBlock(ref other.Entries[i]);
+for (UInt16 i = 0; i < 15; ++i) {
+Entries[i] = (i < EntryCount) ? new StringAndBlock(ref other.Entries[i]) : new StringAndBlock();
 }
 LabelCount = other.LabelCount;
 Labels = new WireString[15];
-for (UInt16 i = 0; i < LabelCount; ++i) {
-Labels[i] = new WireString(ref other.Labels[i]);
+for (UInt16 i = 0; i < 15; ++i) {
+Labels[i] = (i < LabelCount) ? new WireString(ref other.Labels[i]) : new WireString();
 }
 }
 

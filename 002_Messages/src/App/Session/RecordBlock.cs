@@ -83,24 +83,24 @@ namespace App.Session
             Flags3 = flags3;
             Counter = counter;
             SlotCount = slotCount;
-            // Entries past SlotCount stay null here, unlike the default constructor, so a later
-            // Read into this instance with a larger count would reach null entries.
+            // Entries past each count are filled empty, as in the default constructor, so a later
+            // Read into this instance with a larger count has entries to decode into.
             Slots = new IntWithString[MaxSlots];
-            for (ushort index = 0; index < SlotCount; index++)
+            for (ushort index = 0; index < MaxSlots; index++)
             {
-                Slots[index] = new IntWithString(ref slots[index]);
+                Slots[index] = (index < SlotCount) ? new IntWithString(ref slots[index]) : new IntWithString();
             }
             GroupCount = groupCount;
             Groups = new StringAndBlock[MaxGroups];
-            for (ushort index = 0; index < GroupCount; index++)
+            for (ushort index = 0; index < MaxGroups; index++)
             {
-                Groups[index] = new StringAndBlock(ref groups[index]);
+                Groups[index] = (index < GroupCount) ? new StringAndBlock(ref groups[index]) : new StringAndBlock();
             }
             TagCount = tagCount;
             Tags = new WireString[MaxTags];
-            for (ushort index = 0; index < TagCount; index++)
+            for (ushort index = 0; index < MaxTags; index++)
             {
-                Tags[index] = new WireString(ref tags[index]);
+                Tags[index] = (index < TagCount) ? new WireString(ref tags[index]) : new WireString();
             }
         }
 
@@ -129,21 +129,21 @@ namespace App.Session
             Counter = other.Counter;
             SlotCount = other.SlotCount;
             Slots = new IntWithString[MaxSlots];
-            for (ushort index = 0; index < SlotCount; index++)
+            for (ushort index = 0; index < MaxSlots; index++)
             {
-                Slots[index] = new IntWithString(ref other.Slots[index]);
+                Slots[index] = (index < SlotCount) ? new IntWithString(ref other.Slots[index]) : new IntWithString();
             }
             GroupCount = other.GroupCount;
             Groups = new StringAndBlock[MaxGroups];
-            for (ushort index = 0; index < GroupCount; index++)
+            for (ushort index = 0; index < MaxGroups; index++)
             {
-                Groups[index] = new StringAndBlock(ref other.Groups[index]);
+                Groups[index] = (index < GroupCount) ? new StringAndBlock(ref other.Groups[index]) : new StringAndBlock();
             }
             TagCount = other.TagCount;
             Tags = new WireString[MaxTags];
-            for (ushort index = 0; index < TagCount; index++)
+            for (ushort index = 0; index < MaxTags; index++)
             {
-                Tags[index] = new WireString(ref other.Tags[index]);
+                Tags[index] = (index < TagCount) ? new WireString(ref other.Tags[index]) : new WireString();
             }
         }
 

@@ -62,17 +62,17 @@ namespace App.Session
             Flags3 = flags3;
             Counter = counter;
             SlotCount = slotCount;
-            // Slots beyond SlotCount are left null in this and the copy constructor.
+            // Slots beyond SlotCount are filled empty in this and the copy constructor.
             Slots = new IntWithString[MaxSlots];
-            for (ushort index = 0; index < SlotCount; index++)
+            for (ushort index = 0; index < MaxSlots; index++)
             {
-                Slots[index] = new IntWithString(ref slots[index]);
+                Slots[index] = (index < SlotCount) ? new IntWithString(ref slots[index]) : new IntWithString();
             }
             GroupCount = groupCount;
             Groups = new StringAndBlock[MaxGroups];
-            for (ushort index = 0; index < GroupCount; index++)
+            for (ushort index = 0; index < MaxGroups; index++)
             {
-                Groups[index] = new StringAndBlock(ref groups[index]);
+                Groups[index] = (index < GroupCount) ? new StringAndBlock(ref groups[index]) : new StringAndBlock();
             }
         }
 
@@ -96,15 +96,15 @@ namespace App.Session
             Counter = other.Counter;
             SlotCount = other.SlotCount;
             Slots = new IntWithString[MaxSlots];
-            for (ushort index = 0; index < SlotCount; index++)
+            for (ushort index = 0; index < MaxSlots; index++)
             {
-                Slots[index] = new IntWithString(ref other.Slots[index]);
+                Slots[index] = (index < SlotCount) ? new IntWithString(ref other.Slots[index]) : new IntWithString();
             }
             GroupCount = other.GroupCount;
             Groups = new StringAndBlock[MaxGroups];
-            for (ushort index = 0; index < GroupCount; index++)
+            for (ushort index = 0; index < MaxGroups; index++)
             {
-                Groups[index] = new StringAndBlock(ref other.Groups[index]);
+                Groups[index] = (index < GroupCount) ? new StringAndBlock(ref other.Groups[index]) : new StringAndBlock();
             }
         }
 
@@ -168,9 +168,10 @@ namespace App.Session
             }
             for (ushort index = 0; index < SlotCount; index++)
             {
-                // Element read results are ignored here, so a failed slot or group read does not
-                // make this method return false.
-                Slots[index].Read(ref buffer);
+                if (!Slots[index].Read(ref buffer))
+                {
+                    return false;
+                }
             }
             GroupCount = buffer.ReadUInt16();
             if (GroupCount > MaxGroups)
@@ -179,7 +180,10 @@ namespace App.Session
             }
             for (ushort index = 0; index < GroupCount; index++)
             {
-                Groups[index].Read(ref buffer);
+                if (!Groups[index].Read(ref buffer))
+                {
+                    return false;
+                }
             }
             return true;
         }

@@ -38,10 +38,7 @@ namespace App.Session
 		static void WriteChar(object obj, ref WireByteBlock block)
 		{
 			block.Tag = 131;
-			block.Payload = new WireBytes( 
-				new byte[]{
-					(byte)((char)obj)
-				});
+			block.Payload = new WireBytes(BitConverter.GetBytes((Char)obj));
 		}
 
 		static void WriteInt16(object obj, ref WireByteBlock block)
@@ -608,7 +605,7 @@ namespace App.Session
 						result = (sbyte)block.Payload.Bytes[0];
 						break;
 					case 131:
-						result = (char)block.Payload.Bytes[0];
+						result = block.Payload.Bytes.Length == 1 ? (char)block.Payload.Bytes[0] : BitConverter.ToChar(block.Payload.Bytes, 0);
 						break;
 					case 132:
 						result = FastConverter.ToInt16(block.Payload.Bytes, 0);

@@ -37,9 +37,9 @@ internal class EnvelopeBatch
         EnvelopeCount       =   envelopeCount;
 
         Envelopes           =   new EnvelopePacket[255];
-            for (ushort i = 0; i < EnvelopeCount; i++)
+            for (ushort i = 0; i < 255; i++)
             {
-                Envelopes[i]    =   new EnvelopePacket(ref envelopes[i]);
+                Envelopes[i]    =   (i < EnvelopeCount) ? new EnvelopePacket(ref envelopes[i]) : new EnvelopePacket();
             }
     }
     public  EnvelopeBatch(ref EnvelopeBatch other)
@@ -52,9 +52,9 @@ internal class EnvelopeBatch
         EnvelopeCount       =   other.EnvelopeCount;
 
         Envelopes           =   new EnvelopePacket[255];
-            for (ushort i = 0; i < EnvelopeCount; i++)
+            for (ushort i = 0; i < 255; i++)
             {
-                Envelopes[i]    =   new EnvelopePacket(ref other.Envelopes[i]);
+                Envelopes[i]    =   (i < EnvelopeCount) ? new EnvelopePacket(ref other.Envelopes[i]) : new EnvelopePacket();
             }
     }
 
