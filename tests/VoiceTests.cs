@@ -139,7 +139,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MulticastDebugModeEndsWhenItIsTurnedOff()
+        public void MulticastDebugModeEndsAndStartsAgainWithTheSetting()
         {
             dynamic[] players = Players(m_Tone, null);
             foreach (dynamic player in players) {
@@ -155,6 +155,10 @@ namespace Tests
             Run(players, 0.5);
             Assert.Equal(heard, players[0].Received(View));
             Assert.True(players[1].Received(View) > received + 5);
+
+            players[0].SetDebug(View, true);
+            Run(players, 0.5);
+            Assert.True(players[0].Received(View) > heard + 5);
         }
 
         [Fact]

@@ -104,13 +104,17 @@ namespace VoiceCore
             {
                 // マネージドリソースの解放
                 // The worker is stopped under the queue's lock and waited for before the queue is
-                // set to null, so no Run pass can reach it; a later Enqueue fails on it.
+                // set to null, so no Run pass can reach it; a later Enqueue fails on it. Called
+                // from the worker's own action, it ends after that action without being waited for.
                 lock (this.queue)
                 {
                     this.queue.Clear();
                     this.disposed = true;
                 }
-                this.workerThread.Join();
+                if (Thread.CurrentThread != this.workerThread)
+                {
+                    this.workerThread.Join();
+                }
                 this.queue = null;
                 this.workerThread = null;
             }

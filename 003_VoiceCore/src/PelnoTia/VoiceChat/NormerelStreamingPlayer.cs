@@ -346,7 +346,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
         }
     }
 
-    // Releases the audio clip and the ring buffer.
+    // Releases the audio clip, the ring buffer and the decoder.
     void OnDestroy()
     {
         if (m_audioSource != null)
@@ -360,6 +360,11 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
         {
             m_RingBuf.Dispose();
             m_RingBuf = null;
+        }
+        if (null != m_decoder)
+        {
+            m_decoder.Reset();
+            m_decoder = null;
         }
     }
 

@@ -146,18 +146,18 @@ namespace PelnoTia.VoiceChat
                 case StreamType.MULTICAST:
                 List<int> targetPlayerIds = new List<int>(GetMulticastTarget());
                 
-                // m_DebugMode ends up true exactly when the local player is among the multicast
-                // targets, whether listed or added for debug.
-                if(targetPlayerIds.Contains(NormerelNetwork.player.ID)) {
-                    m_DebugMode = true;
-                }
-                
                 if(debugMode == true) {
                     if(!targetPlayerIds.Contains(NormerelNetwork.player.ID)) {
                         // The local player is added to this send's copy only, so it is no
                         // longer a target once debug mode ends.
                         targetPlayerIds.Add(NormerelNetwork.player.ID);
                     }
+                }
+                
+                // m_DebugMode ends up true exactly when the local player is among the multicast
+                // targets, whether listed or added for debug.
+                if(targetPlayerIds.Contains(NormerelNetwork.player.ID)) {
+                    m_DebugMode = true;
                 }
                 
                 if(!targetPlayerIds.Contains(NormerelNetwork.player.ID)) {
