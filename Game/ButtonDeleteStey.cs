@@ -1,19 +1,19 @@
 using UnityEngine;
 
 public class ButtonDeleteStey : PelnoTia.MonoBehaviour {
-	ObjDeleteButton m_idBtn;
+	ObjDeleteButton m_deleteBtn;
 
   // Use this for initialization
   void Start () {
     // Needs a root object named delete_Btn, or the GetComponent call throws.
-    GameObject idBtn = GameObject.Find("/delete_Btn");
-		m_idBtn = idBtn.GetComponent<ObjDeleteButton>();
+    GameObject deleteBtn = GameObject.Find("/delete_Btn");
+		m_deleteBtn = deleteBtn.GetComponent<ObjDeleteButton>();
 	}
   
   // Update is called once per frame
   void Update () {
     //delete呼び出し
-    if (m_idBtn.GetDeleteMode())
+    if (m_deleteBtn.GetDeleteMode())
     {
       // Sent every frame while the button stays in delete mode, so this object may receive several
       // delete calls.
