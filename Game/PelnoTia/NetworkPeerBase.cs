@@ -94,11 +94,11 @@ namespace PelnoTia
                 Dictionary<byte, object> parameters = methods.C();
                 switch (methods.Code) {
                 case 229:
-                    peer.SetPeerFlag(true);
+                    peer.SetInLobby(true);
                     peer.SetPeerState(PeerState.JoinedLobby);
                     break;
                 case 228:
-                    peer.SetPeerFlag(false);
+                    peer.SetInLobby(false);
                     MessageDispatcher.A(NormerelNetworkingMessage.OnLeftLobby);
                     break;
                 case 227:
@@ -133,20 +133,20 @@ namespace PelnoTia
 
         protected internal PeerConfig peerConfig;
         protected internal PeerEventHandler peerEventHandler;
-        protected internal bool peerFlag1;    // in the lobby (SetPeerFlag)
+        protected internal bool inLobby;
         protected internal bool peerFlag2;
         protected internal bool peerFlag3;
         protected internal bool peerFlag4;
         protected internal bool peerFlag5;
         protected internal Dictionary<string, RoomData> roomDataTable;
         protected internal NormerelPlayer[] playerList;
-        protected internal int peerCounter;   // view ids handed out by this client
+        protected internal int viewIdCount;   // view ids handed out by this client
         protected internal List<LobbyData> lobbyList;
         protected internal HashSet<int> idSetA;
         protected internal HashSet<int> idSetB;
-        /// <summary>Prefabs are kept by name once loaded, while sharedEnabled is set.</summary>
-        protected internal static bool sharedEnabled;
-        protected internal static Dictionary<string, GameObject> sharedObjects;
+        /// <summary>Prefabs are kept by name once loaded, while prefabCacheEnabled is set.</summary>
+        protected internal static bool prefabCacheEnabled;
+        protected internal static Dictionary<string, GameObject> prefabCache;
 
         internal readonly string playerName;
         internal readonly NormerelPlayer localPlayer;
@@ -189,9 +189,9 @@ namespace PelnoTia
             peerState = state;
         }
 
-        internal void SetPeerFlag(bool flag)
+        internal void SetInLobby(bool inLobby)
         {
-            peerFlag1 = flag;
+            this.inLobby = inLobby;
         }
 
         internal void SetLobbyInfo(LobbyInfo lobbyInfo)
@@ -205,7 +205,7 @@ namespace PelnoTia
         /// </summary>
         internal GameObject InstantiateForAll(string prefabName, Vector3 position, Quaternion rotation, int ownerId)
         {
-            int viewID = ownerId * peerConfig.MaxViewIds + (++peerCounter);
+            int viewID = ownerId * peerConfig.MaxViewIds + (++viewIdCount);
             GameObject instance = InstantiateLocal(prefabName, position, rotation, viewID);
             if (instance) {
                 Dictionary<byte, object> instantiateEvent = new Dictionary<byte, object>();
@@ -222,14 +222,14 @@ namespace PelnoTia
         internal GameObject InstantiateLocal(string prefabName, Vector3 position, Quaternion rotation, int viewID)
         {
             GameObject prefab;
-            if (!sharedEnabled || !sharedObjects.TryGetValue(prefabName, out prefab)) {
+            if (!prefabCacheEnabled || !prefabCache.TryGetValue(prefabName, out prefab)) {
                 prefab = Resources.Load(prefabName) as GameObject;
                 if (prefab == null) {
                     Debug.LogError("Prefab not found: " + prefabName);
                     return null;
                 }
-                if (sharedEnabled) {
-                    sharedObjects[prefabName] = prefab;
+                if (prefabCacheEnabled) {
+                    prefabCache[prefabName] = prefab;
                 }
             }
             GameObject instance = UnityEngine.Object.Instantiate(prefab, position, rotation);

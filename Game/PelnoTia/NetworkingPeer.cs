@@ -25,20 +25,20 @@ namespace PelnoTia
 
             peerConfig = new NetworkPeerBase.PeerConfig();
             peerEventHandler = new NetworkPeerBase.PeerEventHandler(this);
-            peerFlag1 = false;
+            inLobby = false;
             peerFlag2 = false;
             roomDataTable = new Dictionary<string, RoomData>();
             playerList = new NormerelPlayer[0];
             peerFlag3 = false;
-            NetworkPeerBase.sharedEnabled = true;
-            NetworkPeerBase.sharedObjects = new Dictionary<string, GameObject>();
+            NetworkPeerBase.prefabCacheEnabled = true;
+            NetworkPeerBase.prefabCache = new Dictionary<string, GameObject>();
             peerFlag4 = false;
-            peerCounter = 0;
+            viewIdCount = 0;
             lobbyList = new List<LobbyData>();
             idSetA = new HashSet<int>();
             idSetB = new HashSet<int>();
             SetPeerState(PeerState.PeerCreated);
-            SetPeerFlag(false);
+            SetInLobby(false);
             SetLobbyInfo(LobbyInfo.Default);
             peerFlag5 = false;
 
