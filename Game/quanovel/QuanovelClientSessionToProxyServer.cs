@@ -304,7 +304,7 @@ namespace quanovel
         }
 
         // Master_SearchPlayers: search players.
-        public static void Send_Master_SearchPlayes(bool isReliable, bool isEncrypt, ref BigTagList request)
+        public static void Send_Master_SearchPlayers(bool isReliable, bool isEncrypt, ref BigTagList request)
         {
             Protocol2.Buffer buffer = new Protocol2.Buffer(1024);
 

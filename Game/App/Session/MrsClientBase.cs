@@ -482,7 +482,7 @@ namespace App.Session
 			for( ushort i=0; i<search.TagCount; ++i ) {
 				search.Tags[i].Value = playerNames[i];
 			}
-			quanovel.QuanovelClientSessionToProxyServer.Send_Master_SearchPlayes( true, true, ref search );
+			quanovel.QuanovelClientSessionToProxyServer.Send_Master_SearchPlayers( true, true, ref search );
 		}
 
 		//-------------------------------------------------------------
