@@ -210,9 +210,7 @@ namespace quanovel
             }
 
             // Leave carries no body, only the record type, so no buffer is built.
-            UInt16 unique = 2010;
-
-            Mrs.mrs_write_record(s_pProxyModule, options, unique, null, 0);
+            Mrs.mrs_write_record(s_pProxyModule, options, 2010, null, 0);
         }
 
         // Master_Room_Create: create room and connect this client to room.
@@ -449,9 +447,7 @@ namespace quanovel
             }
 
             // Room leave is also sent with no body; its reply is handled as record type 2022.
-            UInt16 unique = 2021;
-
-            Mrs.mrs_write_record(s_pProxyModule, options, unique, null, 0);
+            Mrs.mrs_write_record(s_pProxyModule, options, 2021, null, 0);
         }
 
 
