@@ -132,7 +132,7 @@ namespace quanovel
                 options |= 1;
             }
 
-            Mrs.mrs_write_record(s_pRoomModule, options, (ushort)request.MessageId(), buffer.GetData(), buffer.GetDataLen());
+            Mrs.mrs_write_record(s_pRoomModule, options, request.MessageId(), buffer.GetData(), buffer.GetDataLen());
         }
 
         public static void Send_Room_UpdateHostId(bool isReliable, bool isEncrypt, ref Messages.AmountRecord request)
@@ -151,7 +151,7 @@ namespace quanovel
                 options |= 1;
             }
 
-            Mrs.mrs_write_record(s_pRoomModule, options, (ushort)request.MessageId(), buffer.GetData(), buffer.GetDataLen());
+            Mrs.mrs_write_record(s_pRoomModule, options, request.MessageId(), buffer.GetData(), buffer.GetDataLen());
         }
 
         public static void Send_Room_RPC(bool isReliable, bool isEncrypt, ref Messages.SyncPacket request)
@@ -172,7 +172,7 @@ namespace quanovel
 
             // The wire type here comes from GetTypeId, while the login and host-id sends use
             // MessageId.
-            Mrs.mrs_write_record(s_pRoomModule, options, (ushort)request.GetTypeId(), buffer.GetData(), buffer.GetDataLen());
+            Mrs.mrs_write_record(s_pRoomModule, options, request.GetTypeId(), buffer.GetData(), buffer.GetDataLen());
         }
 
         public static void Send_Room_RPCBuffer(bool isReliable, bool isEncrypt, ref Messages.SyncPacketBatch request)
@@ -191,7 +191,7 @@ namespace quanovel
                 options |= 1;
             }
 
-            Mrs.mrs_write_record(s_pRoomModule, options, (ushort)request.GetTypeId(), buffer.GetData(), buffer.GetDataLen());
+            Mrs.mrs_write_record(s_pRoomModule, options, request.GetTypeId(), buffer.GetData(), buffer.GetDataLen());
         }
 
         [AOT.MonoPInvokeCallback(typeof(Mrs.MrsConnectCallback))]
