@@ -86,6 +86,6 @@ namespace PelnoTia
         void OnOwnershipRequest(object[] viewAndPlayer);
 
         // LobbyDataが更新された時に、呼ばれます。
-        void OnLobbyDataUpdate();
+        void OnLobbyStatisticsUpdate();
     }
 }
