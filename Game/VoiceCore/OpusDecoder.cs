@@ -14,10 +14,10 @@ namespace VoiceCore
     {
         private readonly ChannelLayout m_channelLayout;
         private IntPtr m_decoder = IntPtr.Zero;
-        private int m_channels;
-        private int m_sampleRate;
-        private int m_frameSize;
-        private int m_bitrate;
+        private int m_frameDurationMs;
+        private int m_frameSamples;
+        private int m_frameValues;
+        private int m_frameBytes;
 
         public OpusDecoder()
         {
@@ -25,28 +25,28 @@ namespace VoiceCore
         }
 
         #region プロパティ
-        public new int Channels
+        public int FrameDurationMs
         {
-            get { return m_channels; }
-            private set { m_channels = value; }
+            get { return m_frameDurationMs; }
+            private set { m_frameDurationMs = value; }
         }
 
-        public new int SampleRate
+        public int FrameSamples
         {
-            get { return m_sampleRate; }
-            private set { m_sampleRate = value; }
+            get { return m_frameSamples; }
+            private set { m_frameSamples = value; }
         }
 
-        public new int FrameSize
+        public int FrameValues
         {
-            get { return m_frameSize; }
-            private set { m_frameSize = value; }
+            get { return m_frameValues; }
+            private set { m_frameValues = value; }
         }
 
-        public new int Bitrate
+        public int FrameBytes
         {
-            get { return m_bitrate; }
-            private set { m_bitrate = value; }
+            get { return m_frameBytes; }
+            private set { m_frameBytes = value; }
         }
 
         public override ChannelLayout GetOptions()
@@ -68,10 +68,10 @@ namespace VoiceCore
                 return false;
             }
 
-            Channels = frameSizeMs;
-            SampleRate = samplingRate * this.Channels / 1000;
-            this.FrameSize = SampleRate * channels;
-            Bitrate = FrameSize * ValueSizeGetter.FloatSize();
+            FrameDurationMs = frameSizeMs;
+            FrameSamples = samplingRate * this.FrameDurationMs / 1000;
+            this.FrameValues = FrameSamples * channels;
+            FrameBytes = FrameValues * ValueSizeGetter.FloatSize();
             base.Channels = channels;
             base.SampleRate = samplingRate;
             base.FrameSize = frameSize;
@@ -98,7 +98,7 @@ namespace VoiceCore
             }
 
             int dataLength = data.Length;
-            int frameSize = this.SampleRate;
+            int frameSize = this.FrameSamples;
             int result = OpusApi.opus_decode_float(m_decoder, data, dataLength, pcm, frameSize, 0);
             if (result <= 0)
             {

@@ -20,17 +20,17 @@ namespace VoiceCore
         /// ポインタ
         /// </summary>
         private IntPtr encoder = IntPtr.Zero;
-        private int channels;
-        private int sampleRate;
-        private int frameSize;
-        private int bitrate;
+        private int frameDurationMs;
+        private int frameSamples;
+        private int frameValues;
+        private int frameBytes;
 
         /// <summary>
         /// 圧縮されたデータ。
         /// </summary>
         private RingBuffer<byte> encodedBuffer;
 
-        private int outputLimit;
+        private int captureSamplingRate;
         private int outFrameSamples;
         private int outValues;
         private int application;
@@ -43,17 +43,16 @@ namespace VoiceCore
             // Configure receives.
             channelLayout = ChannelLayout.Mono;
 
-            // These values match ApplicationMode.Mode0 and BandwidthKind.NarrowBand. Configure
-            // replaces Bandwidth with its argument.
-            Application = 2048;
-            Bandwidth = 1101;    // NarrowBand
+            // Configure replaces Bandwidth with its argument.
+            Application = (int)ApplicationMode.Mode0;
+            Bandwidth = (int)BandwidthKind.NarrowBand;
         }
 
-        public new int Channels { get { return channels; } private set { channels = value; } }
-        public new int SampleRate { get { return sampleRate; } private set { sampleRate = value; } }
-        public new int FrameSize { get { return frameSize; } private set { frameSize = value; } }
-        public new int Bitrate { get { return bitrate; } private set { bitrate = value; } }
-        public int OutputLimit { get { return outputLimit; } private set { outputLimit = value; } }
+        public int FrameDurationMs { get { return frameDurationMs; } private set { frameDurationMs = value; } }
+        public int FrameSamples { get { return frameSamples; } private set { frameSamples = value; } }
+        public int FrameValues { get { return frameValues; } private set { frameValues = value; } }
+        public int FrameBytes { get { return frameBytes; } private set { frameBytes = value; } }
+        public int CaptureSamplingRate { get { return captureSamplingRate; } private set { captureSamplingRate = value; } }
         public int OutFrameSamples { get { return outFrameSamples; } private set { outFrameSamples = value; } }
         public int OutValues { get { return outValues; } private set { outValues = value; } }
         public int Application { get { return application; } private set { application = value; } }
@@ -66,14 +65,14 @@ namespace VoiceCore
         /// <summary>
         /// エンコーダーを作成し、設定します。
         /// </summary>
-        public override bool Configure(int channelCount, int rate, int frameLength, int targetBitrate, int bandwidthKind, int frameDuration, int outputRate)
+        public override bool Configure(int channelCount, int rate, int frameLength, int targetBitrate, int bandwidthKind, int frameDuration, int captureSamplingRate)
         {
             // This receives the native error code, which is cast to CodecResult below. Zero means
             // success.
             int error = 0;
 
             // エンコーダーの作成
-            encoder = OpusApi.opus_encoder_create(rate, channelCount, 2048, out error);
+            encoder = OpusApi.opus_encoder_create(rate, channelCount, (int)ApplicationMode.Mode0, out error);
             CodecResult result = (CodecResult)error;
             if (result != CodecResult.Success)
             {
@@ -83,11 +82,10 @@ namespace VoiceCore
 
             // エンコーダーの設定
             OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest2, targetBitrate);
-            // Application is sent here as a setting, while the create call above passes its own
-            // literal 2048.
+            // Application is sent here as a setting, while the create call above always passes
+            // ApplicationMode.Mode0.
             OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest0, Application);
-            // 3001 equals SignalKind.VoiceSignal.
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest22, 3001);
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest22, (int)SignalKind.VoiceSignal);
             // Bandwidth is stored before it is sent, so the property keeps the value requested
             // from the encoder.
             Bandwidth = bandwidthKind;
@@ -103,23 +101,23 @@ namespace VoiceCore
             }
 
             // 要素の保存
-            Channels = frameDuration;
+            FrameDurationMs = frameDuration;
             // This gives samples per channel in one frame, e.g. 48000 * 20 / 1000 = 960.
-            SampleRate = rate * Channels / 1000;
+            FrameSamples = rate * FrameDurationMs / 1000;
             // This is the total interleaved values per frame, e.g. 960 * 2 = 1920.
-            FrameSize = SampleRate * channelCount;
+            FrameValues = FrameSamples * channelCount;
             // This is the frame size in bytes, e.g. 1920 * 4 = 7680 for 4-byte floats.
-            Bitrate = FrameSize * ValueSizeGetter.FloatSize();
+            FrameBytes = FrameValues * ValueSizeGetter.FloatSize();
 
             // 他
             base.Channels = channelCount;
             base.SampleRate = rate;
             base.FrameSize = frameLength;
             base.Bitrate = targetBitrate;
-            OutputLimit = outputRate;
-            // This is the per-channel frame length at the output rate, e.g. 16000 * 20 / 1000 =
+            CaptureSamplingRate = captureSamplingRate;
+            // This is the per-channel frame length at the capture rate, e.g. 16000 * 20 / 1000 =
             // 320.
-            OutFrameSamples = outputRate * Channels / 1000;
+            OutFrameSamples = captureSamplingRate * FrameDurationMs / 1000;
             OutValues = OutFrameSamples * channelCount;
 
             return true;
@@ -144,12 +142,11 @@ namespace VoiceCore
             length = 0;
             if (encoder == IntPtr.Zero) { return null; }
 
-            // The frame length passed to Opus is the per-channel sample count held in SampleRate,
-            // so pcm must hold at least that many values times the channel count.
-            int frameSamples = SampleRate;
+            // The frame length passed to Opus is the per-channel sample count FrameSamples, so pcm
+            // must hold at least that many values times the channel count.
             Byte[] buffer = encodedBuffer.NextBuffer();
 
-            int encoded = OpusApi.opus_encode_float(encoder, pcm, frameSamples, buffer, MaxEncodedBytes);
+            int encoded = OpusApi.opus_encode_float(encoder, pcm, FrameSamples, buffer, MaxEncodedBytes);
             // Negative error codes and packets of one byte or less both return null, with length
             // left at 0.
             if (encoded <= 1) { return null; }

@@ -168,8 +168,8 @@ namespace PelnoTia.VoiceChat
             // DoProcessed relies on the same condition before it touches it.
             if (SampleRate != m_captureSamplingRate)
 			{
-				int idSize = m_encoder.FrameSize;
-				m_ConvertRingBuf = new RingBuffer<float>(idSize, 10);
+				int numConvertSamples = m_encoder.FrameValues;
+				m_ConvertRingBuf = new RingBuffer<float>(numConvertSamples, 10);
 			}
 
 			m_frameSize = m_encoder.OutFrameSamples;
@@ -219,8 +219,8 @@ namespace PelnoTia.VoiceChat
 							
                 if( SampleRate != m_captureSamplingRate )
 				{
-					Int32 idSize = m_encoder.FrameSize;
-					m_ConvertRingBuf = new RingBuffer<float>( idSize, 10 );
+					Int32 numConvertSamples = m_encoder.FrameValues;
+					m_ConvertRingBuf = new RingBuffer<float>( numConvertSamples, 10 );
 				}
 				
                 m_frameSize = m_encoder.OutFrameSamples;

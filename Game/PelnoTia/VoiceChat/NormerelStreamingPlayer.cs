@@ -212,7 +212,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
         //----------------------
         // Opus codec end
 
-        m_RingBuf = new RingBuffer<float>(m_decoder.FrameSize, 10);
+        m_RingBuf = new RingBuffer<float>(m_decoder.FrameValues, 10);
 
         if (null == m_RingBuf)
         {
