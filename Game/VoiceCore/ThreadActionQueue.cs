@@ -75,8 +75,7 @@ namespace VoiceCore
             // threads call it at once.
             lock (queue)
             {
-                KeyValuePair<Action, Action> pair = new KeyValuePair<Action, Action>(action, callback);
-                queue.Enqueue(pair);
+                queue.Enqueue(new KeyValuePair<Action, Action>(action, callback));
             }
         }
         /// <summary>

@@ -18,10 +18,9 @@ namespace VoiceCore
 
         public static DateTime FromUnixTime(long seconds)
         {
-            DateTime origin = Epoch;
             // ToLocalTime treats the Unspecified epoch as UTC, so the result is the local time for
             // that instant.
-            return origin.AddSeconds(seconds).ToLocalTime();
+            return Epoch.AddSeconds(seconds).ToLocalTime();
         }
     }
 }

@@ -278,8 +278,7 @@ namespace PelnoTia.VoiceChat
 		/// </summary>
 		private Boolean isDeviceExist()
 		{
-			bool check = (Microphone.devices.Length > 0);
-			return check;
+			return (Microphone.devices.Length > 0);
 		}
 		/// <summary>
 		/// 音声処理を行う
@@ -317,8 +316,8 @@ namespace PelnoTia.VoiceChat
 			}
 
 			Int32 encodedLength = 0;
-			Byte[] shortVoice = m_encoder.Encode( voice, out encodedLength );
-			if (shortVoice == null || encodedLength == 0)
+			Byte[] encoded = m_encoder.Encode( voice, out encodedLength );
+			if (encoded == null || encodedLength == 0)
 			{
 				return false;
 			}
@@ -327,7 +326,7 @@ namespace PelnoTia.VoiceChat
 
 			// The packet is copied out because the encoder may reuse its buffer on the next call.
 			Byte[] packet = new Byte[ encodedLength ];
-			Buffer.BlockCopy( shortVoice, 0, packet, 0, encodedLength );
+			Buffer.BlockCopy( encoded, 0, packet, 0, encodedLength );
 			
 			// The sequence number goes up only for frames actually sent; frames dropped by VAD or
 			// by a callback leave no gap in the numbers.
@@ -337,11 +336,11 @@ namespace PelnoTia.VoiceChat
 			// The header order is version, sequence, timestamp, codec rate, channels; receivers
 			// depend on this position order.
 			object[] args = new object[5];
-			args[0] = (object)Version;
-			args[1] = (object)m_indexOfSequence;
-			args[2] = (object)timeStamp;
-			args[3] = (object)SampleRate;
-			args[4] = (object)Channels;
+			args[0] = Version;
+			args[1] = m_indexOfSequence;
+			args[2] = timeStamp;
+			args[3] = SampleRate;
+			args[4] = Channels;
 
 			onSendRPC(DebugModeProp, args, packet);
 

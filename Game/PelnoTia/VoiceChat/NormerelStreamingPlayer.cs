@@ -199,14 +199,14 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
 
         if (null == m_decoder)
         {
-            Debug.LogError((object)Private.PrivateClass.Text09());
+            Debug.LogError(Private.PrivateClass.Text09());
             return false;
         }
 
         bool success = m_decoder.Configure(DecodeChannels, DecodeSamplingRate, DecodeBitsPerSample, DecodeCompressedBitRate, (int)FrameSizeMsProp);
         if (success == false)
         {
-            Debug.LogError((object)Private.PrivateClass.Text10());
+            Debug.LogError(Private.PrivateClass.Text10());
             return false;
         }
         //----------------------
@@ -216,7 +216,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
 
         if (null == m_RingBuf)
         {
-            Debug.LogError((object)Private.PrivateClass.Text11());
+            Debug.LogError(Private.PrivateClass.Text11());
             return false;
         }
 
@@ -226,7 +226,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
         m_clip = AudioClipBuffer.Create(m_nSampleLength, Channels, SampleRate);
         if (m_clip == null)
         {
-            Debug.LogError((object)Private.PrivateClass.Text12());
+            Debug.LogError(Private.PrivateClass.Text12());
             return false;
         }
         m_clipSamples = m_clip.Samples;
@@ -239,7 +239,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
             m_audioSource = GetComponent<AudioSource>();
             if (m_audioSource == null)
             {
-                Debug.LogError((object)Private.PrivateClass.Text13());
+                Debug.LogError(Private.PrivateClass.Text13());
                 return false;
             }
         }
@@ -385,16 +385,16 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
 
         // The decoded samples go into the ring buffer's next slot, and that array is returned, so
         // the caller must use it before ten more decodes reuse it.
-        float[] origin = m_RingBuf.NextBuffer();
-        int encodedDataLength = 0;
-        float[] encodeData = m_decoder.Decode(voice, origin, out encodedDataLength);
-        if (encodeData == null || encodedDataLength == 0)
+        float[] pcm = m_RingBuf.NextBuffer();
+        int decodedLength = 0;
+        float[] decoded = m_decoder.Decode(voice, pcm, out decodedLength);
+        if (decoded == null || decodedLength == 0)
         {
-            Debug.LogError((object)Private.PrivateClass.Text14());
+            Debug.LogError(Private.PrivateClass.Text14());
             return null;
         }
 
-        return origin;
+        return pcm;
     }
 
     /// <summary>
@@ -423,7 +423,7 @@ public sealed class NormerelStreamingPlayer : VoiceBehaviourBase
             SetGain(voice, ratio);
         }
         // Gain is applied in place before writing, so the caller's array is changed too.
-        m_clip.WriteData(voice, (int)m_nWriteOffset);
+        m_clip.WriteData(voice, m_nWriteOffset);
 
         m_nWriteOffset += voice.Length;
         // The write offset wraps within the clip, while m_nTotalWriteSample keeps growing and

@@ -187,7 +187,7 @@ namespace PelnoTia.VoiceChat
             this.m_timer.SetEnabled(false);
             PauseVoice();
 
-            Debug.Log((object)Private.PrivateClass.Text15());
+            Debug.Log(Private.PrivateClass.Text15());
 
             base.OnTimer(param);
         }
