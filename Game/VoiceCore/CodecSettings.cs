@@ -29,13 +29,13 @@ namespace VoiceCore
             m_bitrate = 32000;
             m_bandWidth = BandwidthKind.FullBand;
             // 帯域に対するサンプリングレートの辞書
-            Dictionary<BandwidthKind, int> d = new Dictionary<BandwidthKind, int>();
-            d.Add(BandwidthKind.FullBand, 48000);
-            d.Add(BandwidthKind.SuperWideBand, 24000);
-            d.Add(BandwidthKind.WideBand, 16000);
-            d.Add(BandwidthKind.MediumBand, 12000);
-            d.Add(BandwidthKind.NarrowBand, 8000);
-            this.m_sampleRates = d;
+            Dictionary<BandwidthKind, int> sampleRates = new Dictionary<BandwidthKind, int>();
+            sampleRates.Add(BandwidthKind.FullBand, 48000);
+            sampleRates.Add(BandwidthKind.SuperWideBand, 24000);
+            sampleRates.Add(BandwidthKind.WideBand, 16000);
+            sampleRates.Add(BandwidthKind.MediumBand, 12000);
+            sampleRates.Add(BandwidthKind.NarrowBand, 8000);
+            this.m_sampleRates = sampleRates;
             // 帯域変更時のコールバック関数を確保
             if (s_defaultHandler == null)
             {
@@ -56,13 +56,13 @@ namespace VoiceCore
             m_bitrate = 32000;
             m_bandWidth = BandwidthKind.FullBand;
             // 帯域に対するサンプリングレートの辞書
-            Dictionary<BandwidthKind, int> d = new Dictionary<BandwidthKind, int>();
-            d.Add(BandwidthKind.FullBand, 48000);
-            d.Add(BandwidthKind.SuperWideBand, 24000);
-            d.Add(BandwidthKind.WideBand, 16000);
-            d.Add(BandwidthKind.MediumBand, 12000);
-            d.Add(BandwidthKind.NarrowBand, 8000);
-            this.m_sampleRates = d;
+            Dictionary<BandwidthKind, int> sampleRates = new Dictionary<BandwidthKind, int>();
+            sampleRates.Add(BandwidthKind.FullBand, 48000);
+            sampleRates.Add(BandwidthKind.SuperWideBand, 24000);
+            sampleRates.Add(BandwidthKind.WideBand, 16000);
+            sampleRates.Add(BandwidthKind.MediumBand, 12000);
+            sampleRates.Add(BandwidthKind.NarrowBand, 8000);
+            this.m_sampleRates = sampleRates;
             // 帯域変更時のコールバック関数を確保
             if (s_defaultHandler == null)
             {
