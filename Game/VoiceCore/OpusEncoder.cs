@@ -31,8 +31,8 @@ namespace VoiceCore
         private RingBuffer<byte> encodedBuffer;
 
         private int captureSamplingRate;
-        private int outFrameSamples;
-        private int outValues;
+        private int captureFrameSamples;
+        private int captureFrameValues;
         private int application;
         private int bandwidth;
         private readonly ChannelLayout channelLayout;
@@ -53,8 +53,8 @@ namespace VoiceCore
         public int FrameValues { get { return frameValues; } private set { frameValues = value; } }
         public int FrameBytes { get { return frameBytes; } private set { frameBytes = value; } }
         public int CaptureSamplingRate { get { return captureSamplingRate; } private set { captureSamplingRate = value; } }
-        public int OutFrameSamples { get { return outFrameSamples; } private set { outFrameSamples = value; } }
-        public int OutValues { get { return outValues; } private set { outValues = value; } }
+        public int CaptureFrameSamples { get { return captureFrameSamples; } private set { captureFrameSamples = value; } }
+        public int CaptureFrameValues { get { return captureFrameValues; } private set { captureFrameValues = value; } }
         public int Application { get { return application; } private set { application = value; } }
         public int Bandwidth { get { return bandwidth; } private set { bandwidth = value; } }
 
@@ -117,8 +117,8 @@ namespace VoiceCore
             CaptureSamplingRate = captureSamplingRate;
             // This is the per-channel frame length at the capture rate, e.g. 16000 * 20 / 1000 =
             // 320.
-            OutFrameSamples = captureSamplingRate * FrameDurationMs / 1000;
-            OutValues = OutFrameSamples * channelCount;
+            CaptureFrameSamples = captureSamplingRate * FrameDurationMs / 1000;
+            CaptureFrameValues = CaptureFrameSamples * channelCount;
 
             return true;
         }

@@ -154,9 +154,9 @@ namespace PelnoTia.VoiceChat
 				return false;
 			}
 
-			// Each ring slot is sized to the encoder's OutValues and rotates through 10 slots, so
+			// Each ring slot is sized to the encoder's CaptureFrameValues and rotates through 10 slots, so
 			// a buffer handed out by NextBuffer is reused ten calls later.
-			Int32 numBuffSamples = m_encoder.OutValues;
+			Int32 numBuffSamples = m_encoder.CaptureFrameValues;
 			m_RingBuf = new RingBuffer<float>(numBuffSamples, 10);
 			
             if (m_RingBuf == null)
@@ -172,7 +172,7 @@ namespace PelnoTia.VoiceChat
 				m_ConvertRingBuf = new RingBuffer<float>(numConvertSamples, 10);
 			}
 
-			m_frameSize = m_encoder.OutFrameSamples;
+			m_frameSize = m_encoder.CaptureFrameSamples;
 			m_oldOffsetPos = 0;
 
 			m_audioClip = new AudioClipBuffer();
@@ -209,7 +209,7 @@ namespace PelnoTia.VoiceChat
 					return false;
 				}
 				
-                numBuffSamples = m_encoder.OutValues;
+                numBuffSamples = m_encoder.CaptureFrameValues;
 				m_RingBuf = new RingBuffer<float>(numBuffSamples, 10);
 				
                 if (m_RingBuf == null)
@@ -223,7 +223,7 @@ namespace PelnoTia.VoiceChat
 					m_ConvertRingBuf = new RingBuffer<float>( numConvertSamples, 10 );
 				}
 				
-                m_frameSize = m_encoder.OutFrameSamples;
+                m_frameSize = m_encoder.CaptureFrameSamples;
 
 				m_audioClip.Clip = Microphone.Start( m_deviceName, true, 5, m_captureSamplingRate );
 				
@@ -378,7 +378,7 @@ namespace PelnoTia.VoiceChat
 			
             if (m_RingBuf == null)
 			{
-				int numBuffSamples = m_encoder.OutValues;
+				int numBuffSamples = m_encoder.CaptureFrameValues;
 				m_RingBuf = new RingBuffer<float>(numBuffSamples, 10);
 				
                 if (m_RingBuf == null)
