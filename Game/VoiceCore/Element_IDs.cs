@@ -9,12 +9,12 @@ namespace VoiceCore
         /// <summary>
         /// 語族音声の送受信を考慮し調整されています。デフォルトです。
         /// </summary>
-        Mode0 = 2048,
+        Voip = 2048,
         /// <summary>
         /// 音楽向けに調整されています
         /// </summary>
-        Mode1 = Mode0 + 1,
-        Mode2 = Mode0 + 3
+        Audio = Voip + 1,
+        RestrictedLowDelay = Voip + 3
     }
 
     /// <summary>
@@ -58,50 +58,50 @@ namespace VoiceCore
     public enum OpusControl   // OpusSettings *
     {
         /// <summary>
-        /// Each entry below builds on an earlier one, so ControlRequest2 is 4002, ControlRequest8
-        /// is 4008 and ControlRequest10 is 4010.
+        /// Each entry below builds on an earlier one, so SetBitrateRequest is 4002,
+        /// SetBandwidthRequest is 4008 and SetComplexityRequest is 4010.
         /// </summary>
-        ControlRequest0 = 4000,
-        ControlRequest1 = ControlRequest0 + 1,
-        ControlRequest2 = ControlRequest0 + 2,
-        ControlRequest3 = ControlRequest2 + 1,
-        ControlRequest4 = ControlRequest2 + 2,
-        ControlRequest5 = ControlRequest4 + 1,
-        ControlRequest6 = ControlRequest4 + 2,
-        ControlRequest7 = ControlRequest6 + 1,
-        ControlRequest8 = ControlRequest6 + 2,
-        ControlRequest9 = ControlRequest8 + 1,
-        ControlRequest10 = ControlRequest8 + 2,
-        ControlRequest11 = ControlRequest10 + 1,
-        ControlRequest12 = ControlRequest10 + 2,
-        ControlRequest13 = ControlRequest12 + 1,
-        ControlRequest14 = ControlRequest12 + 2,
-        ControlRequest15 = ControlRequest14 + 1,
-        ControlRequest16 = ControlRequest14 + 2,
-        ControlRequest17 = ControlRequest16 + 1,
+        SetApplicationRequest = 4000,
+        GetApplicationRequest = SetApplicationRequest + 1,
+        SetBitrateRequest = SetApplicationRequest + 2,
+        GetBitrateRequest = SetBitrateRequest + 1,
+        SetMaxBandwidthRequest = SetBitrateRequest + 2,
+        GetMaxBandwidthRequest = SetMaxBandwidthRequest + 1,
+        SetVbrRequest = SetMaxBandwidthRequest + 2,
+        GetVbrRequest = SetVbrRequest + 1,
+        SetBandwidthRequest = SetVbrRequest + 2,
+        GetBandwidthRequest = SetBandwidthRequest + 1,
+        SetComplexityRequest = SetBandwidthRequest + 2,
+        GetComplexityRequest = SetComplexityRequest + 1,
+        SetInbandFecRequest = SetComplexityRequest + 2,
+        GetInbandFecRequest = SetInbandFecRequest + 1,
+        SetPacketLossPercRequest = SetInbandFecRequest + 2,
+        GetPacketLossPercRequest = SetPacketLossPercRequest + 1,
+        SetDtxRequest = SetPacketLossPercRequest + 2,
+        GetDtxRequest = SetDtxRequest + 1,
         /// <summary>
         /// From here on, values are written out explicitly and are not all consecutive.
         /// </summary>
-        ControlRequest18 = 4020,
-        ControlRequest19 = 4021,
-        ControlRequest20 = 4022,
-        ControlRequest21 = 4023,
-        ControlRequest22 = 4024,
-        ControlRequest23 = 4025,
-        ControlRequest24 = 4027,
-        ControlRequest25 = 4028,
-        ControlRequest26 = 4029,
-        ControlRequest27 = 4031,
-        ControlRequest28 = 4033,
-        ControlRequest29 = 4034,
-        ControlRequest30 = 4045,
-        ControlRequest31 = 4036,
-        ControlRequest32 = 4037,
-        ControlRequest33 = 4039,
-        ControlRequest34 = 4040,
-        ControlRequest35 = 4041,
-        ControlRequest36 = 4042,
-        ControlRequest37 = 4043
+        SetVbrConstraintRequest = 4020,
+        GetVbrConstraintRequest = 4021,
+        SetForceChannelsRequest = 4022,
+        GetForceChannelsRequest = 4023,
+        SetSignalRequest = 4024,
+        GetSignalRequest = 4025,
+        GetLookaheadRequest = 4027,
+        ResetState = 4028,
+        GetSampleRateRequest = 4029,
+        GetFinalRangeRequest = 4031,
+        GetPitchRequest = 4033,
+        SetGainRequest = 4034,
+        GetGainRequest = 4045,
+        SetLsbDepthRequest = 4036,
+        GetLsbDepthRequest = 4037,
+        GetLastPacketDurationRequest = 4039,
+        SetExpertFrameDurationRequest = 4040,
+        GetExpertFrameDurationRequest = 4041,
+        SetPredictionDisabledRequest = 4042,
+        GetPredictionDisabledRequest = 4043
     }
 
     internal enum ChannelLayout

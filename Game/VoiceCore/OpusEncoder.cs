@@ -44,7 +44,7 @@ namespace VoiceCore
             channelLayout = ChannelLayout.Mono;
 
             // Configure replaces Bandwidth with its argument.
-            Application = (int)ApplicationMode.Mode0;
+            Application = (int)ApplicationMode.Voip;
             Bandwidth = (int)BandwidthKind.NarrowBand;
         }
 
@@ -72,7 +72,7 @@ namespace VoiceCore
             int error = 0;
 
             // エンコーダーの作成
-            encoder = OpusApi.opus_encoder_create(rate, channelCount, (int)ApplicationMode.Mode0, out error);
+            encoder = OpusApi.opus_encoder_create(rate, channelCount, (int)ApplicationMode.Voip, out error);
             CodecResult result = (CodecResult)error;
             if (result != CodecResult.Success)
             {
@@ -81,16 +81,16 @@ namespace VoiceCore
             }
 
             // エンコーダーの設定
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest2, targetBitrate);
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.SetBitrateRequest, targetBitrate);
             // Application is sent here as a setting, while the create call above always passes
-            // ApplicationMode.Mode0.
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest0, Application);
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest22, (int)SignalKind.VoiceSignal);
+            // ApplicationMode.Voip.
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.SetApplicationRequest, Application);
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.SetSignalRequest, (int)SignalKind.VoiceSignal);
             // Bandwidth is stored before it is sent, so the property keeps the value requested
             // from the encoder.
             Bandwidth = bandwidthKind;
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest8, Bandwidth);
-            OpusApi.opus_encoder_ctl(encoder, OpusControl.ControlRequest10, 1);
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.SetBandwidthRequest, Bandwidth);
+            OpusApi.opus_encoder_ctl(encoder, OpusControl.SetComplexityRequest, 1);
 
             // エンコーダー用バッファの確保
             encodedBuffer = new RingBuffer<byte>(MaxEncodedBytes, 10);
