@@ -165,13 +165,13 @@ return true;
 
 public void Dispose()
 {
-Dispose3(true);
+Dispose(true);
 GC.SuppressFinalize(this);
 }
 
 private Boolean disposed;
 
-protected virtual void Dispose3(Boolean disposing)
+protected virtual void Dispose(Boolean disposing)
 {
 if (disposed) {
 return;
@@ -235,13 +235,13 @@ return true;
 
 public void Dispose()
 {
-Dispose2(true);
+Dispose(true);
 GC.SuppressFinalize(this);
 }
 
 private Boolean disposed;
 
-protected virtual void Dispose2(Boolean disposing)
+protected virtual void Dispose(Boolean disposing)
 {
 if (disposed) {
 return;
@@ -316,13 +316,13 @@ return true;
 
 public void Dispose()
 {
-Dispose4(true);
+Dispose(true);
 GC.SuppressFinalize(this);
 }
 
 private Boolean disposed;
 
-protected virtual void Dispose4(Boolean disposing)
+protected virtual void Dispose(Boolean disposing)
 {
 if (disposed) {
 return;
