@@ -13,27 +13,27 @@ namespace Tests
         public void RoomLoginRecordRoundTripsThroughTheBuffer()
         {
             LedgerEntry sent = new LedgerEntry();
-            sent.Reference = 77;
-            sent.Delta = 2;
-            sent.Position.Header = new WireString("MB_Demo002A");
-            sent.Position.Counter = 1;
-            sent.Position.Slots[0] = new IntWithString { Id = 1, Label = new WireString("first") };
-            sent.Position.Slots[1] = new IntWithString { Id = 2, Label = new WireString("second") };
-            sent.Position.SlotCount = 2;
-            sent.Position.Tags[0] = new WireString("lobbyKey");
-            sent.Position.TagCount = 1;
+            sent.RoomId = 77;
+            sent.PlayerId = 2;
+            sent.Room.Header = new WireString("MB_Demo002A");
+            sent.Room.Counter = 1;
+            sent.Room.Slots[0] = new IntWithString { Id = 1, Label = new WireString("first") };
+            sent.Room.Slots[1] = new IntWithString { Id = 2, Label = new WireString("second") };
+            sent.Room.SlotCount = 2;
+            sent.Room.Tags[0] = new WireString("lobbyKey");
+            sent.Room.TagCount = 1;
 
             Protocol2.Buffer buffer = new Protocol2.Buffer(8);
             Assert.True(sent.Write(ref buffer));
             LedgerEntry read = new LedgerEntry();
             Assert.True(read.Read(ref buffer));
 
-            Assert.Equal(77UL, read.Reference);
-            Assert.Equal(2, read.Delta);
-            Assert.Equal("MB_Demo002A", read.Position.Header.Value);
-            Assert.Equal(2, read.Position.SlotCount);
-            Assert.Equal("second", read.Position.Slots[1].Label.Value);
-            Assert.Equal("lobbyKey", read.Position.Tags[0].Value);
+            Assert.Equal(77UL, read.RoomId);
+            Assert.Equal(2, read.PlayerId);
+            Assert.Equal("MB_Demo002A", read.Room.Header.Value);
+            Assert.Equal(2, read.Room.SlotCount);
+            Assert.Equal("second", read.Room.Slots[1].Label.Value);
+            Assert.Equal("lobbyKey", read.Room.Tags[0].Value);
             Assert.Equal(0u, buffer.GetDataLen());
         }
 

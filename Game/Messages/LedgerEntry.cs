@@ -3,7 +3,7 @@ using App.Session;
 
 namespace Messages {
 	/// <summary>
-	/// Message 4005. An account, a reference, a position block, and finally a delta.
+	/// Message 4005. A result, a room id, a room block, and finally a player id.
 	/// </summary>
 	class LedgerEntry {
 
@@ -11,41 +11,41 @@ namespace Messages {
 	*      Packet 4005 DATA      *
 	*********************************/
 
-    public Int32 Account;
-    public UInt64 Reference;
-    public RecordBlock Position;
-    public Int32 Delta;
+    public Int32 Result;
+    public UInt64 RoomId;
+    public RecordBlock Room;
+    public Int32 PlayerId;
 
         public LedgerEntry() {
-            Account = 0; Reference = 0; Position = new RecordBlock(); Delta = 0;
+            Result = 0; RoomId = 0; Room = new RecordBlock(); PlayerId = 0;
         }
 
-        public LedgerEntry(ref Int32 p_Account, ref UInt64 p_Reference, ref RecordBlock p_Position, ref Int32 p_Delta) {
-			// The position is copied. The other fields are value types.
-			Account = p_Account; Reference = p_Reference; Position = new RecordBlock(ref p_Position); Delta = p_Delta;
+        public LedgerEntry(ref Int32 p_Result, ref UInt64 p_RoomId, ref RecordBlock p_Room, ref Int32 p_PlayerId) {
+			// The room block is copied. The other fields are value types.
+			Result = p_Result; RoomId = p_RoomId; Room = new RecordBlock(ref p_Room); PlayerId = p_PlayerId;
 		}
 
 		public LedgerEntry(ref LedgerEntry p_packet) {
-			Account = p_packet.Account; Reference = p_packet.Reference; Position = new RecordBlock(ref p_packet.Position); Delta = p_packet.Delta;
+			Result = p_packet.Result; RoomId = p_packet.RoomId; Room = new RecordBlock(ref p_packet.Room); PlayerId = p_packet.PlayerId;
 		}
 
     public UInt16 MessageId() { return 4005; }
 
     public bool Write(ref Protocol2.Buffer p_buffer) {
-		if (!p_buffer.WriteInt32(Account)) { return false; }
-		if (!p_buffer.WriteUInt64(Reference)) { return false; }
-		// The nested block sits between two primitives, so its length decides where Delta starts.
-		if (!Position.Write(ref p_buffer)) { return false; }
-		if (!p_buffer.WriteInt32(Delta)) { return false; }
+		if (!p_buffer.WriteInt32(Result)) { return false; }
+		if (!p_buffer.WriteUInt64(RoomId)) { return false; }
+		// The nested block sits between two primitives, so its length decides where PlayerId starts.
+		if (!Room.Write(ref p_buffer)) { return false; }
+		if (!p_buffer.WriteInt32(PlayerId)) { return false; }
 		return true;
 	}
 
     public bool Read(ref Protocol2.Buffer p_buffer) {
-		Account = p_buffer.ReadInt32();
-		Reference = p_buffer.ReadUInt64();
-		// Only the nested read can fail. Delta is then left unchanged.
-		if (!Position.Read(ref p_buffer)) { return false; }
-		Delta = p_buffer.ReadInt32();
+		Result = p_buffer.ReadInt32();
+		RoomId = p_buffer.ReadUInt64();
+		// Only the nested read can fail. PlayerId is then left unchanged.
+		if (!Room.Read(ref p_buffer)) { return false; }
+		PlayerId = p_buffer.ReadInt32();
 		return true;
     }
 	}

@@ -11,35 +11,35 @@ namespace Messages {
 	*      Packet 4009 DATA      *
 	*********************************/
 
-    public RecordBlock Position;
-    public IntWithString Rotation;
+    public RecordBlock Room;
+    public IntWithString Player;
 
         public LinkedPair() {
-            Position=new RecordBlock(); Rotation=new IntWithString();
+            Room=new RecordBlock(); Player=new IntWithString();
         }
 
-        public LinkedPair(ref RecordBlock p_Position, ref IntWithString p_Rotation) {
+        public LinkedPair(ref RecordBlock p_Room, ref IntWithString p_Player) {
 			// Both parts are deep-copied, so the source stays independent.
-			Position = new RecordBlock(ref p_Position); Rotation = new IntWithString(ref p_Rotation);
+			Room = new RecordBlock(ref p_Room); Player = new IntWithString(ref p_Player);
 		}
 
 		public LinkedPair(ref LinkedPair p_packet) {
-			Position = new RecordBlock(ref p_packet.Position); Rotation = new IntWithString(ref p_packet.Rotation);
+			Room = new RecordBlock(ref p_packet.Room); Player = new IntWithString(ref p_packet.Player);
 		}
 
     public UInt16 MessageId() { return 4009; }
 
     public bool Write(ref Protocol2.Buffer p_buffer) {
-		// The position is always written before the rotation. The first failure stops the write.
-		if (!Position.Write(ref p_buffer)) { return false; }
-		if (!Rotation.Write(ref p_buffer)) { return false; }
+		// The room block is always written before the player. The first failure stops the write.
+		if (!Room.Write(ref p_buffer)) { return false; }
+		if (!Player.Write(ref p_buffer)) { return false; }
 		return true;
 	}
 
     public bool Read(ref Protocol2.Buffer p_buffer) {
-		// If the first read fails, the rotation keeps its old value.
-		if (!Position.Read(ref p_buffer)) { return false; }
-		if (!Rotation.Read(ref p_buffer)) { return false; }
+		// If the first read fails, the player keeps its old value.
+		if (!Room.Read(ref p_buffer)) { return false; }
+		if (!Player.Read(ref p_buffer)) { return false; }
 		return true;
     }
 	}

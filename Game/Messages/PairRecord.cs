@@ -3,7 +3,7 @@ using App.Session;
 
 namespace Messages {
 	/// <summary>
-	/// Message 4007. A position block followed by a rotation.
+	/// Message 4007. A room block followed by a player.
 	/// </summary>
 	class PairRecord {
 
@@ -11,35 +11,35 @@ namespace Messages {
 	*      Packet 4007 DATA      *
 	*********************************/
 
-    public RecordBlock Position;
-    public IntWithString Rotation;
+    public RecordBlock Room;
+    public IntWithString Player;
 
         public PairRecord() {
-            Position=new RecordBlock(); Rotation=new IntWithString();
+            Room=new RecordBlock(); Player=new IntWithString();
         }
 
-        public PairRecord(ref RecordBlock p_Position, ref IntWithString p_Rotation) {
+        public PairRecord(ref RecordBlock p_Room, ref IntWithString p_Player) {
 			// Both parts are deep-copied from the arguments.
-			Position = new RecordBlock(ref p_Position); Rotation = new IntWithString(ref p_Rotation);
+			Room = new RecordBlock(ref p_Room); Player = new IntWithString(ref p_Player);
 		}
 
 		public PairRecord(ref PairRecord p_packet) {
-			Position = new RecordBlock(ref p_packet.Position); Rotation = new IntWithString(ref p_packet.Rotation);
+			Room = new RecordBlock(ref p_packet.Room); Player = new IntWithString(ref p_packet.Player);
 		}
 
     public UInt16 MessageId() { return 4007; }
 
     public bool Write(ref Protocol2.Buffer p_buffer) {
-		// The block is written first. If it fails, the rotation is not written.
-		if (!Position.Write(ref p_buffer)) { return false; }
-		if (!Rotation.Write(ref p_buffer)) { return false; }
+		// The block is written first. If it fails, the player is not written.
+		if (!Room.Write(ref p_buffer)) { return false; }
+		if (!Player.Write(ref p_buffer)) { return false; }
 		return true;
 	}
 
     public bool Read(ref Protocol2.Buffer p_buffer) {
-		// If the first read fails, the rotation keeps its old value.
-		if (!Position.Read(ref p_buffer)) { return false; }
-		if (!Rotation.Read(ref p_buffer)) { return false; }
+		// If the first read fails, the player keeps its old value.
+		if (!Room.Read(ref p_buffer)) { return false; }
+		if (!Player.Read(ref p_buffer)) { return false; }
 		return true;
     }
 	}

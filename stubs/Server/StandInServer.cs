@@ -403,7 +403,7 @@ namespace Server
             if (!Parse(bytes, req.Read)) return;
             if (!logins.TryGetValue(req.Serial, out Login login) || login.Timestamp != req.Value || login.AskedRoom == null) {
                 Say($"room login refused (session {req.Serial})");
-                var refusal = new LedgerEntry { Account = -1 };
+                var refusal = new LedgerEntry { Result = -1 };
                 Send(conn, refusal.MessageId(), refusal.Write);
                 return;
             }

@@ -1173,11 +1173,11 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleRpcResult( ref LedgerEntry message ) {
-			if( 0 <= message.Account ) {
-				this.SendInstantiateRequest( message.Position, message.Reference, message.Delta );
+			if( 0 <= message.Result ) {
+				this.SendInstantiateRequest( message.Room, message.RoomId, message.PlayerId );
 			} else {
                 short result = -1;
-				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.M(), message.Account );
+				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.M(), message.Result );
 				// The failure is reported under the current connectionState byte, which is the
 				// same code a successful request would use.
 				this.SendResponseCode( (byte)this.connectionState, result );
@@ -1185,13 +1185,13 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleDoubleMessage( ref PairRecord message ) {
-			this.SendInstantiateData( message.Position );
-			this.SendPlayerDestroy( message.Rotation );
+			this.SendInstantiateData( message.Room );
+			this.SendPlayerDestroy( message.Player );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomNotify( ref LinkedPair message ) {
-			this.SendInstantiateData( message.Position );
-			this.SendNotifyRoomState( message.Rotation );
+			this.SendInstantiateData( message.Room );
+			this.SendNotifyRoomState( message.Player );
 		}
 		//-------------------------------------------------------------
 		public void HandleNotifyHash( ref CountRecord message ) {
