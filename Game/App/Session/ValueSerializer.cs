@@ -253,8 +253,7 @@ namespace App.Session
 					return;
 
 				foreach (Byte item in ((Byte[])obj)) {
-					Byte bytes = item;
-					if (!buffer.WriteUInt8(bytes))
+					if (!buffer.WriteUInt8(item))
 						return;
 				}
 
@@ -348,8 +347,7 @@ namespace App.Session
 				if (!buffer.WriteInt32( ((float[])obj).Length ))
 					return;
 
-				foreach (float element in ((float[])obj)) {
-					float item = (float)element;
+				foreach (float item in ((float[])obj)) {
 					byte[] bytes = BitConverter.GetBytes(item);
 					if (!buffer.Write(bytes, (uint)bytes.Length))
 						return;
@@ -373,8 +371,7 @@ namespace App.Session
 				if (!buffer.WriteInt32( ((double[])obj).Length ))
 					return;
 
-				foreach (double element in ((double[])obj)) {
-					double item = (double)element;
+				foreach (double item in ((double[])obj)) {
 					byte[] bytes = BitConverter.GetBytes(item);
 					if (!buffer.Write(bytes, (uint)bytes.Length))
 						return;
@@ -574,8 +571,7 @@ namespace App.Session
 				}
 				else
 				{
-					var type = item.GetType();
-					writers[type].Invoke(item, ref block);
+					writers[item.GetType()].Invoke(item, ref block);
 				}
 				blocks[index++] = block;
 			}
@@ -599,7 +595,7 @@ namespace App.Session
 				switch (block.Tag)
 				{
 					case 129:
-						result = block.Payload.Bytes[0]==0?false:true;
+						result = block.Payload.Bytes[0] != 0;
 						break;
 					case 130:
 						result = (sbyte)block.Payload.Bytes[0];
@@ -674,9 +670,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
 								return new object[0];
 
-							bool[] values = buffer.ReadBoolArray ((uint) length);
-
-							result = values;
+							result = buffer.ReadBoolArray ((uint) length);
 						}
 						break;
 					case 194:
@@ -688,9 +682,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
 								return new object[0];
 
-							sbyte[] values = buffer.ReadInt8Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadInt8Array ((uint) length);
 						}
 						break;
 					case 196:
@@ -702,9 +694,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 2, block.Payload.Bytes))
 								return new object[0];
 
-							short[] values = buffer.ReadInt16Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadInt16Array ((uint) length);
 						}
 						break;
 					case 197:
@@ -716,9 +706,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
 								return new object[0];
 
-							int[] values = buffer.ReadInt32Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadInt32Array ((uint) length);
 						}
 						break;
 					case 198:
@@ -730,9 +718,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 8, block.Payload.Bytes))
 								return new object[0];
 
-							Int64[] values = buffer.ReadInt64Array((uint)length);
-
-							result = values;
+							result = buffer.ReadInt64Array((uint)length);
 						}
 						break;
 					case 199:
@@ -744,9 +730,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 1, block.Payload.Bytes))
 								return new object[0];
 
-							Byte[] values = buffer.ReadUInt8Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadUInt8Array ((uint) length);
 						}
 						break;
 
@@ -760,9 +744,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 2, block.Payload.Bytes))
 								return new object[0];
 
-							UInt16[] values = buffer.ReadUInt16Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadUInt16Array ((uint) length);
 						}
 						break;
 
@@ -778,9 +760,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 4, block.Payload.Bytes))
 								return new object[0];
 
-							UInt32[] values = buffer.ReadUInt32Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadUInt32Array ((uint) length);
 						}
 						break;
 
@@ -796,9 +776,7 @@ namespace App.Session
 							if (!IsCountInPayload(length, 8, block.Payload.Bytes))
 								return new object[0];
 
-							ulong[] values = buffer.ReadUInt64Array ((uint) length);
-
-							result = values;
+							result = buffer.ReadUInt64Array ((uint) length);
 						}
 						break;
 
