@@ -21,7 +21,7 @@ namespace Messages {
         }
 
         public BatchRecord(ref Int32 p_Sequence, ref SimpleRecordBlock[] p_Items, ref UInt16 p_ItemCount) {
-			// The cap is checked before any copy. Entries past ItemCount stay null in the new
+			// The cap is checked before any copy. Entries past ItemCount are filled empty in the new
 			// array.
 			if (p_ItemCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.s()); }
 			Sequence = p_Sequence; ItemCount = p_ItemCount; Items=new SimpleRecordBlock[255]; for (UInt16 i=0; i < 255; ++i) {Items[i] = (i < ItemCount) ? new SimpleRecordBlock(ref p_Items[i]) : new SimpleRecordBlock();}

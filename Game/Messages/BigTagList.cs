@@ -20,7 +20,7 @@ namespace Messages {
         }
 
         public BigTagList(ref WireString[] p_Tags, ref UInt16 p_TagCount) {
-			// The cap is checked first. Entries past TagCount stay null in the copy.
+			// The cap is checked first. Entries past TagCount are filled empty in the copy.
 			if (p_TagCount > 255) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.t()); }
 			TagCount = p_TagCount; Tags=new WireString[255]; for (UInt16 i=0; i < 255; ++i) {Tags[i] = (i < TagCount) ? new WireString(ref p_Tags[i]) : new WireString();}
 		}

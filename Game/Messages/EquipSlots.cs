@@ -20,7 +20,7 @@ namespace Messages {
         }
 
         public EquipSlots(ref StringAndBlock[] p_Slots, ref UInt16 p_SlotCount) {
-			// Values over 15 throw before copying. Array entries past the count stay null.
+			// Values over 15 throw before copying. Array entries past the count are filled empty.
 			if (p_SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m()); }
 			SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_Slots[i]) : new StringAndBlock();}
 		}

@@ -31,7 +31,7 @@ namespace Messages {
 			// message.
 			if (p_SlotCount > 15) { throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m()); }
 			// Only the first SlotCount entries are copied, and each is a new object, so later
-			// edits to the source do not reach this message. Unused slots stay null here.
+			// edits to the source do not reach this message. Unused slots are filled empty.
 			PrimaryFlag = p_PrimaryFlag; SecondaryFlag = p_SecondaryFlag; TertiaryFlag = p_TertiaryFlag; Header = new StringWithFlagStrict(ref p_Header); Stats = new WireString(ref p_Stats); SlotCount = p_SlotCount; Slots=new StringAndBlock[15]; for (UInt16 i=0; i < 15; ++i) {Slots[i] = (i < SlotCount) ? new StringAndBlock(ref p_Slots[i]) : new StringAndBlock();}
 		}
 
