@@ -3,28 +3,28 @@ using App.Session;
 namespace Messages
 {
     /// <summary>
-    /// Opcode 7: an Int32 key followed by an anchor; same layout as opcode 5.
+    /// Opcode 7: an Int32 result followed by an anchor; same layout as opcode 5.
     /// </summary>
     internal class KeyedMessage
     {
-        public int Key;
+        public int Result;
         public HeaderWithId Anchor;
 
         public KeyedMessage()
         {
-            Key = 0;
+            Result = 0;
             Anchor = new HeaderWithId();
         }
 
-        public KeyedMessage(ref int key, ref HeaderWithId anchor)
+        public KeyedMessage(ref int result, ref HeaderWithId anchor)
         {
-            Key = key;
+            Result = result;
             Anchor = new HeaderWithId(ref anchor);
         }
 
         public KeyedMessage(ref KeyedMessage other)
         {
-            Key = other.Key;
+            Result = other.Result;
             Anchor = new HeaderWithId(ref other.Anchor);
         }
 
@@ -35,15 +35,15 @@ namespace Messages
 
         public bool Write(ref Protocol2.Buffer buffer)
         {
-            return buffer.WriteInt32(Key) && Anchor.Write(ref buffer);
+            return buffer.WriteInt32(Result) && Anchor.Write(ref buffer);
         }
 
         /// <summary>
-        /// Key is overwritten even when the anchor read fails.
+        /// Result is overwritten even when the anchor read fails.
         /// </summary>
         public bool Read(ref Protocol2.Buffer buffer)
         {
-            Key = buffer.ReadInt32();
+            Result = buffer.ReadInt32();
             return Anchor.Read(ref buffer);
         }
     }

@@ -3,28 +3,28 @@ using App.Session;
 namespace Messages
 {
     /// <summary>
-    /// Opcode 5: an Int32 sequence followed by an anchor record.
+    /// Opcode 5: an Int32 result followed by an anchor record.
     /// </summary>
     internal class SequencedMessage
     {
-        public int Sequence;
+        public int Result;
         public HeaderWithId Anchor;
 
         public SequencedMessage()
         {
-            Sequence = 0;
+            Result = 0;
             Anchor = new HeaderWithId();
         }
 
-        public SequencedMessage(ref int sequence, ref HeaderWithId anchor)
+        public SequencedMessage(ref int result, ref HeaderWithId anchor)
         {
-            Sequence = sequence;
+            Result = result;
             Anchor = new HeaderWithId(ref anchor);
         }
 
         public SequencedMessage(ref SequencedMessage other)
         {
-            Sequence = other.Sequence;
+            Result = other.Result;
             Anchor = new HeaderWithId(ref other.Anchor);
         }
 
@@ -35,15 +35,15 @@ namespace Messages
 
         public bool Write(ref Protocol2.Buffer buffer)
         {
-            return buffer.WriteInt32(Sequence) && Anchor.Write(ref buffer);
+            return buffer.WriteInt32(Result) && Anchor.Write(ref buffer);
         }
 
         /// <summary>
-        /// Sequence is overwritten even when the anchor read then fails.
+        /// Result is overwritten even when the anchor read then fails.
         /// </summary>
         public bool Read(ref Protocol2.Buffer buffer)
         {
-            Sequence = buffer.ReadInt32();
+            Result = buffer.ReadInt32();
             return Anchor.Read(ref buffer);
         }
     }

@@ -199,10 +199,10 @@ namespace Server
         private void OnResolverRecord(IntPtr conn, ushort type)
         {
             if (type == 4) {
-                var reply = new SequencedMessage { Sequence = 0, Anchor = Anchor(1) };
+                var reply = new SequencedMessage { Result = 0, Anchor = Anchor(1) };
                 Send(conn, reply.GetOpcode(), reply.Write);
             } else if (type == 6) {
-                var reply = new KeyedMessage { Key = 0, Anchor = Anchor(1) };
+                var reply = new KeyedMessage { Result = 0, Anchor = Anchor(1) };
                 Send(conn, reply.GetOpcode(), reply.Write);
             }
         }

@@ -929,9 +929,9 @@ namespace App.Session
 		}
 
 		public void HandleProxyTcpConnect( ref SequencedMessage message ) {
-			// A non-negative sequence means the resolver supplied a proxy address. The resolver
+			// A non-negative result means the resolver supplied a proxy address. The resolver
 			// link is closed before connecting to the proxy.
-			if( 0 <= message.Sequence ) {
+			if( 0 <= message.Result ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 
 				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
@@ -944,7 +944,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleProxyUdpConnect( ref KeyedMessage message ) {
-			if( 0 <= message.Key ) {
+			if( 0 <= message.Result ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
 					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
@@ -1085,7 +1085,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomJoinResponse( ref BatchRecord message ) {
-			if( 0 <= message.Sequence ) {
+			if( 0 <= message.Result ) {
                 // Without a current room there is nothing to leave, so the success response is
                 // ignored.
                 if( PelnoTia.NormerelNetwork.room == null ) {
@@ -1112,7 +1112,7 @@ namespace App.Session
 				this.SendInstantiatedObjects( message.Items, (uint)message.ItemCount );
 			} else {
                 short result = -1;
-				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.l(), message.Sequence );
+				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.l(), message.Result );
 				this.SendResponseCode( (byte)227, result );
 			}
 		}
