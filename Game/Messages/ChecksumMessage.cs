@@ -3,7 +3,7 @@ using App.Session;
 namespace Messages
 {
     /// <summary>
-    /// Opcode 2007: Int32 number, header, UInt32 checksum, then up to 255 items behind a UInt16
+    /// Opcode 2007: Int32 number, header, UInt32 timestamp, then up to 255 items behind a UInt16
     /// count.
     /// </summary>
     internal class ChecksumMessage
@@ -12,7 +12,7 @@ namespace Messages
 
         public int Number;
         public WireString Header;
-        public uint Checksum;
+        public uint Timestamp;
         public StringWithHeaderInts[] Items;
         public ushort ItemCount;
 
@@ -20,7 +20,7 @@ namespace Messages
         {
             Number = 0;
             Header = new WireString();
-            Checksum = 0u;
+            Timestamp = 0u;
             Items = new StringWithHeaderInts[MaxItems];
             for (ushort index = 0; index < MaxItems; index++)
             {
@@ -32,7 +32,7 @@ namespace Messages
         /// <summary>
         /// The reserved argument is accepted but not stored and never written.
         /// </summary>
-        public ChecksumMessage(ref int number, ref WireString header, ref uint checksum, ref ulong reserved,
+        public ChecksumMessage(ref int number, ref WireString header, ref uint timestamp, ref ulong reserved,
             ref StringWithHeaderInts[] items, ref ushort itemCount)
         {
             if (itemCount > MaxItems)
@@ -41,7 +41,7 @@ namespace Messages
             }
             Number = number;
             Header = new WireString(ref header);
-            Checksum = checksum;
+            Timestamp = timestamp;
             ItemCount = itemCount;
             // Items past ItemCount are filled empty, as in the default constructor.
             Items = new StringWithHeaderInts[MaxItems];
@@ -59,7 +59,7 @@ namespace Messages
             }
             Number = other.Number;
             Header = new WireString(ref other.Header);
-            Checksum = other.Checksum;
+            Timestamp = other.Timestamp;
             ItemCount = other.ItemCount;
             Items = new StringWithHeaderInts[MaxItems];
             for (ushort index = 0; index < MaxItems; index++)
@@ -82,10 +82,10 @@ namespace Messages
             {
                 return false;
             }
-            // Wire order: number, header, checksum, count, items; Read must follow it.
+            // Wire order: number, header, timestamp, count, items; Read must follow it.
             if (!buffer.WriteInt32(Number)
                 || !Header.Write(ref buffer)
-                || !buffer.WriteUInt32(Checksum)
+                || !buffer.WriteUInt32(Timestamp)
                 || !buffer.WriteUInt16(ItemCount))
             {
                 return false;
@@ -108,7 +108,7 @@ namespace Messages
             {
                 return false;
             }
-            Checksum = buffer.ReadUInt32();
+            Timestamp = buffer.ReadUInt32();
             ItemCount = buffer.ReadUInt16();
             // Bounds the count before indexing the 255-entry array.
             if (ItemCount > MaxItems)

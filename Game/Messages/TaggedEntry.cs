@@ -3,7 +3,7 @@ using App.Session;
 
 namespace Messages {
 	/// <summary>
-	/// Message 2033. One record block followed by a weight byte.
+	/// Message 2033. One room block followed by a removed flag byte.
 	/// </summary>
 	class TaggedEntry {
 
@@ -11,34 +11,34 @@ namespace Messages {
 	*      Packet 2033 DATA      *
 	*********************************/
 
-    public SimpleRecordBlock Tag;
-    public byte Weight;
+    public SimpleRecordBlock Room;
+    public byte Removed;
 
         public TaggedEntry() {
-            Tag=new SimpleRecordBlock(); Weight = 0;
+            Room=new SimpleRecordBlock(); Removed = 0;
         }
 
-        public TaggedEntry(ref SimpleRecordBlock p_Tag, ref byte p_Weight) {
+        public TaggedEntry(ref SimpleRecordBlock p_Room, ref byte p_Removed) {
 			// The block is copied, so the source's block is not shared.
-			Tag = new SimpleRecordBlock(ref p_Tag); Weight = p_Weight;
+			Room = new SimpleRecordBlock(ref p_Room); Removed = p_Removed;
 		}
 
 		public TaggedEntry(ref TaggedEntry p_packet) {
-			Tag = new SimpleRecordBlock(ref p_packet.Tag); Weight = p_packet.Weight;
+			Room = new SimpleRecordBlock(ref p_packet.Room); Removed = p_packet.Removed;
 		}
 
     public UInt16 MessageId() { return 2033; }
 
     public bool Write(ref Protocol2.Buffer p_buffer) {
-		if (!Tag.Write(ref p_buffer)) { return false; }
-		if (!p_buffer.WriteUInt8(Weight)) { return false; }
+		if (!Room.Write(ref p_buffer)) { return false; }
+		if (!p_buffer.WriteUInt8(Removed)) { return false; }
 		return true;
 	}
 
     public bool Read(ref Protocol2.Buffer p_buffer) {
-		// If the block fails to read, Weight keeps its old value.
-		if (!Tag.Read(ref p_buffer)) { return false; }
-		Weight = p_buffer.ReadUInt8();
+		// If the block fails to read, Removed keeps its old value.
+		if (!Room.Read(ref p_buffer)) { return false; }
+		Removed = p_buffer.ReadUInt8();
 		return true;
     }
 	}

@@ -242,7 +242,7 @@ namespace Server
                         c.Login.Name = req.Third.Value ?? "";
                         c.Login.Timestamp = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                         reply.Number = 0;
-                        reply.Checksum = c.Login.Timestamp;
+                        reply.Timestamp = c.Login.Timestamp;
                         Say($"login: '{c.Login.Name}' (session {c.Login.SessionId}, app '{req.First.Value}' {req.Second.Value})");
                     }
                     Send(conn, reply.GetOpcode(), reply.Write);

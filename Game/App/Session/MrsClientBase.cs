@@ -975,7 +975,7 @@ namespace App.Session
 			// notification, and the listed lobby statistics are reported after that.
 			if( 0 <= message.Number ) {
 				this.OnStatusChanged( PelnoTia.Definitions.StatusCode.Connect );
-				this.HandleMasterConnected( message.Checksum );
+				this.HandleMasterConnected( message.Timestamp );
 				for( int i=0; i<message.ItemCount; ++i ) {
 					this.SendPlayerProperties( message.Items[i], false );
 				}
@@ -1063,22 +1063,22 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomCreateError( ref TimedEvent message ) {
-			if( 0 <= message.Tick ) {
+			if( 0 <= message.Result ) {
 				this.connectionState = OptionKind.Option225;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Header.Value, message.Channel.Id );
 			} else {
-				// Stats holds server text that is logged only when non-empty.
-				if( 0 < message.Stats.Value.Length ) {
-					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( message.Stats.Value );
+				// Message holds server text that is logged only when non-empty.
+				if( 0 < message.Message.Value.Length ) {
+					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( message.Message.Value );
 				}
 
 				short result = -1;
-				// -405 is sent as 32760. Any other negative tick is logged and sent as -1 under
+				// -405 is sent as 32760. Any other negative result is logged and sent as -1 under
 				// code 225.
-				if( -405 == message.Tick ) {
+				if( -405 == message.Result ) {
 					result = 32760;
 				} else {
-					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.L(), message.Tick );
+					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.L(), message.Result );
 				}
 				this.SendResponseCode( (byte)225, result );
 			}
@@ -1140,7 +1140,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleLobbyStatus( ref TaggedEntry message ) {
-			this.SendInstantiatedObject( message.Tag, !( 0 == message.Weight ) );
+			this.SendInstantiatedObject( message.Room, !( 0 == message.Removed ) );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomSearchResults( ref BigEntryList message ) {
