@@ -3,32 +3,32 @@ using App.Session;
 namespace Messages
 {
     /// <summary>
-    /// Carries its opcode as the field OpcodeId; layout is UInt64 id, Int32 count, then header.
+    /// Carries its opcode as the field OpcodeId; layout is UInt64 id, Int32 result, then header.
     /// </summary>
     internal class TimedHeaderMessage
     {
         public ulong Id;
-        public int Count;
+        public int Result;
         public WireString Header;
         public ushort OpcodeId = 2005;
 
         public TimedHeaderMessage()
         {
             Id = 0ul;
-            Count = 0;
+            Result = 0;
             Header = new WireString();
         }
 
-        public TimedHeaderMessage(ulong id, int count, ref WireString header)
+        public TimedHeaderMessage(ulong id, int result, ref WireString header)
         {
             Id = id;
-            Count = count;
+            Result = result;
             Header = new WireString(header.Value);
         }
 
         public TimedHeaderMessage(ref TimedHeaderMessage other)
         {
-            Count = other.Count;
+            Result = other.Result;
             Id = other.Id;
             Header = new WireString(other.Header.Value);
         }
@@ -36,17 +36,17 @@ namespace Messages
         public bool Write(ref Protocol2.Buffer buffer)
         {
             return buffer.WriteUInt64(Id)
-                && buffer.WriteInt32(Count)
+                && buffer.WriteInt32(Result)
                 && Header.Write(ref buffer);
         }
 
         /// <summary>
-        /// Id and Count are overwritten even when the header read fails.
+        /// Id and Result are overwritten even when the header read fails.
         /// </summary>
         public bool Read(ref Protocol2.Buffer buffer)
         {
             Id = buffer.ReadUInt64();
-            Count = buffer.ReadInt32();
+            Result = buffer.ReadInt32();
             return Header.Read(ref buffer);
         }
     }

@@ -217,7 +217,7 @@ namespace Server
                     if (!Parse(bytes, req.Read)) return;
                     var reply = new TimedHeaderMessage();
                     if (refuseCustomAuth && req.Flag1 == 1) {
-                        reply.Count = -103;
+                        reply.Result = -103;
                         reply.Header = new WireString("custom authentication refused by the stand-in server");
                         Say("custom authentication refused");
                     } else {
@@ -226,7 +226,7 @@ namespace Server
                         logins[login.SessionId] = login;
                         c.Login = login;
                         reply.Id = login.SessionId;
-                        reply.Count = 0;
+                        reply.Result = 0;
                     }
                     Send(conn, reply.OpcodeId, reply.Write);
                     break;

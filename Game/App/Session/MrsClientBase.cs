@@ -957,10 +957,10 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleCustomAuthResponse( ref TimedHeaderMessage message ) {
 			// -103 is the only custom-auth failure that forwards the server's message text to
-			// listeners. Other negative counts just fail the connection.
-			if( 0 <= message.Count ) {
+			// listeners. Other negative results just fail the connection.
+			if( 0 <= message.Result ) {
 				this.SendMasterCheck( message.Id );
-			} else if( message.Count == -103 ) {
+			} else if( message.Result == -103 ) {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.I() );
 				MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnCustomAuthenticationFailed, message.Header.Value );
 				this.OnConnectionFailed( PelnoTia.DisconnectCause.ExceptionOnConnect );
