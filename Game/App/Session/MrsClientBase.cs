@@ -1334,12 +1334,12 @@ namespace App.Session
             if( false == PelnoTia.NormerelNetwork.isHost ) {
 				return;
 			}
-			string s1 = instantiateObjVal.First.Value;
+			string s1 = instantiateObjVal.PrefabName.Value;
 			UnityEngine.Vector3 position = default( UnityEngine.Vector3 );
 			UnityEngine.Quaternion rotation = default( UnityEngine.Quaternion );
 
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
-				if( false == buf.Write( instantiateObjVal.Second.Payload.Bytes ) ) {
+				if( false == buf.Write( instantiateObjVal.Position.Payload.Bytes ) ) {
 					return;
 				}
 
@@ -1360,7 +1360,7 @@ namespace App.Session
 			}
 
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
-				if( false == buf.Write( instantiateObjVal.Third.Payload.Bytes ) ) {
+				if( false == buf.Write( instantiateObjVal.Rotation.Payload.Bytes ) ) {
 					return;
 				}
 

@@ -104,29 +104,29 @@ internal class EnvelopeBatch
 internal class CompositeMessage
 {
         // 配置オブジェクト情報
-        public  WireString              First;
+        public  WireString              PrefabName;
 	    // 配置位置
-        public  WireByteBlock           Second;
+        public  WireByteBlock           Position;
         // 配置方向
-        public  WireByteBlock           Third;
+        public  WireByteBlock           Rotation;
 
     public  CompositeMessage()
     {
-        First = new WireString();
-        Second = new WireByteBlock();
-        Third = new WireByteBlock();
+        PrefabName = new WireString();
+        Position = new WireByteBlock();
+        Rotation = new WireByteBlock();
     }
-    public  CompositeMessage(ref WireString first, ref WireByteBlock second, ref WireByteBlock third)
+    public  CompositeMessage(ref WireString prefabName, ref WireByteBlock position, ref WireByteBlock rotation)
     {
-        First = new WireString(ref first);
-        Second = new WireByteBlock(ref second);
-        Third = new WireByteBlock(ref third);
+        PrefabName = new WireString(ref prefabName);
+        Position = new WireByteBlock(ref position);
+        Rotation = new WireByteBlock(ref rotation);
     }
     public  CompositeMessage(ref CompositeMessage other)
     {
-        First = new WireString(ref other.First);
-        Second = new WireByteBlock(ref other.Second);
-        Third = new WireByteBlock(ref other.Third);
+        PrefabName = new WireString(ref other.PrefabName);
+        Position = new WireByteBlock(ref other.Position);
+        Rotation = new WireByteBlock(ref other.Rotation);
     }
 
     public  ushort  GetTypeId()
@@ -137,11 +137,11 @@ internal class CompositeMessage
     public  bool    Write(ref Buffer buffer)
     {
         // 配置オブジェクト情報
-        if (!First.Write(ref buffer))       return  false;          // ? bytes
+        if (!PrefabName.Write(ref buffer))  return  false;          // ? bytes
         // 配置位置
-        if (!Second.Write(ref buffer))      return  false;          // ? bytes
+        if (!Position.Write(ref buffer))    return  false;          // ? bytes
         // 配置方向
-        if (!Third.Write(ref buffer))       return  false;          // ? bytes
+        if (!Rotation.Write(ref buffer))    return  false;          // ? bytes
 
         return  true;
     }
@@ -149,11 +149,11 @@ internal class CompositeMessage
     public  bool    Read(ref Buffer buffer)
     {
         // 配置オブジェクト情報
-        if (!First.Read(ref buffer))        return  false;          // ? bytes
+        if (!PrefabName.Read(ref buffer))   return  false;          // ? bytes
         // 配置位置
-        if (!Second.Read(ref buffer))       return  false;          // ? bytes
+        if (!Position.Read(ref buffer))     return  false;          // ? bytes
         // 配置方向
-        if (!Third.Read(ref buffer))        return  false;          // ? bytes
+        if (!Rotation.Read(ref buffer))     return  false;          // ? bytes
 
         return  true;
     }
