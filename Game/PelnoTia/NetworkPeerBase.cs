@@ -91,7 +91,7 @@ namespace PelnoTia
 
             public void OnOperationResponse(quanovel.MrsMethods methods)
             {
-                Dictionary<byte, object> parameters = methods.C();
+                Dictionary<byte, object> parameters = methods.GetParameters();
                 switch (methods.Code) {
                 case 229:
                     peer.SetInLobby(true);
@@ -111,8 +111,8 @@ namespace PelnoTia
                         MessageDispatcher.A(failed, (object)codeAndMsg);
                         break;
                     }
-                    peer.room = new Room((string)parameters[H.aa]);
-                    peer.localPlayer.ID = (int)parameters[H.ab];
+                    peer.room = new Room((string)parameters[ResponseKey.RoomName]);
+                    peer.localPlayer.ID = (int)parameters[ResponseKey.PlayerId];
                     peer.playerList = new NormerelPlayer[] { peer.localPlayer };
                     peer.hostId = 0;
                     peer.SetPeerState(PeerState.Joined);

@@ -19,7 +19,7 @@ namespace quanovel
             ReturnCode = returnCode;
         }
 
-        public Dictionary<byte, object> C()
+        public Dictionary<byte, object> GetParameters()
         {
             return Parameters;
         }

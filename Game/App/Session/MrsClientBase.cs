@@ -423,13 +423,13 @@ namespace App.Session
 			// which room response set it: Option227, Option226 or Option225.
 			mrsMethods.A( (byte)this.connectionState );
 			mrsMethods.A( (short)0 );
-			mrsMethods.C()[H.aa] = roomData.Header.Value;
-			mrsMethods.C()[H.aB] = roomData.Flags1;
-			mrsMethods.C()[H.ab] = playerId;
-			mrsMethods.C()[H.aC] = (0 != roomData.Flags2);
-			mrsMethods.C()[H.ac] = (0 != roomData.Flags3);
-			mrsMethods.C()[H.aE] = ParameterSerializer.A( ref roomData.Groups, roomData.GroupCount );
-			mrsMethods.C()[H.ae] = NamedElementConverter.GetNames( ref roomData.Tags, roomData.TagCount );
+			mrsMethods.GetParameters()[ResponseKey.RoomName] = roomData.Header.Value;
+			mrsMethods.GetParameters()[ResponseKey.MaxPlayers] = roomData.Flags1;
+			mrsMethods.GetParameters()[ResponseKey.PlayerId] = playerId;
+			mrsMethods.GetParameters()[ResponseKey.IsVisible] = (0 != roomData.Flags2);
+			mrsMethods.GetParameters()[ResponseKey.IsOpen] = (0 != roomData.Flags3);
+			mrsMethods.GetParameters()[ResponseKey.RoomParameters] = ParameterSerializer.A( ref roomData.Groups, roomData.GroupCount );
+			mrsMethods.GetParameters()[ResponseKey.LobbyParameters] = NamedElementConverter.GetNames( ref roomData.Tags, roomData.TagCount );
 			this.DispatchMethods( mrsMethods );
 
 			this.SendInstantiateData( roomData );
@@ -1157,8 +1157,8 @@ namespace App.Session
 			quanovel.MrsMethods methodsVal = new quanovel.MrsMethods();
 			methodsVal.A( (byte)222 );
 			methodsVal.A( (short)0 );
-			methodsVal.C()[ H.aF ] = onlineFlags;
-			methodsVal.C()[ H.af ] = playerNames;
+			methodsVal.GetParameters()[ ResponseKey.OnlineFlags ] = onlineFlags;
+			methodsVal.GetParameters()[ ResponseKey.PlayerNames ] = playerNames;
 			this.DispatchMethods( methodsVal );
 		}
 		//-------------------------------------------------------------
