@@ -9,12 +9,12 @@ namespace quanovel
     {
         public short ReturnCode;
 
-        public void A(byte operationCode)
+        public void SetCode(byte operationCode)
         {
             Code = operationCode;
         }
 
-        public void A(short returnCode)
+        public void SetReturnCode(short returnCode)
         {
             ReturnCode = returnCode;
         }

@@ -5,11 +5,11 @@ namespace App.Session
 	/// </summary>
 	internal static class ErrorMessageFactory
 	{
-		public static PelnoTia.Definitions.MessageData A(byte code, short result)
+		public static PelnoTia.Definitions.MessageData Create(byte code, short result)
 		{
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.A(code);
-			methods.A(result);
+			methods.SetCode(code);
+			methods.SetReturnCode(result);
 			return methods;
 		}
 	}

@@ -98,13 +98,13 @@ namespace App.Session
 			this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
 			this.connectionState = OptionKind.Option0;
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.A( (byte)254 );
+			methods.SetCode( 254 );
 			this.DispatchMethods( methods );
 			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnDisconnectedFromServer );
 		}
 		//-------------------------------------------------------------
 		protected internal void SendResponseCode( byte code, short result ) {
-			this.DispatchMessage( ErrorMessageFactory.A( code, result ) );
+			this.DispatchMessage( ErrorMessageFactory.Create( code, result ) );
 		}
 		//-------------------------------------------------------------
 		protected internal void ResetState() {
@@ -234,7 +234,7 @@ namespace App.Session
 		public void OnSceneLoaded() {
 			if( connectionState == OptionKind.Option254 ) {
 				quanovel.MrsMethods methods = new quanovel.MrsMethods();
-				methods.A( (byte)254 );
+				methods.SetCode( 254 );
 				this.DispatchMethods( methods );
 				// When the scene is unchanged since the last recorded load, the lobby join is
 				// skipped so that a reload of the same level does not join again.
@@ -271,7 +271,7 @@ namespace App.Session
 		protected internal void OnJoinedLobby() {
 			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnJoinedLobby );
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.A( (byte)229 );
+			methods.SetCode( 229 );
 			this.DispatchMethods( methods );
 		}
 		//-------------------------------------------------------------
@@ -317,7 +317,7 @@ namespace App.Session
 			this.connectionState = OptionKind.Option228;
 			quanovel.QuanovelClientSessionToRoomServer.Disconnect();
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.A( (byte)228 );
+			methods.SetCode( 228 );
 			this.DispatchMethods( methods );
 		}
 		//-------------------------------------------------------------
@@ -421,8 +421,8 @@ namespace App.Session
 			quanovel.MrsMethods mrsMethods = new quanovel.MrsMethods();
 			// The current connectionState byte is used as the method code. Its value depends on
 			// which room response set it: Option227, Option226 or Option225.
-			mrsMethods.A( (byte)this.connectionState );
-			mrsMethods.A( (short)0 );
+			mrsMethods.SetCode( (byte)this.connectionState );
+			mrsMethods.SetReturnCode( 0 );
 			mrsMethods.GetParameters()[ResponseKey.RoomName] = roomData.Header.Value;
 			mrsMethods.GetParameters()[ResponseKey.MaxPlayers] = roomData.Flags1;
 			mrsMethods.GetParameters()[ResponseKey.PlayerId] = playerId;
@@ -1105,8 +1105,8 @@ namespace App.Session
 				this.DispatchMessage( roomMessage );
 
 				quanovel.MrsMethods methods = new quanovel.MrsMethods();
-				methods.A( (byte)254 );
-				methods.A( (short)0 );
+				methods.SetCode( 254 );
+				methods.SetReturnCode( 0 );
 				this.DispatchMethods( methods );
 				this.DisconnectFromRoomServer();
 				this.SendInstantiatedObjects( message.Items, (uint)message.ItemCount );
@@ -1155,8 +1155,8 @@ namespace App.Session
 				playerNames[i] = entry.Message.Value;
 			}
 			quanovel.MrsMethods methodsVal = new quanovel.MrsMethods();
-			methodsVal.A( (byte)222 );
-			methodsVal.A( (short)0 );
+			methodsVal.SetCode( 222 );
+			methodsVal.SetReturnCode( 0 );
 			methodsVal.GetParameters()[ ResponseKey.OnlineFlags ] = onlineFlags;
 			methodsVal.GetParameters()[ ResponseKey.PlayerNames ] = playerNames;
 			this.DispatchMethods( methodsVal );
