@@ -48,12 +48,12 @@ namespace PelnoTia
                             peer.roomDataTable[(string)entry.Key] = new RoomData((string)entry.Key, properties);
                         }
                     }
-                    MessageDispatcher.A(NormerelNetworkingMessage.OnReceivedRoomListUpdate);
+                    MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnReceivedRoomListUpdate);
                     break;
                 case 224:
                     peer.lobbyList.RemoveAll(lobby => lobby.name == (string)parameters[213]);
                     peer.lobbyList.Add(new LobbyData((string)parameters[213], (byte)parameters[212], (int)parameters[228], (int)parameters[229]));
-                    MessageDispatcher.A(NormerelNetworkingMessage.OnLobbyStatisticsUpdate);
+                    MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnLobbyStatisticsUpdate);
                     break;
                 case 255:
                     peer.AddPlayer((int)parameters[254], (string)((Hashtable)parameters[249])[(byte)255]);
@@ -66,7 +66,7 @@ namespace PelnoTia
                     if (properties.ContainsKey((byte)248)) {
                         peer.OnHostChanged((int)properties[(byte)248]);
                     } else {
-                        MessageDispatcher.A(NormerelNetworkingMessage.OnNormerelCustomRoomParametersChanged, properties);
+                        MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnNormerelCustomRoomParametersChanged, properties);
                     }
                     break;
                 }
@@ -99,7 +99,7 @@ namespace PelnoTia
                     break;
                 case 228:
                     peer.SetInLobby(false);
-                    MessageDispatcher.A(NormerelNetworkingMessage.OnLeftLobby);
+                    MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnLeftLobby);
                     break;
                 case 227:
                 case 226:
@@ -108,7 +108,7 @@ namespace PelnoTia
                         object[] codeAndMsg = new object[] { methods.ReturnCode, string.Empty };
                         NormerelNetworkingMessage failed = methods.Code == 227 ? NormerelNetworkingMessage.OnCreateRoomFailed
                             : methods.Code == 226 ? NormerelNetworkingMessage.OnJoinRoomFailed : NormerelNetworkingMessage.OnNormerelRandomJoinFailed;
-                        MessageDispatcher.A(failed, (object)codeAndMsg);
+                        MessageDispatcher.Broadcast(failed, (object)codeAndMsg);
                         break;
                     }
                     peer.room = new Room((string)parameters[ResponseKey.RoomName]);
@@ -117,15 +117,15 @@ namespace PelnoTia
                     peer.hostId = 0;
                     peer.SetPeerState(PeerState.Joined);
                     if (methods.Code == 227) {
-                        MessageDispatcher.A(NormerelNetworkingMessage.OnCreatedRoom);
+                        MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnCreatedRoom);
                     }
-                    MessageDispatcher.A(NormerelNetworkingMessage.OnJoinedRoom);
+                    MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnJoinedRoom);
                     break;
                 case 254:
                     peer.LeftRoom();
                     break;
                 case 222:
-                    MessageDispatcher.A(NormerelNetworkingMessage.OnUpdatedSearchPlayers);
+                    MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnUpdatedSearchPlayers);
                     break;
                 }
             }
@@ -249,7 +249,7 @@ namespace PelnoTia
             List<NormerelPlayer> players = new List<NormerelPlayer>(playerList);
             players.Add(player);
             playerList = players.ToArray();
-            MessageDispatcher.A(NormerelNetworkingMessage.OnOtherPlayerConnected, player);
+            MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnOtherPlayerConnected, player);
         }
 
         private void RemovePlayer(int id)
@@ -260,7 +260,7 @@ namespace PelnoTia
             }
             playerList = Array.FindAll(playerList, other => other != player);
             DestroyNetworkObjects(id);
-            MessageDispatcher.A(NormerelNetworkingMessage.OnOtherPlayerDisconnected, player);
+            MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnOtherPlayerDisconnected, player);
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace PelnoTia
             hostId = 0;
             playerList = new NormerelPlayer[0];
             DestroyNetworkObjects(-1);
-            MessageDispatcher.A(NormerelNetworkingMessage.OnLeftRoom);
+            MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnLeftRoom);
         }
 
         /// <summary>Destroys the objects made through the network by one owner, or by all (-1).</summary>
@@ -300,7 +300,7 @@ namespace PelnoTia
         public override void OnStatusChanged(StatusCode statusCode)
         {
             if (statusCode == StatusCode.Connect) {
-                MessageDispatcher.A(NormerelNetworkingMessage.OnConnectedToNormerel);
+                MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnConnectedToNormerel);
             }
         }
 
@@ -361,7 +361,7 @@ namespace PelnoTia
             int oldHostId = hostId;
             hostId = newHostId;
             if (oldHostId != 0 && oldHostId != newHostId) {
-                MessageDispatcher.A(NormerelNetworkingMessage.OnHostChanged, NormerelPlayer.Find(newHostId));
+                MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnHostChanged, NormerelPlayer.Find(newHostId));
             }
         }
     }

@@ -10,7 +10,7 @@ namespace App.Session
 	/// </summary>
 	internal static class MessageDispatcher
 	{
-		public static void A(PelnoTia.NormerelNetworkingMessage message, params object[] parameters)
+		public static void Broadcast(PelnoTia.NormerelNetworkingMessage message, params object[] parameters)
 		{
 			Call(UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>(), message.ToString(), parameters);
 		}

@@ -100,7 +100,7 @@ namespace App.Session
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
 			methods.SetCode( 254 );
 			this.DispatchMethods( methods );
-			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnDisconnectedFromServer );
+			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnDisconnectedFromServer );
 		}
 		//-------------------------------------------------------------
 		protected internal void SendResponseCode( byte code, short result ) {
@@ -146,7 +146,7 @@ namespace App.Session
 			// goes back to Disconnected. On success the peer stays Connecting until the master
 			// authentication response arrives.
 			if( false == quanovel.QuanovelClientSessionToResolverServer.Connect( this.connectionType, host, port ) ) {
-				MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
+				MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
                 this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
 				return false;
 			}
@@ -155,12 +155,12 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void OnConnectionFailed( PelnoTia.DisconnectCause cause ) {
-			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectionFail, cause );
+			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectionFail, cause );
 			CloseConnection();
 		}
 		//-------------------------------------------------------------
 		public void OnMaxConnectionsReached() {
-			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnNormerelMaxConnectionReached, PelnoTia.DisconnectCause.ExceptionOnConnect );
+			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnNormerelMaxConnectionReached, PelnoTia.DisconnectCause.ExceptionOnConnect );
 			CloseConnection();
 		}
 		//-------------------------------------------------------------
@@ -220,7 +220,7 @@ namespace App.Session
 			if( PelnoTia.NormerelNetwork.autoJoinLobby ) {
 				this.SendMasterLobbyForceJoin( PelnoTia.NormerelNetwork.lobby.Name, PelnoTia.NormerelNetwork.lobby.Kind );
 			} else {
-				MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
+				MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
 			}
 		}
 		//-------------------------------------------------------------
@@ -246,7 +246,7 @@ namespace App.Session
 				if( PelnoTia.NormerelNetwork.autoJoinLobby ) {
 					this.SendMasterLobbyForceJoin( PelnoTia.NormerelNetwork.lobby.Name, PelnoTia.NormerelNetwork.lobby.Kind );
 				} else {
-					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
+					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectedToServer );
 				}
 			} else {
 				this.LeaveRoomToLevel();
@@ -269,7 +269,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		protected internal void OnJoinedLobby() {
-			MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnJoinedLobby );
+			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnJoinedLobby );
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
 			methods.SetCode( 229 );
 			this.DispatchMethods( methods );
@@ -935,7 +935,7 @@ namespace App.Session
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 
 				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
-					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
+					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.h() );
@@ -947,7 +947,7 @@ namespace App.Session
 			if( 0 <= message.Result ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
-					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
+					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.h() );
@@ -962,7 +962,7 @@ namespace App.Session
 				this.SendMasterCheck( message.Id );
 			} else if( message.Result == -103 ) {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.I() );
-				MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnCustomAuthenticationFailed, message.Header.Value );
+				MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnCustomAuthenticationFailed, message.Header.Value );
 				this.OnConnectionFailed( PelnoTia.DisconnectCause.ExceptionOnConnect );
 			} else {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.i() );
@@ -985,9 +985,9 @@ namespace App.Session
 				// -101 is reported as MaxConnectionReached. Any other negative result is reported
 				// as DisconnectByServer. The connection is not closed here.
 				if( -101 == message.Number ) {
-					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.MaxConnectionReached );
+					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.MaxConnectionReached );
 				} else {
-					MessageDispatcher.A( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.DisconnectByServer );
+					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.DisconnectByServer );
 				}
 			}
 		}
