@@ -63,7 +63,7 @@ namespace Tests
         public void CopiedRecordsReadLargerListsIntoEntriesOfTheirOwn()
         {
             Dictionary<byte, object> parameters = new Dictionary<byte, object> { { 1, "one" }, { 2, "two" } };
-            StringAndBlock[] entries = ParameterSerializer.A(ref parameters);
+            StringAndBlock[] entries = ParameterSerializer.ToEntries(ref parameters);
             WireString[] tags = { new WireString("a"), new WireString("b") };
             ushort two = 2;
             byte flag = 0;
@@ -103,7 +103,7 @@ namespace Tests
             LabeledBlock original = new LabeledBlock(ref flag, ref flag, ref header, ref flag, ref entries, ref two);
             LabeledBlock copy = new LabeledBlock(ref original);
             string head = entries[0].Head.Value;
-            StringAndBlock[] others = ParameterSerializer.A(ref parameters);
+            StringAndBlock[] others = ParameterSerializer.ToEntries(ref parameters);
             others[0].Head = new WireString("other");
             Assert.True(new LabeledBlock(ref flag, ref flag, ref header, ref flag, ref others, ref two).Write(ref buffer));
             Assert.True(copy.Read(ref buffer));
@@ -160,16 +160,16 @@ namespace Tests
             Dictionary<byte, object> parameters = new Dictionary<byte, object> {
                 { 244, (byte)202 }, { 0, "brushs/on_brush 2" }, { 1, new Vector3(0.1f, 0.8f, 0) },
             };
-            StringAndBlock[] entries = ParameterSerializer.A(ref parameters);
-            Dictionary<byte, object> read = ParameterSerializer.A(ref entries);
+            StringAndBlock[] entries = ParameterSerializer.ToEntries(ref parameters);
+            Dictionary<byte, object> read = ParameterSerializer.ToDictionary(ref entries);
             Assert.Equal(parameters, read);
 
             Hashtable table = new Hashtable { { "mode", 3 } };
-            entries = ParameterSerializer.A(ref table);
-            Assert.Equal(3, ParameterSerializer.A(ref entries, (ushort)entries.Length)["mode"]);
+            entries = ParameterSerializer.ToEntries(ref table);
+            Assert.Equal(3, ParameterSerializer.ToHashtable(ref entries, (ushort)entries.Length)["mode"]);
 
             Hashtable none = null;
-            Assert.Empty(ParameterSerializer.A(ref none));
+            Assert.Empty(ParameterSerializer.ToEntries(ref none));
         }
     }
 }

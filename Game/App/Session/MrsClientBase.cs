@@ -183,7 +183,7 @@ namespace App.Session
 					if( authParameters != null ) {
 						// Auth parameters are passed by ref, so the field itself is handed to the
 						// serializer. Entries stay unset when no parameters were given.
-						authCheck.Entries = ParameterSerializer.A( ref this.authParameters );
+						authCheck.Entries = ParameterSerializer.ToEntries( ref this.authParameters );
 						authCheck.EntryCount = (ushort)authCheck.Entries.Length;
 					}
 					break;
@@ -192,7 +192,7 @@ namespace App.Session
 					authCheck.Flag2 = 0;
 					authCheck.Flag3 = !PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuth_IgnoreError ? (byte)0 : (byte)1;
 					if( authParameters != null ) {
-						authCheck.Entries = ParameterSerializer.A( ref this.authParameters );
+						authCheck.Entries = ParameterSerializer.ToEntries( ref this.authParameters );
 						authCheck.EntryCount = (ushort)authCheck.Entries.Length;
 					}
 					break;
@@ -291,7 +291,7 @@ namespace App.Session
 			Hashtable roomTable = new Hashtable();
 			for( uint i=0; i<roomCount; ++i ) {
 				SimpleRecordBlock room = rooms[i];
-				Hashtable roomsHashTable = ParameterSerializer.A( ref room.Groups, room.GroupCount );
+				Hashtable roomsHashTable = ParameterSerializer.ToHashtable( ref room.Groups, room.GroupCount );
 				roomsHashTable.Add( (byte)255, room.Flags1 );
 				// Flag bytes are turned into booleans by testing for nonzero, so any nonzero value
 				// counts as true.
@@ -338,7 +338,7 @@ namespace App.Session
 			createRoom.Header.Kind = maxPlayers;
 			createRoom.Header.Level = !isVisible ? (byte)0 : (byte)1;
 			createRoom.Header.Flags = !isOpen ? (byte)0 : (byte)1;
-			createRoom.Header.Entries = ParameterSerializer.A( ref roomParameters );
+			createRoom.Header.Entries = ParameterSerializer.ToEntries( ref roomParameters );
 			createRoom.Header.EntryCount = (ushort)createRoom.Header.Entries.Length;
 			createRoom.Header.Labels = NamedElementConverter.CreateElements( ref lobbyParameters );
 			createRoom.Header.LabelCount = (ushort)createRoom.Header.Labels.Length;
@@ -369,7 +369,7 @@ namespace App.Session
 			forceJoin.Header.Kind = maxPlayers;
 			forceJoin.Header.Level = !isVisible ? (byte)0 : (byte)1;
 			forceJoin.Header.Flags = !isOpen ? (byte)0 : (byte)1;
-			forceJoin.Header.Entries = ParameterSerializer.A( ref roomParameters );
+			forceJoin.Header.Entries = ParameterSerializer.ToEntries( ref roomParameters );
 			forceJoin.Header.EntryCount = (ushort)forceJoin.Header.Entries.Length;
 			forceJoin.Header.Labels = NamedElementConverter.CreateElements( ref lobbyParameters );
 			forceJoin.Header.LabelCount = (ushort)forceJoin.Header.Labels.Length;
@@ -410,7 +410,7 @@ namespace App.Session
 				randomJoin.Header.Flag = 3;
 			}
 			randomJoin.Stats = new WireString( queryText );
-			randomJoin.Slots = ParameterSerializer.A( ref roomParameters );
+			randomJoin.Slots = ParameterSerializer.ToEntries( ref roomParameters );
 			randomJoin.SlotCount = (ushort)randomJoin.Slots.Length;
 
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Room_RandomJoin( true, true, ref randomJoin );
@@ -428,7 +428,7 @@ namespace App.Session
 			mrsMethods.GetParameters()[ResponseKey.PlayerId] = playerId;
 			mrsMethods.GetParameters()[ResponseKey.IsVisible] = (0 != roomData.Flags2);
 			mrsMethods.GetParameters()[ResponseKey.IsOpen] = (0 != roomData.Flags3);
-			mrsMethods.GetParameters()[ResponseKey.RoomParameters] = ParameterSerializer.A( ref roomData.Groups, roomData.GroupCount );
+			mrsMethods.GetParameters()[ResponseKey.RoomParameters] = ParameterSerializer.ToHashtable( ref roomData.Groups, roomData.GroupCount );
 			mrsMethods.GetParameters()[ResponseKey.LobbyParameters] = NamedElementConverter.GetNames( ref roomData.Tags, roomData.TagCount );
 			this.DispatchMethods( mrsMethods );
 
@@ -461,7 +461,7 @@ namespace App.Session
 				roomTable = new Hashtable();
 				roomTable.Add( (byte)251, removed );
 			} else {
-				roomTable = ParameterSerializer.A( ref room.Groups, room.GroupCount );
+				roomTable = ParameterSerializer.ToHashtable( ref room.Groups, room.GroupCount );
 				roomTable.Add( (byte)255, room.Flags1 );
 				roomTable.Add( (byte)254, 0 != room.Flags2 );
 				roomTable.Add( (byte)253, 0 != room.Flags3 );
@@ -508,7 +508,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		protected internal void SendUpdateRoomParameters( Hashtable roomParameters ) {
 			SlotList update = new SlotList();
-			update.Slots = ParameterSerializer.A( ref roomParameters );
+			update.Slots = ParameterSerializer.ToEntries( ref roomParameters );
 			update.SlotCount = (ushort)update.Slots.Length;
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Room_UpdateRoomParameters( true, true, ref update );
 		}
@@ -887,7 +887,7 @@ namespace App.Session
 				}
 			}
 
-			StringAndBlock[] param_array = ParameterSerializer.A( ref dic );
+			StringAndBlock[] param_array = ParameterSerializer.ToEntries( ref dic );
 
 			using Protocol2.Buffer buf = new Protocol2.Buffer(1024);
 			if( !buf.WriteUInt8( protocalVal ) ) {
@@ -1136,7 +1136,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleHashtableUpdate( ref EquipSlots message ) {
-			this.SendRoomPropertiesNotify( ParameterSerializer.A( ref message.Slots, message.SlotCount ) );
+			this.SendRoomPropertiesNotify( ParameterSerializer.ToHashtable( ref message.Slots, message.SlotCount ) );
 		}
 		//-------------------------------------------------------------
 		public void HandleLobbyStatus( ref TaggedEntry message ) {
@@ -1308,7 +1308,7 @@ namespace App.Session
 							s[ i ] = new StringAndBlock();
 							if( false == s[ i ].Read( ref buf0 ) ) break;
 						}
-						message.Parameters = ParameterSerializer.A( ref s );
+						message.Parameters = ParameterSerializer.ToDictionary( ref s );
 						foreach( var content in message.Parameters ) {
 							if( content.Key == 244 ) {
 								message.Code = (byte)content.Value;

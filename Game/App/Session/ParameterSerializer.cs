@@ -10,7 +10,7 @@ namespace App.Session
 	/// </summary>
 	internal static class ParameterSerializer
 	{
-		public static StringAndBlock[] A(ref Hashtable table)
+		public static StringAndBlock[] ToEntries(ref Hashtable table)
 		{
 			// A missing table sends no entries.
 			if (table == null)
@@ -20,7 +20,7 @@ namespace App.Session
 			return CreateEntries(table);
 		}
 
-		public static Hashtable A(ref StringAndBlock[] entries, ushort count)
+		public static Hashtable ToHashtable(ref StringAndBlock[] entries, ushort count)
 		{
 			Hashtable table = new Hashtable();
 			for (int i = 0; i < count && i < entries.Length; ++i)
@@ -30,12 +30,12 @@ namespace App.Session
 			return table;
 		}
 
-		public static StringAndBlock[] A(ref Dictionary<byte, object> parameters)
+		public static StringAndBlock[] ToEntries(ref Dictionary<byte, object> parameters)
 		{
 			return CreateEntries(parameters);
 		}
 
-		public static Dictionary<byte, object> A(ref StringAndBlock[] entries)
+		public static Dictionary<byte, object> ToDictionary(ref StringAndBlock[] entries)
 		{
 			Dictionary<byte, object> parameters = new Dictionary<byte, object>();
 			foreach (StringAndBlock entry in entries)
