@@ -275,7 +275,7 @@ namespace App.Session
 			this.DispatchMethods( methods );
 		}
 		//-------------------------------------------------------------
-		protected internal void SendPlayerProperties( StringWithHeaderInts lobbyData, bool getLobbyData ) {
+		protected internal void SendLobbyStatistics( StringWithHeaderInts lobbyData, bool getLobbyData ) {
 			PelnoTia.Definitions.MessageData methodParameters = new PelnoTia.Definitions.MessageData();
 			methodParameters.Code = 224;
 			methodParameters.Parameters = new Dictionary<byte, object>();
@@ -287,7 +287,7 @@ namespace App.Session
 			this.DispatchMessage( methodParameters );
 		}
 		//-------------------------------------------------------------
-		protected internal void SendInstantiatedObjects( SimpleRecordBlock[] rooms, uint roomCount ) {
+		protected internal void SendRoomList( SimpleRecordBlock[] rooms, uint roomCount ) {
 			Hashtable roomTable = new Hashtable();
 			for( uint i=0; i<roomCount; ++i ) {
 				SimpleRecordBlock room = rooms[i];
@@ -416,7 +416,7 @@ namespace App.Session
 			quanovel.QuanovelClientSessionToProxyServer.Send_Master_Room_RandomJoin( true, true, ref randomJoin );
 		}
 		//-------------------------------------------------------------
-		protected internal void SendInstantiateRequest( RecordBlock roomData, ulong roomIdVal, int playerId ) {
+		protected internal void SendRoomJoined( RecordBlock roomData, ulong roomIdVal, int playerId ) {
 			this.roomId = roomIdVal;
 			quanovel.MrsMethods mrsMethods = new quanovel.MrsMethods();
 			// The current connectionState byte is used as the method code. Its value depends on
@@ -432,18 +432,18 @@ namespace App.Session
 			mrsMethods.GetParameters()[ResponseKey.LobbyParameters] = NamedElementConverter.GetNames( ref roomData.Tags, roomData.TagCount );
 			this.DispatchMethods( mrsMethods );
 
-			this.SendInstantiateData( roomData );
+			this.SendHostChanged( roomData );
 
 			for( ushort i = 0; i < roomData.SlotCount; ++i ) {
-				this.SendPlayerDestroy( roomData.Slots[ (int)i ] );
+				this.SendPlayerJoined( roomData.Slots[ i ] );
 			}
 		}
 		//-------------------------------------------------------------
-		protected internal void SendInstantiateData( RecordBlock roomData ) {
+		protected internal void SendHostChanged( RecordBlock roomData ) {
 			this.OnHostChanged( roomData.Counter );
 		}
 		//-------------------------------------------------------------
-		protected internal void SendPlayerDestroy( IntWithString player ) {
+		protected internal void SendPlayerJoined( IntWithString player ) {
 			PelnoTia.Definitions.MessageData message = new PelnoTia.Definitions.MessageData();
 			message.Code = 255;
 			message.Parameters = new Dictionary<byte, object>();
@@ -454,7 +454,7 @@ namespace App.Session
 			this.DispatchMessage( message );
 		}
 		//-------------------------------------------------------------
-		protected internal void SendInstantiatedObject( SimpleRecordBlock room, bool removed ) {
+		protected internal void SendRoomListUpdate( SimpleRecordBlock room, bool removed ) {
 			Hashtable methodParameterTables = new Hashtable();
 			Hashtable roomTable;
 			if( removed ) {
@@ -906,7 +906,7 @@ namespace App.Session
 			return true;
 		}
 		//-------------------------------------------------------------
-		protected internal void SendNotifyRoomState( IntWithString player ) {
+		protected internal void SendPlayerLeft( IntWithString player ) {
 			PelnoTia.Definitions.MessageData methodParameters = new PelnoTia.Definitions.MessageData();
 			methodParameters.Code = 254;
 			methodParameters.Parameters = new Dictionary<byte, object>();
@@ -977,7 +977,7 @@ namespace App.Session
 				this.OnStatusChanged( PelnoTia.Definitions.StatusCode.Connect );
 				this.HandleMasterConnected( message.Timestamp );
 				for( int i=0; i<message.ItemCount; ++i ) {
-					this.SendPlayerProperties( message.Items[i], false );
+					this.SendLobbyStatistics( message.Items[i], false );
 				}
             } else {
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( message.Header.Value );
@@ -994,7 +994,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleLobbyJoinResponse( ref ItemListMessage message ) {
 			if( 0 <= message.Number ) {
-				this.SendInstantiatedObjects( message.Items, (uint)message.ItemCount );
+				this.SendRoomList( message.Items, message.ItemCount );
 				this.OnJoinedLobby();
 			} else {
                 short result = -1;
@@ -1005,7 +1005,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleMessageRelay( ref FlaggedHeaderMessage message ) {
 			bool flag = !( 0 == message.Flag );
-			this.SendPlayerProperties( message.Header, flag );
+			this.SendLobbyStatistics( message.Header, flag );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomConnectResponse( ref NumberedMessage message ) {
@@ -1109,7 +1109,7 @@ namespace App.Session
 				methods.SetReturnCode( 0 );
 				this.DispatchMethods( methods );
 				this.DisconnectFromRoomServer();
-				this.SendInstantiatedObjects( message.Items, (uint)message.ItemCount );
+				this.SendRoomList( message.Items, message.ItemCount );
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.l(), message.Result );
@@ -1140,7 +1140,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleLobbyStatus( ref TaggedEntry message ) {
-			this.SendInstantiatedObject( message.Room, !( 0 == message.Removed ) );
+			this.SendRoomListUpdate( message.Room, !( 0 == message.Removed ) );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomSearchResults( ref BigEntryList message ) {
@@ -1174,7 +1174,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRpcResult( ref LedgerEntry message ) {
 			if( 0 <= message.Result ) {
-				this.SendInstantiateRequest( message.Room, message.RoomId, message.PlayerId );
+				this.SendRoomJoined( message.Room, message.RoomId, message.PlayerId );
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.M(), message.Result );
@@ -1185,13 +1185,13 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleDoubleMessage( ref PairRecord message ) {
-			this.SendInstantiateData( message.Room );
-			this.SendPlayerDestroy( message.Player );
+			this.SendHostChanged( message.Room );
+			this.SendPlayerJoined( message.Player );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomNotify( ref LinkedPair message ) {
-			this.SendInstantiateData( message.Room );
-			this.SendNotifyRoomState( message.Player );
+			this.SendHostChanged( message.Room );
+			this.SendPlayerLeft( message.Player );
 		}
 		//-------------------------------------------------------------
 		public void HandleNotifyHash( ref CountRecord message ) {
