@@ -586,7 +586,7 @@ namespace quanovel
                     if(!s_MasterLobbyUpdateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleMessageRelay(ref s_MasterLobbyUpdateResponse);
+                    s_Database.HandleLobbyStatsUpdate(ref s_MasterLobbyUpdateResponse);
                     break;
 
                     case 2014:
@@ -595,7 +595,7 @@ namespace quanovel
                     if(!s_MasterRoomCreateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomConnectResponse(ref s_MasterRoomCreateResponse);
+                    s_Database.HandleRoomCreateResponse(ref s_MasterRoomCreateResponse);
                     break;
 
                     case 2016:
@@ -604,7 +604,7 @@ namespace quanovel
                     if(!s_MasterRoomForceJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomReconnect(ref s_MasterRoomForceJoinResponse);
+                    s_Database.HandleRoomForceJoinResponse(ref s_MasterRoomForceJoinResponse);
                     break;
 
                     case 2018:
@@ -613,7 +613,7 @@ namespace quanovel
                     if(!s_MasterRoomJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomJoinError(ref s_MasterRoomJoinResponse);
+                    s_Database.HandleRoomJoinResponse(ref s_MasterRoomJoinResponse);
                     break;
 
                     case 2020:
@@ -622,7 +622,7 @@ namespace quanovel
                     if(!s_MasterRoomRandomJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomCreateError(ref s_MasterRoomRandomJoinResponse);
+                    s_Database.HandleRoomRandomJoinResponse(ref s_MasterRoomRandomJoinResponse);
                     break;
 
                     case 2022:
@@ -631,7 +631,7 @@ namespace quanovel
                     if(!s_MasterRoomLeaveResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomJoinResponse(ref s_MasterRoomLeaveResponse);
+                    s_Database.HandleRoomLeaveResponse(ref s_MasterRoomLeaveResponse);
                     break;
 
                     case 2024:
@@ -640,7 +640,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateMaxPlayersResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleLobbyPlayerSync(ref s_MasterRoomUpdateMaxPlayersResponse);
+                    s_Database.HandleRoomMaxPlayersUpdate(ref s_MasterRoomUpdateMaxPlayersResponse);
                     break;
 
                     case 2026:
@@ -649,7 +649,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateIsVisibleResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleLobbyPlayerActive(ref s_MasterRoomUpdateIsVisibleResponse);
+                    s_Database.HandleRoomIsVisibleUpdate(ref s_MasterRoomUpdateIsVisibleResponse);
                     break;
 
                     case 2028:
@@ -658,7 +658,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateIsOpenResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandlePlayerFlag(ref s_MasterRoomUpdateIsOpenResponse);
+                    s_Database.HandleRoomIsOpenUpdate(ref s_MasterRoomUpdateIsOpenResponse);
                     break;
 
                     case 2030:
@@ -676,7 +676,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleLobbyStatus(ref s_MasterRoomUpdateResponse);
+                    s_Database.HandleRoomUpdate(ref s_MasterRoomUpdateResponse);
                     break;
 
                     case 2035:
@@ -685,7 +685,7 @@ namespace quanovel
                     if(!s_MasterSearchPlayersResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomSearchResults(ref s_MasterSearchPlayersResponse);
+                    s_Database.HandlePlayerSearchResults(ref s_MasterSearchPlayersResponse);
                     break;
 
                     case 2037:

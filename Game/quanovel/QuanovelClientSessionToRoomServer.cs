@@ -295,7 +295,7 @@ namespace quanovel
                         if (!s_RoomLoginPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleRpcResult(ref s_RoomLoginPlayerResponse);
+                        s_Database.HandleRoomLoginResponse(ref s_RoomLoginPlayerResponse);
                         break;
                     }
                 case 4007:
@@ -304,7 +304,7 @@ namespace quanovel
                         if (!s_RoomJoinedPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleDoubleMessage(ref s_RoomJoinedPlayerResponse);
+                        s_Database.HandlePlayerJoined(ref s_RoomJoinedPlayerResponse);
                         break;
                     }
                 case 4009:
@@ -313,7 +313,7 @@ namespace quanovel
                         if (!s_RoomLeftPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleRoomNotify(ref s_RoomLeftPlayerResponse);
+                        s_Database.HandlePlayerLeft(ref s_RoomLeftPlayerResponse);
                         break;
                     }
                 case 4011:
@@ -322,7 +322,7 @@ namespace quanovel
                         if (!s_RoomUpdateHostIdResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleNotifyHash(ref s_RoomUpdateHostIdResponse);
+                        s_Database.HandleHostIdUpdate(ref s_RoomUpdateHostIdResponse);
                         break;
                     }
                 case 4013:
@@ -340,7 +340,7 @@ namespace quanovel
                         if (!s_RoomRPCBufferResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleInstantiateList(ref s_RoomRPCBufferResponse);
+                        s_Database.HandleRpcBuffer(ref s_RoomRPCBufferResponse);
                         break;
                     }
                 case 4017:

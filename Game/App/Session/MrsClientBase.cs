@@ -1003,12 +1003,12 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleMessageRelay( ref FlaggedHeaderMessage message ) {
+		public void HandleLobbyStatsUpdate( ref FlaggedHeaderMessage message ) {
 			bool flag = !( 0 == message.Flag );
 			this.SendLobbyStatistics( message.Header, flag );
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomConnectResponse( ref NumberedMessage message ) {
+		public void HandleRoomCreateResponse( ref NumberedMessage message ) {
 			if( 0 <= message.Number ) {
 				this.connectionState = OptionKind.Option227;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
@@ -1025,7 +1025,7 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomReconnect( ref NumberedIdMessage message ) {
+		public void HandleRoomForceJoinResponse( ref NumberedIdMessage message ) {
 			if( 0 <= message.Number ) {
 				this.connectionState = OptionKind.Option226;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
@@ -1036,7 +1036,7 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomJoinError( ref NumberedAnchorMessage message ) {
+		public void HandleRoomJoinResponse( ref NumberedAnchorMessage message ) {
 			if( 0 <= message.Number ) {
 				this.connectionState = OptionKind.Option226;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
@@ -1062,7 +1062,7 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomCreateError( ref TimedEvent message ) {
+		public void HandleRoomRandomJoinResponse( ref TimedEvent message ) {
 			if( 0 <= message.Result ) {
 				this.connectionState = OptionKind.Option225;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Header.Value, message.Channel.Id );
@@ -1084,7 +1084,7 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomJoinResponse( ref BatchRecord message ) {
+		public void HandleRoomLeaveResponse( ref BatchRecord message ) {
 			if( 0 <= message.Result ) {
                 // Without a current room there is nothing to leave, so the success response is
                 // ignored.
@@ -1117,19 +1117,19 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleLobbyPlayerSync( ref LevelByte message ) {
+		public void HandleRoomMaxPlayersUpdate( ref LevelByte message ) {
 			Hashtable properties = new Hashtable();
 			properties.Add( (byte)255, message.Level );
 			this.SendRoomPropertiesNotify( properties );
 		}
 		//-------------------------------------------------------------
-		public void HandleLobbyPlayerActive( ref FlagByte message ) {
+		public void HandleRoomIsVisibleUpdate( ref FlagByte message ) {
 			Hashtable properties = new Hashtable();
 			properties.Add( (byte)254, !( 0 == message.Flag ) );
 			this.SendRoomPropertiesNotify( properties );
 		}
 		//-------------------------------------------------------------
-		public void HandlePlayerFlag( ref RankByte message ) {
+		public void HandleRoomIsOpenUpdate( ref RankByte message ) {
 			Hashtable properties = new Hashtable();
 			properties.Add( (byte)253, !( 0 == message.Rank ) );
 			this.SendRoomPropertiesNotify( properties );
@@ -1139,11 +1139,11 @@ namespace App.Session
 			this.SendRoomPropertiesNotify( ParameterSerializer.ToHashtable( ref message.Slots, message.SlotCount ) );
 		}
 		//-------------------------------------------------------------
-		public void HandleLobbyStatus( ref TaggedEntry message ) {
+		public void HandleRoomUpdate( ref TaggedEntry message ) {
 			this.SendRoomListUpdate( message.Room, !( 0 == message.Removed ) );
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomSearchResults( ref BigEntryList message ) {
+		public void HandlePlayerSearchResults( ref BigEntryList message ) {
 			bool[] onlineFlags = new bool[ message.EntryCount ];
 			string[] playerNames = new string[ message.EntryCount ];
 			int i;
@@ -1172,7 +1172,7 @@ namespace App.Session
 			this.DispatchMessage( resultMessage );
 		}
 		//-------------------------------------------------------------
-		public void HandleRpcResult( ref LedgerEntry message ) {
+		public void HandleRoomLoginResponse( ref LedgerEntry message ) {
 			if( 0 <= message.Result ) {
 				this.SendRoomJoined( message.Room, message.RoomId, message.PlayerId );
 			} else {
@@ -1184,17 +1184,17 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleDoubleMessage( ref PairRecord message ) {
+		public void HandlePlayerJoined( ref PairRecord message ) {
 			this.SendHostChanged( message.Room );
 			this.SendPlayerJoined( message.Player );
 		}
 		//-------------------------------------------------------------
-		public void HandleRoomNotify( ref LinkedPair message ) {
+		public void HandlePlayerLeft( ref LinkedPair message ) {
 			this.SendHostChanged( message.Room );
 			this.SendPlayerLeft( message.Player );
 		}
 		//-------------------------------------------------------------
-		public void HandleNotifyHash( ref CountRecord message ) {
+		public void HandleHostIdUpdate( ref CountRecord message ) {
 			Hashtable properties = new Hashtable();
 			properties.Add( (byte)248, message.Count );
 			this.SendRoomPropertiesNotify( properties );
@@ -1321,7 +1321,7 @@ namespace App.Session
 			}
 		}
 		//-------------------------------------------------------------
-		public void HandleInstantiateList( ref EnvelopeBatch batch ) {
+		public void HandleRpcBuffer( ref EnvelopeBatch batch ) {
 			// Envelopes are handled in order, and each is decoded independently, so a bad envelope
 			// only ends its own handling.
 			for( ushort i = 0; i < batch.EnvelopeCount; ++i ) {
