@@ -868,7 +868,7 @@ namespace App.Session
 			this.QueueOrSendRpc( buffered, convTargetType, convViewId, convTargetIdArray, buf.GetData(), reliable, ordered );
 		}
 		//-------------------------------------------------------------
-		protected internal bool SendMessageDictionary( bool reliableVal, byte protocalVal, Dictionary<byte, object> dic, bool isNewVal, bool isDiscardableVal ) {
+		protected internal bool SendMessageDictionary( bool buffered, byte eventCode, Dictionary<byte, object> dic, bool reliable, bool ordered ) {
 			byte convTargetType = 0;
 			int convViewId = PelnoTia.NormerelNetwork.player.ID;
 			int[] convTargetIdArray = new int[ 0 ];
@@ -890,7 +890,7 @@ namespace App.Session
 			StringAndBlock[] param_array = ParameterSerializer.ToEntries( ref dic );
 
 			using Protocol2.Buffer buf = new Protocol2.Buffer(1024);
-			if( !buf.WriteUInt8( protocalVal ) ) {
+			if( !buf.WriteUInt8( eventCode ) ) {
 				return false;
 			}
 			if( !buf.WriteInt32( param_array.Length ) ) {
@@ -902,7 +902,7 @@ namespace App.Session
 					return false;
 				}
 			}
-			this.QueueOrSendRpc( reliableVal, convTargetType, convViewId, convTargetIdArray, buf.GetData(), isNewVal, isDiscardableVal );
+			this.QueueOrSendRpc( buffered, convTargetType, convViewId, convTargetIdArray, buf.GetData(), reliable, ordered );
 			return true;
 		}
 		//-------------------------------------------------------------
