@@ -1004,8 +1004,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		public void HandleLobbyStatsUpdate( ref FlaggedHeaderMessage message ) {
-			bool flag = !( 0 == message.Flag );
-			this.SendLobbyStatistics( message.Header, flag );
+			this.SendLobbyStatistics( message.Header, !( 0 == message.Flag ) );
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomCreateResponse( ref NumberedMessage message ) {
@@ -1151,7 +1150,7 @@ namespace App.Session
 			for( i = 0; i < message.EntryCount; ++i ) {
 				entry = message.Entries[i];
 				// Only a code of exactly 1 marks a player as online.
-				onlineFlags[i] = (entry.Code == 1 ? true : false);
+				onlineFlags[i] = entry.Code == 1;
 				playerNames[i] = entry.Message.Value;
 			}
 			quanovel.MrsMethods methodsVal = new quanovel.MrsMethods();
@@ -1231,12 +1230,12 @@ namespace App.Session
 						// list. This mirrors the loop that writes them, which runs once per table
 						// entry after the first two.
 						for( int r = 0; r < rpcCount; ++r ) {
-							int s1 = buf0.ReadInt32();
-							if( s1 < 0 || s1 > dataLen ) {
+							int paramCount = buf0.ReadInt32();
+							if( paramCount < 0 || paramCount > dataLen ) {
 								return;
 							}
-							WireByteBlock[] param_array = new WireByteBlock[ s1 ];
-							for( int i = 0; i < s1; ++i ) {
+							WireByteBlock[] param_array = new WireByteBlock[ paramCount ];
+							for( int i = 0; i < paramCount; ++i ) {
 								param_array[ i ] = new WireByteBlock();
 								// A failed read stops filling the array but does not abort. The
 								// remaining slots keep their freshly constructed blocks and are
@@ -1256,12 +1255,12 @@ namespace App.Session
 					break;
 					case 217: {
 						byte msgType = buf0.ReadUInt8();
-						int s1 = buf0.ReadInt32();
-						if( s1 < 0 || s1 > dataLen ) {
+						int paramCount = buf0.ReadInt32();
+						if( paramCount < 0 || paramCount > dataLen ) {
 							return;
 						}
-						WireByteBlock[] param_array = new WireByteBlock[ s1 ];
-						for( int i = 0; i < s1; ++i ) {
+						WireByteBlock[] param_array = new WireByteBlock[ paramCount ];
+						for( int i = 0; i < paramCount; ++i ) {
 							param_array[ i ] = new WireByteBlock();
 							if( false == param_array[ i ].Read( ref buf0 ) ) break;
 						}
@@ -1271,16 +1270,16 @@ namespace App.Session
 					break;
 					case 216: {
 						int viewId = buf0.ReadInt32();
-						int s1 = buf0.ReadInt32();
-						if( s1 < 0 || s1 > dataLen ) {
+						int paramCount = buf0.ReadInt32();
+						if( paramCount < 0 || paramCount > dataLen ) {
 							return;
 						}
-						WireByteBlock[] param_array = new WireByteBlock[ s1 ];
-						for( int i = 0; i < s1; ++i ) {
+						WireByteBlock[] param_array = new WireByteBlock[ paramCount ];
+						for( int i = 0; i < paramCount; ++i ) {
 							param_array[ i ] = new WireByteBlock();
 							if( false == param_array[ i ].Read( ref buf0 ) ) break;
 						}
-						object[] s2 = ValueSerializer.FromWireValues( ref param_array );
+						object[] args = ValueSerializer.FromWireValues( ref param_array );
 						WireBytes outValue = new WireBytes();
 						// A binary RPC whose trailing byte block cannot be read is dropped, even
 						// though its parameters were already decoded.
@@ -1288,8 +1287,8 @@ namespace App.Session
 							break;
                         }
 
-						byte[] args = outValue.Bytes;
-						this.OnBinaryRpcReceived( viewId, s2, args );
+						byte[] binary = outValue.Bytes;
+						this.OnBinaryRpcReceived( viewId, args, binary );
 					}
 
 					break;
@@ -1299,16 +1298,16 @@ namespace App.Session
 					default: {
 						PelnoTia.Definitions.MessageData message = new PelnoTia.Definitions.MessageData();
 
-						int s1 = buf0.ReadInt32();
-						if( s1 < 0 || s1 > dataLen ) {
+						int paramCount = buf0.ReadInt32();
+						if( paramCount < 0 || paramCount > dataLen ) {
 							return;
 						}
-						StringAndBlock[] s = new StringAndBlock[ s1 ];
-						for( int i = 0; i < s1; ++i ) {
-							s[ i ] = new StringAndBlock();
-							if( false == s[ i ].Read( ref buf0 ) ) break;
+						StringAndBlock[] entries = new StringAndBlock[ paramCount ];
+						for( int i = 0; i < paramCount; ++i ) {
+							entries[ i ] = new StringAndBlock();
+							if( false == entries[ i ].Read( ref buf0 ) ) break;
 						}
-						message.Parameters = ParameterSerializer.ToDictionary( ref s );
+						message.Parameters = ParameterSerializer.ToDictionary( ref entries );
 						foreach( var content in message.Parameters ) {
 							if( content.Key == 244 ) {
 								message.Code = (byte)content.Value;
@@ -1334,7 +1333,7 @@ namespace App.Session
             if( false == PelnoTia.NormerelNetwork.isHost ) {
 				return;
 			}
-			string s1 = instantiateObjVal.PrefabName.Value;
+			string prefabName = instantiateObjVal.PrefabName.Value;
 			UnityEngine.Vector3 position = default( UnityEngine.Vector3 );
 			UnityEngine.Quaternion rotation = default( UnityEngine.Quaternion );
 
@@ -1379,7 +1378,7 @@ namespace App.Session
 				rotation.z = wkf_array[ 2 ];
 				rotation.w = wkf_array[ 3 ];
 			}
-            PelnoTia.NormerelNetwork.InstantiateSceneObject( s1, position, rotation, 0, null );
+            PelnoTia.NormerelNetwork.InstantiateSceneObject( prefabName, position, rotation, 0, null );
         }
         //-------------------------------------------------------------
         public void HandleSceneDestroy( ref CounterPacket destroyVal ) {
@@ -1400,15 +1399,15 @@ namespace App.Session
                 // This path has no leading event byte, so the RPC is always delivered with message
                 // type 0.
                 byte eventCode = 0;
-                int s1 = buf.ReadInt32();
+                int paramCount = buf.ReadInt32();
                 // The count is bounded by the payload length. Unlike HandleIncomingMessage, a
                 // failed parameter read here drops the whole RPC.
-                if( s1 < 0 || s1 > rpcVal.Payload.Bytes.Length ) {
+                if( paramCount < 0 || paramCount > rpcVal.Payload.Bytes.Length ) {
                     return;
                 }
                 Protocol2.Buffer buf0 = buf;
-                WireByteBlock[] param_array = new WireByteBlock[ s1 ];
-                for( int i = 0; i < s1; ++i ) {
+                WireByteBlock[] param_array = new WireByteBlock[ paramCount ];
+                for( int i = 0; i < paramCount; ++i ) {
                     param_array[ i ] = new WireByteBlock();
                     if( false == param_array[ i ].Read( ref buf0 ) ) {
                         return;
