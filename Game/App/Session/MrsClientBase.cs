@@ -134,9 +134,9 @@ namespace App.Session
 			this.clientName = clientNameVal;
 			this.authParameters = authParametersVal;
 
-			// Protocol value 0 maps to TCP and UDP maps to UDP. Any other value leaves
-			// connectionType unchanged, which after ResetState is NONE.
-			if( 0 == (byte)PelnoTia.NormerelNetworkSettings.NormerelServerSettings.HostProtocol ) {
+			// TCP maps to TCP and UDP maps to UDP. Any other value leaves connectionType
+			// unchanged, which after ResetState is NONE.
+			if( PelnoTia.NormerelNetworkSettings.NormerelServerSettings.HostProtocol == PelnoTia.Definitions.ConnectionProtocol.TCP ) {
 				this.connectionType = Mrs.MrsConnectionType.TCP;
 			} else if( PelnoTia.NormerelNetworkSettings.NormerelServerSettings.HostProtocol == PelnoTia.Definitions.ConnectionProtocol.UDP ) {
 				this.connectionType = Mrs.MrsConnectionType.UDP;
