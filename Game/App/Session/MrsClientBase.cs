@@ -1344,18 +1344,18 @@ namespace App.Session
 
 				// The position is read as three consecutive 4-byte floats in the platform's byte
 				// order. If fewer than 12 bytes are available, nothing is instantiated.
-				float[] wkf_array = new float[ 3 ];
+				float[] values = new float[ 3 ];
 				for( int i = 0; i < 3; ++i ) {
-					byte[] wkb_array = new byte[ 4 ];
-					if( false == buf.Read( ref wkb_array, 4 ) ) {
+					byte[] bytes = new byte[ 4 ];
+					if( false == buf.Read( ref bytes, 4 ) ) {
 						return;
 					}
-					wkf_array[ i ] = BitConverter.ToSingle( wkb_array, 0 );
-					wkb_array = null;
+					values[ i ] = BitConverter.ToSingle( bytes, 0 );
+					bytes = null;
 				}
-				position.x = wkf_array[ 0 ];
-				position.y = wkf_array[ 1 ];
-				position.z = wkf_array[ 2 ];
+				position.x = values[ 0 ];
+				position.y = values[ 1 ];
+				position.z = values[ 2 ];
 			}
 
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
@@ -1364,19 +1364,19 @@ namespace App.Session
 				}
 
 				// The rotation is read as four floats in x, y, z, w order, which needs 16 bytes.
-				float[] wkf_array = new float[ 4 ];
+				float[] values = new float[ 4 ];
 				for( int i = 0; i < 4; ++i ) {
-					byte[] wkb_array = new byte[ 4 ];
-					if( false == buf.Read( ref wkb_array, 4 ) ) {
+					byte[] bytes = new byte[ 4 ];
+					if( false == buf.Read( ref bytes, 4 ) ) {
 						return;
 					}
-					wkf_array[ i ] = BitConverter.ToSingle( wkb_array, 0 );
-					wkb_array = null;
+					values[ i ] = BitConverter.ToSingle( bytes, 0 );
+					bytes = null;
 				}
-				rotation.x = wkf_array[ 0 ];
-				rotation.y = wkf_array[ 1 ];
-				rotation.z = wkf_array[ 2 ];
-				rotation.w = wkf_array[ 3 ];
+				rotation.x = values[ 0 ];
+				rotation.y = values[ 1 ];
+				rotation.z = values[ 2 ];
+				rotation.w = values[ 3 ];
 			}
             PelnoTia.NormerelNetwork.InstantiateSceneObject( prefabName, position, rotation, 0, null );
         }
