@@ -20,7 +20,7 @@ namespace quanovel
         /// </summary>
         private static bool                         isUntrustedDisconnect = false;
 
-        private static MrsClientBase                s_Database = null;
+        private static MrsClientBase                s_Client = null;
         /// <summary>
         /// Handle returned by mrs_connect; this one is closed on Disconnect.
         /// </summary>
@@ -59,10 +59,10 @@ namespace quanovel
         // Methods for communicate to quanovel_proxy_server
         // -------------------------------------------
 
-        public static void Initialize(MrsClientBase database)
+        public static void Initialize(MrsClientBase client)
         {
             // Must run before any callback fires, since every callback calls into this object.
-            s_Database = database;
+            s_Client = client;
         }
 
         /// <summary>
@@ -484,7 +484,7 @@ namespace quanovel
             // assignment.
             s_pProxyModule = pQuanovelProxy;
 
-            s_Database.SendProxyAuthCheck();
+            s_Client.SendProxyAuthCheck();
         }
 
         [AOT.MonoPInvokeCallback(typeof(Mrs.MrsDisconnectCallback))]
@@ -499,7 +499,7 @@ namespace quanovel
             }
 
             // The master state goes to idle before the handle is closed.
-            s_Database.Change_Master_State_to_Idle();
+            s_Client.Change_Master_State_to_Idle();
             Disconnect();
         }
 
@@ -509,14 +509,14 @@ namespace quanovel
             // The session is closed before the cause is reported, so handlers see an already idle,
             // closed session.
             QuanovelLogger.MRSEXT_LOG_ERR("Error from quanovel_proxy_server. status={0}({1})", status, Mrs.ToString(Mrs.mrs_get_connection_error_string(status)));
-            s_Database.Change_Master_State_to_Idle();
+            s_Client.Change_Master_State_to_Idle();
             Disconnect();
 
             // A full server gets its own callback instead of a connection failure.
             if(status == Mrs.MrsConnectionError.PEER_CONNECTION_HARD_LIMIT_OVER) {
 
                 // サーバーの混雑によるエラーの場合
-                s_Database.OnMaxConnectionsReached();
+                s_Client.OnMaxConnectionsReached();
 
             } else {
                 // Every error other than keepalive timeout is reported as an exception on connect.
@@ -529,7 +529,7 @@ namespace quanovel
                     break;
                 }
 
-                s_Database.OnConnectionFailed(tmpCause);
+                s_Client.OnConnectionFailed(tmpCause);
             }
         }
 
@@ -559,7 +559,7 @@ namespace quanovel
                     if(!s_ProxyCheckResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleCustomAuthResponse(ref s_ProxyCheckResponse);
+                    s_Client.HandleCustomAuthResponse(ref s_ProxyCheckResponse);
                     break;
 
                     case 2007:
@@ -568,7 +568,7 @@ namespace quanovel
                     if(!s_MasterCheckResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleAuthResponse(ref s_MasterCheckResponse);
+                    s_Client.HandleAuthResponse(ref s_MasterCheckResponse);
                     break;
 
                     case 2009:
@@ -577,7 +577,7 @@ namespace quanovel
                     if(!s_MasterLobbyForceJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleLobbyJoinResponse(ref s_MasterLobbyForceJoinResponse);
+                    s_Client.HandleLobbyJoinResponse(ref s_MasterLobbyForceJoinResponse);
                     break;
 
                     case 2012:
@@ -586,7 +586,7 @@ namespace quanovel
                     if(!s_MasterLobbyUpdateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleLobbyStatsUpdate(ref s_MasterLobbyUpdateResponse);
+                    s_Client.HandleLobbyStatsUpdate(ref s_MasterLobbyUpdateResponse);
                     break;
 
                     case 2014:
@@ -595,7 +595,7 @@ namespace quanovel
                     if(!s_MasterRoomCreateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomCreateResponse(ref s_MasterRoomCreateResponse);
+                    s_Client.HandleRoomCreateResponse(ref s_MasterRoomCreateResponse);
                     break;
 
                     case 2016:
@@ -604,7 +604,7 @@ namespace quanovel
                     if(!s_MasterRoomForceJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomForceJoinResponse(ref s_MasterRoomForceJoinResponse);
+                    s_Client.HandleRoomForceJoinResponse(ref s_MasterRoomForceJoinResponse);
                     break;
 
                     case 2018:
@@ -613,7 +613,7 @@ namespace quanovel
                     if(!s_MasterRoomJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomJoinResponse(ref s_MasterRoomJoinResponse);
+                    s_Client.HandleRoomJoinResponse(ref s_MasterRoomJoinResponse);
                     break;
 
                     case 2020:
@@ -622,7 +622,7 @@ namespace quanovel
                     if(!s_MasterRoomRandomJoinResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomRandomJoinResponse(ref s_MasterRoomRandomJoinResponse);
+                    s_Client.HandleRoomRandomJoinResponse(ref s_MasterRoomRandomJoinResponse);
                     break;
 
                     case 2022:
@@ -631,7 +631,7 @@ namespace quanovel
                     if(!s_MasterRoomLeaveResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomLeaveResponse(ref s_MasterRoomLeaveResponse);
+                    s_Client.HandleRoomLeaveResponse(ref s_MasterRoomLeaveResponse);
                     break;
 
                     case 2024:
@@ -640,7 +640,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateMaxPlayersResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomMaxPlayersUpdate(ref s_MasterRoomUpdateMaxPlayersResponse);
+                    s_Client.HandleRoomMaxPlayersUpdate(ref s_MasterRoomUpdateMaxPlayersResponse);
                     break;
 
                     case 2026:
@@ -649,7 +649,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateIsVisibleResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomIsVisibleUpdate(ref s_MasterRoomUpdateIsVisibleResponse);
+                    s_Client.HandleRoomIsVisibleUpdate(ref s_MasterRoomUpdateIsVisibleResponse);
                     break;
 
                     case 2028:
@@ -658,7 +658,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateIsOpenResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomIsOpenUpdate(ref s_MasterRoomUpdateIsOpenResponse);
+                    s_Client.HandleRoomIsOpenUpdate(ref s_MasterRoomUpdateIsOpenResponse);
                     break;
 
                     case 2030:
@@ -667,7 +667,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateRoomParametersResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleHashtableUpdate(ref s_MasterRoomUpdateRoomParametersResponse);
+                    s_Client.HandleHashtableUpdate(ref s_MasterRoomUpdateRoomParametersResponse);
                     break;
 
                     case 2033:
@@ -676,7 +676,7 @@ namespace quanovel
                     if(!s_MasterRoomUpdateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleRoomUpdate(ref s_MasterRoomUpdateResponse);
+                    s_Client.HandleRoomUpdate(ref s_MasterRoomUpdateResponse);
                     break;
 
                     case 2035:
@@ -685,7 +685,7 @@ namespace quanovel
                     if(!s_MasterSearchPlayersResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandlePlayerSearchResults(ref s_MasterSearchPlayersResponse);
+                    s_Client.HandlePlayerSearchResults(ref s_MasterSearchPlayersResponse);
                     break;
 
                     case 2037:
@@ -694,7 +694,7 @@ namespace quanovel
                     if(!s_MasterStatsUpdateResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleMasterInfo(ref s_MasterStatsUpdateResponse);
+                    s_Client.HandleMasterInfo(ref s_MasterStatsUpdateResponse);
                     break;
 
                     // Unknown types are logged and ignored; the connection stays open.

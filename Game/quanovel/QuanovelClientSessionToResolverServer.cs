@@ -13,7 +13,7 @@ namespace quanovel
     {
         #region Private Variables
 
-        private static MrsClientBase            s_Database = null;
+        private static MrsClientBase            s_Client = null;
         private static IntPtr                   s_pConnectModule  = IntPtr.Zero;
         private static IntPtr                   s_pResolverModule = IntPtr.Zero;
 
@@ -29,9 +29,9 @@ namespace quanovel
         // Methods for communicate to quanovel_resolver_server
         // -------------------------------------------
 
-        public static void Initialize(MrsClientBase database)
+        public static void Initialize(MrsClientBase client)
         {
-            s_Database = database;
+            s_Client = client;
         }
 
 
@@ -184,7 +184,7 @@ namespace quanovel
             if(status == Mrs.MrsConnectionError.PEER_CONNECTION_HARD_LIMIT_OVER) {
 
                 // サーバーの混雑によるエラーの場合
-                s_Database.OnMaxConnectionsReached();
+                s_Client.OnMaxConnectionsReached();
 
             } else {
                 DisconnectCause tmpCause = DisconnectCause.ExceptionOnConnect;
@@ -196,7 +196,7 @@ namespace quanovel
                     break;
                 }
 
-                s_Database.OnConnectionFailed(tmpCause);
+                s_Client.OnConnectionFailed(tmpCause);
             }
 
         }
@@ -224,7 +224,7 @@ namespace quanovel
                     if(!s_ResolverResolveTcpAddressResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleProxyTcpConnect(ref s_ResolverResolveTcpAddressResponse);
+                    s_Client.HandleProxyTcpConnect(ref s_ResolverResolveTcpAddressResponse);
                     break;
 
                     case 7:
@@ -233,7 +233,7 @@ namespace quanovel
                     if(!s_ResolverResolveUdpAddressResponse.Read(ref readBuffer)) {
                         return;
                     }
-                    s_Database.HandleProxyUdpConnect(ref s_ResolverResolveUdpAddressResponse);
+                    s_Client.HandleProxyUdpConnect(ref s_ResolverResolveUdpAddressResponse);
                     break;
 
                     default:

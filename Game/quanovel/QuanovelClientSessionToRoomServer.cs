@@ -20,7 +20,7 @@ namespace quanovel
         /// </summary>
         private static bool isUntrustedDisconnect = false;
 
-		private static App.Session.MrsClientBase s_Database = null;
+		private static App.Session.MrsClientBase s_Client = null;
         private static IntPtr s_pConnectModule = IntPtr.Zero;
         /// <summary>
         /// Set only after key exchange completes and cleared by Disconnect, so sends before then or
@@ -47,9 +47,9 @@ namespace quanovel
 		{
 		}
 
-		public static void Initialize(App.Session.MrsClientBase database)
+		public static void Initialize(App.Session.MrsClientBase client)
 		{
-			s_Database = database;
+			s_Client = client;
 		}
 
         public static bool Connect(Mrs.MrsConnectionType type, string host, ushort port)
@@ -221,7 +221,7 @@ namespace quanovel
             // immediately after.
             s_pRoomModule = pQuanovelRoom;
 
-            s_Database.SendRoomLogin();
+            s_Client.SendRoomLogin();
         }
 
         [AOT.MonoPInvokeCallback(typeof(Mrs.MrsDisconnectCallback))]
@@ -232,9 +232,9 @@ namespace quanovel
                 QuanovelLogger.MRSEXT_LOG_ERR("Internal ERROR from quanovel_room_server. (perhaps server down.)");
             }
 
-            // The database is notified before the handle is closed; Disconnect then clears the
+            // The client core is notified before the handle is closed; Disconnect then clears the
             // untrusted flag and the handle.
-            s_Database.OnSceneLoaded();
+            s_Client.OnSceneLoaded();
             Disconnect();
         }
 
@@ -244,13 +244,13 @@ namespace quanovel
             QuanovelLogger.MRSEXT_LOG_ERR("Error from quanovel_room_server. status={0}({1})", status, Mrs.ToString(Mrs.mrs_get_connection_error_string(status)));
 
             // Cleanup happens for every error status before the cause-specific notification below.
-            s_Database.OnSceneLoaded();
+            s_Client.OnSceneLoaded();
             Disconnect();
 
             switch (status) {
             case Mrs.MrsConnectionError.PEER_CONNECTION_HARD_LIMIT_OVER:
                 {
-                    s_Database.OnMaxConnectionsReached();
+                    s_Client.OnMaxConnectionsReached();
                     break;
                 }
             default:
@@ -265,7 +265,7 @@ namespace quanovel
                             break;
                         }
                     }
-                    s_Database.OnConnectionFailed(error);
+                    s_Client.OnConnectionFailed(error);
                     break;
                 }
             }
@@ -291,11 +291,11 @@ namespace quanovel
                 case 4005:
                     {
                         QuanovelLogger.MRSEXT_LOG_DEBUG("Receive from quanovel_room_server (player login result).");
-                        // A record that fails to parse is dropped without notifying the database.
+                        // A record that fails to parse is dropped without notifying the client core.
                         if (!s_RoomLoginPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleRoomLoginResponse(ref s_RoomLoginPlayerResponse);
+                        s_Client.HandleRoomLoginResponse(ref s_RoomLoginPlayerResponse);
                         break;
                     }
                 case 4007:
@@ -304,7 +304,7 @@ namespace quanovel
                         if (!s_RoomJoinedPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandlePlayerJoined(ref s_RoomJoinedPlayerResponse);
+                        s_Client.HandlePlayerJoined(ref s_RoomJoinedPlayerResponse);
                         break;
                     }
                 case 4009:
@@ -313,7 +313,7 @@ namespace quanovel
                         if (!s_RoomLeftPlayerResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandlePlayerLeft(ref s_RoomLeftPlayerResponse);
+                        s_Client.HandlePlayerLeft(ref s_RoomLeftPlayerResponse);
                         break;
                     }
                 case 4011:
@@ -322,7 +322,7 @@ namespace quanovel
                         if (!s_RoomUpdateHostIdResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleHostIdUpdate(ref s_RoomUpdateHostIdResponse);
+                        s_Client.HandleHostIdUpdate(ref s_RoomUpdateHostIdResponse);
                         break;
                     }
                 case 4013:
@@ -331,7 +331,7 @@ namespace quanovel
                         if (!s_RoomRPCResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleIncomingMessage(ref s_RoomRPCResponse);
+                        s_Client.HandleIncomingMessage(ref s_RoomRPCResponse);
                         break;
                     }
                 case 4015:
@@ -340,7 +340,7 @@ namespace quanovel
                         if (!s_RoomRPCBufferResponse.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleRpcBuffer(ref s_RoomRPCBufferResponse);
+                        s_Client.HandleRpcBuffer(ref s_RoomRPCBufferResponse);
                         break;
                     }
                 case 4017:
@@ -349,7 +349,7 @@ namespace quanovel
                         if (!s_RoomServerInstantiateSceneObjectRequest.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleSceneInstantiate(ref s_RoomServerInstantiateSceneObjectRequest);
+                        s_Client.HandleSceneInstantiate(ref s_RoomServerInstantiateSceneObjectRequest);
                         break;
                     }
                 case 4018:
@@ -358,7 +358,7 @@ namespace quanovel
                         if (!s_RoomServerDestroySceneObjectRequest.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleSceneDestroy(ref s_RoomServerDestroySceneObjectRequest);
+                        s_Client.HandleSceneDestroy(ref s_RoomServerDestroySceneObjectRequest);
                         break;
                     }
                 case 4019:
@@ -367,7 +367,7 @@ namespace quanovel
                         if (!s_RoomServerRPCRequest.Read(ref buf)) {
                             return;
                         }
-                        s_Database.HandleRemoteRpc(ref s_RoomServerRPCRequest);
+                        s_Client.HandleRemoteRpc(ref s_RoomServerRPCRequest);
                         break;
                     }
                 default:
