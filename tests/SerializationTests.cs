@@ -16,7 +16,7 @@ namespace Tests
             sent.RoomId = 77;
             sent.PlayerId = 2;
             sent.Room.Header = new WireString("MB_Demo002A");
-            sent.Room.Counter = 1;
+            sent.Room.HostId = 1;
             sent.Room.Slots[0] = new IntWithString { Id = 1, Label = new WireString("first") };
             sent.Room.Slots[1] = new IntWithString { Id = 2, Label = new WireString("second") };
             sent.Room.SlotCount = 2;

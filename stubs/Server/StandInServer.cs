@@ -511,7 +511,7 @@ namespace Server
             return slot;
         }
 
-        /// <summary>Header name, Flags1 max players, Flags2 visible, Flags3 open, Counter host id, Slots members, Groups params, Tags lobby params.</summary>
+        /// <summary>Header name, Slots members, Groups params, Tags lobby params.</summary>
         private static RecordBlock Block(Room room)
         {
             var header = new WireString(room.Name);
@@ -532,7 +532,7 @@ namespace Server
             return rooms.Values.Where(r => r.Visible && r.LobbyName == lobbyName && r.LobbyKind == lobbyKind).Take(255)
                 .Select(r => {
                     RecordBlock b = Block(r);
-                    return new SimpleRecordBlock(ref b.Header, ref b.Flags1, ref b.Flags2, ref b.Flags3, ref b.Counter,
+                    return new SimpleRecordBlock(ref b.Header, ref b.MaxPlayers, ref b.IsVisible, ref b.IsOpen, ref b.HostId,
                         ref b.Slots, ref b.SlotCount, ref b.Groups, ref b.GroupCount);
                 }).ToArray();
         }

@@ -292,13 +292,13 @@ namespace App.Session
 			for( uint i=0; i<roomCount; ++i ) {
 				SimpleRecordBlock room = rooms[i];
 				Hashtable roomsHashTable = ParameterSerializer.ToHashtable( ref room.Groups, room.GroupCount );
-				roomsHashTable.Add( (byte)255, room.Flags1 );
+				roomsHashTable.Add( (byte)255, room.MaxPlayers );
 				// Flag bytes are turned into booleans by testing for nonzero, so any nonzero value
 				// counts as true.
-				roomsHashTable.Add( (byte)254, 0 != room.Flags2 );
-				roomsHashTable.Add( (byte)253, 0 != room.Flags3 );
+				roomsHashTable.Add( (byte)254, 0 != room.IsVisible );
+				roomsHashTable.Add( (byte)253, 0 != room.IsOpen );
 				roomsHashTable.Add( (byte)252, (int)room.SlotCount );
-				roomsHashTable.Add( (byte)248, room.Counter );
+				roomsHashTable.Add( (byte)248, room.HostId );
 				roomTable.Add( room.Header.Value, roomsHashTable );
 			}
 			PelnoTia.Definitions.MessageData methodParameters = new PelnoTia.Definitions.MessageData();
@@ -424,10 +424,10 @@ namespace App.Session
 			mrsMethods.SetCode( (byte)this.connectionState );
 			mrsMethods.SetReturnCode( 0 );
 			mrsMethods.GetParameters()[ResponseKey.RoomName] = roomData.Header.Value;
-			mrsMethods.GetParameters()[ResponseKey.MaxPlayers] = roomData.Flags1;
+			mrsMethods.GetParameters()[ResponseKey.MaxPlayers] = roomData.MaxPlayers;
 			mrsMethods.GetParameters()[ResponseKey.PlayerId] = playerId;
-			mrsMethods.GetParameters()[ResponseKey.IsVisible] = (0 != roomData.Flags2);
-			mrsMethods.GetParameters()[ResponseKey.IsOpen] = (0 != roomData.Flags3);
+			mrsMethods.GetParameters()[ResponseKey.IsVisible] = (0 != roomData.IsVisible);
+			mrsMethods.GetParameters()[ResponseKey.IsOpen] = (0 != roomData.IsOpen);
 			mrsMethods.GetParameters()[ResponseKey.RoomParameters] = ParameterSerializer.ToHashtable( ref roomData.Groups, roomData.GroupCount );
 			mrsMethods.GetParameters()[ResponseKey.LobbyParameters] = NamedElementConverter.GetNames( ref roomData.Tags, roomData.TagCount );
 			this.DispatchMethods( mrsMethods );
@@ -440,7 +440,7 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		protected internal void SendHostChanged( RecordBlock roomData ) {
-			this.OnHostChanged( roomData.Counter );
+			this.OnHostChanged( roomData.HostId );
 		}
 		//-------------------------------------------------------------
 		protected internal void SendPlayerJoined( IntWithString player ) {
@@ -462,11 +462,11 @@ namespace App.Session
 				roomTable.Add( (byte)251, removed );
 			} else {
 				roomTable = ParameterSerializer.ToHashtable( ref room.Groups, room.GroupCount );
-				roomTable.Add( (byte)255, room.Flags1 );
-				roomTable.Add( (byte)254, 0 != room.Flags2 );
-				roomTable.Add( (byte)253, 0 != room.Flags3 );
+				roomTable.Add( (byte)255, room.MaxPlayers );
+				roomTable.Add( (byte)254, 0 != room.IsVisible );
+				roomTable.Add( (byte)253, 0 != room.IsOpen );
 				roomTable.Add( (byte)252, (int)room.SlotCount );
-				roomTable.Add( (byte)248, room.Counter );
+				roomTable.Add( (byte)248, room.HostId );
 			}
 			methodParameterTables.Add( room.Header.Value, roomTable );
 			PelnoTia.Definitions.MessageData message = new PelnoTia.Definitions.MessageData();

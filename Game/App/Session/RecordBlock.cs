@@ -1,8 +1,8 @@
 namespace App.Session
 {
     /// <summary>
-    /// Wire record of a header, three flag bytes, a counter and three bounded lists, each list sent
-    /// as a UInt16 count followed by that many elements.
+    /// Wire record of a header, the max players, visible and open bytes, the host id and three
+    /// bounded lists, each list sent as a UInt16 count followed by that many elements.
     /// </summary>
     internal class RecordBlock
     {
@@ -15,10 +15,10 @@ namespace App.Session
         private const ushort MaxTags = 15;
 
         public WireString Header;
-        public byte Flags1;
-        public byte Flags2;
-        public byte Flags3;
-        public int Counter;
+        public byte MaxPlayers;
+        public byte IsVisible;
+        public byte IsOpen;
+        public int HostId;
         public IntWithString[] Slots;
         public ushort SlotCount;
         public StringAndBlock[] Groups;
@@ -33,10 +33,10 @@ namespace App.Session
         public RecordBlock()
         {
             Header = new WireString();
-            Flags1 = 0;
-            Flags2 = 0;
-            Flags3 = 0;
-            Counter = 0;
+            MaxPlayers = 0;
+            IsVisible = 0;
+            IsOpen = 0;
+            HostId = 0;
             Slots = new IntWithString[MaxSlots];
             for (ushort index = 0; index < MaxSlots; index++)
             {
@@ -61,7 +61,7 @@ namespace App.Session
         /// Rejects oversize counts before copying so no array is ever indexed past its fixed
         /// length; a count of zero copies nothing.
         /// </summary>
-        public RecordBlock(ref WireString header, ref byte flags1, ref byte flags2, ref byte flags3, ref int counter,
+        public RecordBlock(ref WireString header, ref byte maxPlayers, ref byte isVisible, ref byte isOpen, ref int hostId,
             ref IntWithString[] slots, ref ushort slotCount, ref StringAndBlock[] groups, ref ushort groupCount,
             ref WireString[] tags, ref ushort tagCount)
         {
@@ -78,10 +78,10 @@ namespace App.Session
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.N());
             }
             Header = new WireString(ref header);
-            Flags1 = flags1;
-            Flags2 = flags2;
-            Flags3 = flags3;
-            Counter = counter;
+            MaxPlayers = maxPlayers;
+            IsVisible = isVisible;
+            IsOpen = isOpen;
+            HostId = hostId;
             SlotCount = slotCount;
             // Entries past each count are filled empty, as in the default constructor, so a later
             // Read into this instance with a larger count has entries to decode into.
@@ -123,10 +123,10 @@ namespace App.Session
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.O());
             }
             Header = new WireString(ref other.Header);
-            Flags1 = other.Flags1;
-            Flags2 = other.Flags2;
-            Flags3 = other.Flags3;
-            Counter = other.Counter;
+            MaxPlayers = other.MaxPlayers;
+            IsVisible = other.IsVisible;
+            IsOpen = other.IsOpen;
+            HostId = other.HostId;
             SlotCount = other.SlotCount;
             Slots = new IntWithString[MaxSlots];
             for (ushort index = 0; index < MaxSlots; index++)
@@ -158,12 +158,12 @@ namespace App.Session
                 return false;
             }
             // Field order here defines the wire layout and must match Read exactly: header, three
-            // flags, Int32 counter, then each count with its elements.
+            // flags, Int32 host id, then each count with its elements.
             if (!Header.Write(ref buffer)
-                || !buffer.WriteUInt8(Flags1)
-                || !buffer.WriteUInt8(Flags2)
-                || !buffer.WriteUInt8(Flags3)
-                || !buffer.WriteInt32(Counter)
+                || !buffer.WriteUInt8(MaxPlayers)
+                || !buffer.WriteUInt8(IsVisible)
+                || !buffer.WriteUInt8(IsOpen)
+                || !buffer.WriteInt32(HostId)
                 || !buffer.WriteUInt16(SlotCount))
             {
                 // A false return after this point can leave a partly written record in the buffer.
@@ -213,10 +213,10 @@ namespace App.Session
             }
             // These fixed-width reads return no status, so only the header and element reads can
             // report failure.
-            Flags1 = buffer.ReadUInt8();
-            Flags2 = buffer.ReadUInt8();
-            Flags3 = buffer.ReadUInt8();
-            Counter = buffer.ReadInt32();
+            MaxPlayers = buffer.ReadUInt8();
+            IsVisible = buffer.ReadUInt8();
+            IsOpen = buffer.ReadUInt8();
+            HostId = buffer.ReadInt32();
             SlotCount = buffer.ReadUInt16();
             // Fields read before a failed check keep their new values; the instance is partly
             // overwritten when Read returns false.

@@ -9,10 +9,10 @@ namespace App.Session
         private const ushort MaxGroups = 15;
 
         public WireString Header;
-        public byte Flags1;
-        public byte Flags2;
-        public byte Flags3;
-        public int Counter;
+        public byte MaxPlayers;
+        public byte IsVisible;
+        public byte IsOpen;
+        public int HostId;
         public IntWithString[] Slots;
         public ushort SlotCount;
         public StringAndBlock[] Groups;
@@ -24,10 +24,10 @@ namespace App.Session
         public SimpleRecordBlock()
         {
             Header = new WireString();
-            Flags1 = 0;
-            Flags2 = 0;
-            Flags3 = 0;
-            Counter = 0;
+            MaxPlayers = 0;
+            IsVisible = 0;
+            IsOpen = 0;
+            HostId = 0;
             Slots = new IntWithString[MaxSlots];
             for (ushort index = 0; index < MaxSlots; index++)
             {
@@ -45,7 +45,7 @@ namespace App.Session
         /// <summary>
         /// Throws on oversize counts before copying anything.
         /// </summary>
-        public SimpleRecordBlock(ref WireString header, ref byte flags1, ref byte flags2, ref byte flags3, ref int counter,
+        public SimpleRecordBlock(ref WireString header, ref byte maxPlayers, ref byte isVisible, ref byte isOpen, ref int hostId,
             ref IntWithString[] slots, ref ushort slotCount, ref StringAndBlock[] groups, ref ushort groupCount)
         {
             if (slotCount > MaxSlots)
@@ -57,10 +57,10 @@ namespace App.Session
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.m());
             }
             Header = new WireString(ref header);
-            Flags1 = flags1;
-            Flags2 = flags2;
-            Flags3 = flags3;
-            Counter = counter;
+            MaxPlayers = maxPlayers;
+            IsVisible = isVisible;
+            IsOpen = isOpen;
+            HostId = hostId;
             SlotCount = slotCount;
             // Slots beyond SlotCount are filled empty in this and the copy constructor.
             Slots = new IntWithString[MaxSlots];
@@ -90,10 +90,10 @@ namespace App.Session
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.n());
             }
             Header = new WireString(ref other.Header);
-            Flags1 = other.Flags1;
-            Flags2 = other.Flags2;
-            Flags3 = other.Flags3;
-            Counter = other.Counter;
+            MaxPlayers = other.MaxPlayers;
+            IsVisible = other.IsVisible;
+            IsOpen = other.IsOpen;
+            HostId = other.HostId;
             SlotCount = other.SlotCount;
             Slots = new IntWithString[MaxSlots];
             for (ushort index = 0; index < MaxSlots; index++)
@@ -109,7 +109,7 @@ namespace App.Session
         }
 
         /// <summary>
-        /// Wire order must match Read: header, flags, counter, slot count and slots, group count
+        /// Wire order must match Read: header, flags, host id, slot count and slots, group count
         /// and groups.
         /// </summary>
         public bool Write(ref Protocol2.Buffer buffer)
@@ -119,10 +119,10 @@ namespace App.Session
                 return false;
             }
             if (!Header.Write(ref buffer)
-                || !buffer.WriteUInt8(Flags1)
-                || !buffer.WriteUInt8(Flags2)
-                || !buffer.WriteUInt8(Flags3)
-                || !buffer.WriteInt32(Counter)
+                || !buffer.WriteUInt8(MaxPlayers)
+                || !buffer.WriteUInt8(IsVisible)
+                || !buffer.WriteUInt8(IsOpen)
+                || !buffer.WriteInt32(HostId)
                 || !buffer.WriteUInt16(SlotCount))
             {
                 return false;
@@ -157,10 +157,10 @@ namespace App.Session
             {
                 return false;
             }
-            Flags1 = buffer.ReadUInt8();
-            Flags2 = buffer.ReadUInt8();
-            Flags3 = buffer.ReadUInt8();
-            Counter = buffer.ReadInt32();
+            MaxPlayers = buffer.ReadUInt8();
+            IsVisible = buffer.ReadUInt8();
+            IsOpen = buffer.ReadUInt8();
+            HostId = buffer.ReadInt32();
             SlotCount = buffer.ReadUInt16();
             if (SlotCount > MaxSlots)
             {
