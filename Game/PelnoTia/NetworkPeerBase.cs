@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using App.Session;
 using PelnoTia.Definitions;
+using Protocol.Messages;
 
 namespace PelnoTia
 {
@@ -93,21 +94,21 @@ namespace PelnoTia
             {
                 Dictionary<byte, object> parameters = methods.GetParameters();
                 switch (methods.Code) {
-                case 229:
+                case (byte)OptionKind.JoinLobby:
                     peer.SetInLobby(true);
                     peer.SetPeerState(PeerState.JoinedLobby);
                     break;
-                case 228:
+                case (byte)OptionKind.LeaveLobby:
                     peer.SetInLobby(false);
                     MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnLeftLobby);
                     break;
-                case 227:
-                case 226:
-                case 225:
+                case (byte)OptionKind.CreateRoom:
+                case (byte)OptionKind.JoinRoom:
+                case (byte)OptionKind.JoinRandomRoom:
                     if (methods.ReturnCode != 0) {
                         object[] codeAndMsg = new object[] { methods.ReturnCode, string.Empty };
-                        NormerelNetworkingMessage failed = methods.Code == 227 ? NormerelNetworkingMessage.OnCreateRoomFailed
-                            : methods.Code == 226 ? NormerelNetworkingMessage.OnJoinRoomFailed : NormerelNetworkingMessage.OnNormerelRandomJoinFailed;
+                        NormerelNetworkingMessage failed = methods.Code == (byte)OptionKind.CreateRoom ? NormerelNetworkingMessage.OnCreateRoomFailed
+                            : methods.Code == (byte)OptionKind.JoinRoom ? NormerelNetworkingMessage.OnJoinRoomFailed : NormerelNetworkingMessage.OnNormerelRandomJoinFailed;
                         MessageDispatcher.Broadcast(failed, (object)codeAndMsg);
                         break;
                     }
@@ -116,15 +117,15 @@ namespace PelnoTia
                     peer.playerList = new NormerelPlayer[] { peer.localPlayer };
                     peer.hostId = 0;
                     peer.SetPeerState(PeerState.Joined);
-                    if (methods.Code == 227) {
+                    if (methods.Code == (byte)OptionKind.CreateRoom) {
                         MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnCreatedRoom);
                     }
                     MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnJoinedRoom);
                     break;
-                case 254:
+                case (byte)OptionKind.LeaveRoom:
                     peer.LeftRoom();
                     break;
-                case 222:
+                case (byte)OptionKind.SearchPlayers:
                     MessageDispatcher.Broadcast(NormerelNetworkingMessage.OnUpdatedSearchPlayers);
                     break;
                 }

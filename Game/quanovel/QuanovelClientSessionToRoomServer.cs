@@ -234,7 +234,7 @@ namespace quanovel
 
             // The client core is notified before the handle is closed; Disconnect then clears the
             // untrusted flag and the handle.
-            s_Client.OnSceneLoaded();
+            s_Client.OnRoomServerDisconnected();
             Disconnect();
         }
 
@@ -244,7 +244,7 @@ namespace quanovel
             QuanovelLogger.MRSEXT_LOG_ERR("Error from quanovel_room_server. status={0}({1})", status, Mrs.ToString(Mrs.mrs_get_connection_error_string(status)));
 
             // Cleanup happens for every error status before the cause-specific notification below.
-            s_Client.OnSceneLoaded();
+            s_Client.OnRoomServerDisconnected();
             Disconnect();
 
             switch (status) {

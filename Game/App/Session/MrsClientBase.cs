@@ -40,7 +40,7 @@ namespace App.Session
 		private int pendingRequestId;
 		private bool joinPending;
 		private PelnoTia.Definitions.PeerStateValue peerState;
-		private OptionKind connectionState;
+		private OptionKind currentOperation;
 
 		//-------------------------------------------------------------
 		protected MrsClientBase() {
@@ -96,9 +96,9 @@ namespace App.Session
 		internal void Change_Master_State_to_Idle() {
 			// The master link is gone: the peer is idle and out of any room, and the game is told.
 			this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
-			this.connectionState = OptionKind.Option0;
+			this.currentOperation = OptionKind.None;
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.SetCode( 254 );
+			methods.SetCode( (byte)OptionKind.LeaveRoom );
 			this.DispatchMethods( methods );
 			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnDisconnectedFromServer );
 		}
@@ -125,7 +125,7 @@ namespace App.Session
 			this.pendingRequestId = 0;
 			this.joinPending = false;
             this.peerState = PelnoTia.Definitions.PeerStateValue.Disconnected;
-			this.connectionState = OptionKind.Option0;
+			this.currentOperation = OptionKind.None;
 		}
 		//-------------------------------------------------------------
 		public bool ConnectToResolverServer( string host, ushort port, string appIdVal, string appVersionVal, string clientNameVal, Hashtable authParametersVal ) {
@@ -231,10 +231,10 @@ namespace App.Session
 			quanovel.QuanovelClientSessionToRoomServer.Send_Room_LoginPlayer( true, true, ref login );
 		}
 		//-------------------------------------------------------------
-		public void OnSceneLoaded() {
-			if( connectionState == OptionKind.Option254 ) {
+		public void OnRoomServerDisconnected() {
+			if( currentOperation == OptionKind.LeaveRoom ) {
 				quanovel.MrsMethods methods = new quanovel.MrsMethods();
-				methods.SetCode( 254 );
+				methods.SetCode( (byte)OptionKind.LeaveRoom );
 				this.DispatchMethods( methods );
 				// When the scene is unchanged since the last recorded load, the lobby join is
 				// skipped so that a reload of the same level does not join again.
@@ -271,7 +271,7 @@ namespace App.Session
 		protected internal void OnJoinedLobby() {
 			MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnJoinedLobby );
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.SetCode( 229 );
+			methods.SetCode( (byte)OptionKind.JoinLobby );
 			this.DispatchMethods( methods );
 		}
 		//-------------------------------------------------------------
@@ -314,10 +314,10 @@ namespace App.Session
 		}
 		//-------------------------------------------------------------
 		protected internal void DisconnectFromRoom() {
-			this.connectionState = OptionKind.Option228;
+			this.currentOperation = OptionKind.LeaveLobby;
 			quanovel.QuanovelClientSessionToRoomServer.Disconnect();
 			quanovel.MrsMethods methods = new quanovel.MrsMethods();
-			methods.SetCode( 228 );
+			methods.SetCode( (byte)OptionKind.LeaveLobby );
 			this.DispatchMethods( methods );
 		}
 		//-------------------------------------------------------------
@@ -419,9 +419,9 @@ namespace App.Session
 		protected internal void SendRoomJoined( RecordBlock roomData, ulong roomIdVal, int playerId ) {
 			this.roomId = roomIdVal;
 			quanovel.MrsMethods mrsMethods = new quanovel.MrsMethods();
-			// The current connectionState byte is used as the method code. Its value depends on
-			// which room response set it: Option227, Option226 or Option225.
-			mrsMethods.SetCode( (byte)this.connectionState );
+			// The current operation is used as the method code. Its value depends on which room
+			// response set it: CreateRoom, JoinRoom or JoinRandomRoom.
+			mrsMethods.SetCode( (byte)this.currentOperation );
 			mrsMethods.SetReturnCode( 0 );
 			mrsMethods.GetParameters()[ResponseKey.RoomName] = roomData.Header.Value;
 			mrsMethods.GetParameters()[ResponseKey.MaxPlayers] = roomData.MaxPlayers;
@@ -924,7 +924,7 @@ namespace App.Session
 
 		//-------------------------------------------------------------
 		protected internal void DisconnectFromRoomServer() {
-			this.connectionState = OptionKind.Option254;
+			this.currentOperation = OptionKind.LeaveRoom;
 			quanovel.QuanovelClientSessionToRoomServer.Disconnect();
 		}
 
@@ -999,7 +999,7 @@ namespace App.Session
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.J(), message.Number );
-				this.SendResponseCode( (byte)227, result );
+				this.SendResponseCode( (byte)OptionKind.CreateRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
@@ -1009,7 +1009,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		public void HandleRoomCreateResponse( ref NumberedMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = OptionKind.Option227;
+				this.currentOperation = OptionKind.CreateRoom;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
@@ -1020,24 +1020,24 @@ namespace App.Session
 				} else {
 					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.j(), message.Number );
 				}
-				this.SendResponseCode( (byte)227, result );
+				this.SendResponseCode( (byte)OptionKind.CreateRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomForceJoinResponse( ref NumberedIdMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = OptionKind.Option226;
+				this.currentOperation = OptionKind.JoinRoom;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.K(), message.Number );
-				this.SendResponseCode( (byte)227, result );
+				this.SendResponseCode( (byte)OptionKind.CreateRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomJoinResponse( ref NumberedAnchorMessage message ) {
 			if( 0 <= message.Number ) {
-				this.connectionState = OptionKind.Option226;
+				this.currentOperation = OptionKind.JoinRoom;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
 			} else {
                 short result = -1;
@@ -1057,13 +1057,13 @@ namespace App.Session
 						quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.k(), message.Number );
 						break;
 				}
-				this.SendResponseCode( (byte)226, result );
+				this.SendResponseCode( (byte)OptionKind.JoinRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
 		public void HandleRoomRandomJoinResponse( ref TimedEvent message ) {
 			if( 0 <= message.Result ) {
-				this.connectionState = OptionKind.Option225;
+				this.currentOperation = OptionKind.JoinRandomRoom;
 				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Header.Value, message.Channel.Id );
 			} else {
 				// Message holds server text that is logged only when non-empty.
@@ -1079,7 +1079,7 @@ namespace App.Session
 				} else {
 					quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.L(), message.Result );
 				}
-				this.SendResponseCode( (byte)225, result );
+				this.SendResponseCode( (byte)OptionKind.JoinRandomRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
@@ -1104,7 +1104,7 @@ namespace App.Session
 				this.DispatchMessage( roomMessage );
 
 				quanovel.MrsMethods methods = new quanovel.MrsMethods();
-				methods.SetCode( 254 );
+				methods.SetCode( (byte)OptionKind.LeaveRoom );
 				methods.SetReturnCode( 0 );
 				this.DispatchMethods( methods );
 				this.DisconnectFromRoomServer();
@@ -1112,7 +1112,7 @@ namespace App.Session
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.l(), message.Result );
-				this.SendResponseCode( (byte)227, result );
+				this.SendResponseCode( (byte)OptionKind.CreateRoom, result );
 			}
 		}
 		//-------------------------------------------------------------
@@ -1154,7 +1154,7 @@ namespace App.Session
 				playerNames[i] = entry.Message.Value;
 			}
 			quanovel.MrsMethods methodsVal = new quanovel.MrsMethods();
-			methodsVal.SetCode( 222 );
+			methodsVal.SetCode( (byte)OptionKind.SearchPlayers );
 			methodsVal.SetReturnCode( 0 );
 			methodsVal.GetParameters()[ ResponseKey.OnlineFlags ] = onlineFlags;
 			methodsVal.GetParameters()[ ResponseKey.PlayerNames ] = playerNames;
@@ -1177,9 +1177,9 @@ namespace App.Session
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_ERR( Private.PrivateClass.M(), message.Result );
-				// The failure is reported under the current connectionState byte, which is the
-				// same code a successful request would use.
-				this.SendResponseCode( (byte)this.connectionState, result );
+				// The failure is reported under the current operation's code, which is the same
+				// code a successful request would use.
+				this.SendResponseCode( (byte)this.currentOperation, result );
 			}
 		}
 		//-------------------------------------------------------------

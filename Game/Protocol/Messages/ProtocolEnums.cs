@@ -25,25 +25,26 @@ namespace Protocol.Messages
     }
 
     /// <summary>
-    /// Members are listed out of numeric order. All values fit in a byte, 0 to 255.
+    /// Operation codes. Members are listed out of numeric order. All values fit in a byte, 0 to
+    /// 255.
     /// </summary>
     internal enum OptionKind
     {
-        Option0 = 0,
+        None = 0,
         Option250 = 250,
         Option255 = 255,
         Option230 = 230,
-        Option229 = 229,
-        Option228 = 228,
-        Option227 = 227,
-        Option226 = 226,
-        Option225 = 225,
-        Option254 = 254,
+        JoinLobby = 229,
+        LeaveLobby = 228,
+        CreateRoom = 227,
+        JoinRoom = 226,
+        JoinRandomRoom = 225,
+        LeaveRoom = 254,
         Option253 = 253,
         Option252 = 252,
         Option251 = 251,
         Option248 = 248,
-        Option222 = 222,
+        SearchPlayers = 222,
         Option221 = 221,
         Option220 = 220,
         Option219 = 219,
