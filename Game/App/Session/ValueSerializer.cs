@@ -19,7 +19,7 @@ namespace App.Session
 
 		static void WriteBool(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 129;
+			block.Tag = (byte)DataType.Bool;
 			block.Payload = new WireBytes( 
 				new byte[]{
 					(byte)((bool)obj? 1:0)
@@ -28,7 +28,7 @@ namespace App.Session
 
 		static void WriteSByte(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 130;
+			block.Tag = (byte)DataType.SByte;
 			block.Payload = new WireBytes( 
 				new byte[]{
 					(byte)((sbyte)obj)
@@ -37,31 +37,31 @@ namespace App.Session
 
 		static void WriteChar(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 131;
+			block.Tag = (byte)DataType.Char;
 			block.Payload = new WireBytes(BitConverter.GetBytes((Char)obj));
 		}
 
 		static void WriteInt16(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 132;
+			block.Tag = (byte)DataType.Int16;
 			block.Payload = new WireBytes(BitConverter.GetBytes((Int16)obj));
 		}
 
 		static void WriteInt32(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 133;
+			block.Tag = (byte)DataType.Int32;
 			block.Payload = new WireBytes(BitConverter.GetBytes((Int32)obj));
 		}
 
 		static void WriteInt64(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 134;
+			block.Tag = (byte)DataType.Int64;
 			block.Payload = new WireBytes(BitConverter.GetBytes((Int64)obj));
 		}
 
 		static void WriteByte(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 135;
+			block.Tag = (byte)DataType.Byte;
 			block.Payload = new WireBytes( 
 				new byte[]{
 					(byte)obj
@@ -70,50 +70,50 @@ namespace App.Session
 
 		static void WriteUInt16(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 136;
+			block.Tag = (byte)DataType.UInt16;
 			block.Payload = new WireBytes(BitConverter.GetBytes((UInt16)obj));
 		}
 
 		static void WriteUInt32(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 137;
+			block.Tag = (byte)DataType.UInt32;
 			block.Payload = new WireBytes(BitConverter.GetBytes((UInt32)obj));
 		}
 
 		static void WriteUInt64(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 138;
+			block.Tag = (byte)DataType.UInt64;
 			block.Payload = new WireBytes(BitConverter.GetBytes((ulong)obj));
 		}
 
 		static void WriteSingle(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 139;
+			block.Tag = (byte)DataType.Single;
 			block.Payload = new WireBytes(BitConverter.GetBytes((float)obj));
 		}
 
 		static void WriteDouble(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 140;
+			block.Tag = (byte)DataType.Double;
 			block.Payload = new WireBytes(BitConverter.GetBytes((double)obj));
 		}
 
 		static void WriteString(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 141;
+			block.Tag = (byte)DataType.String;
 			block.Payload = new WireBytes( 
 				Encoding.UTF8.GetBytes((string)obj));
 		}
 
 		static void WriteHashtable(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 225;
+			block.Tag = (byte)DataType.Hashtable;
 			block.Payload = new WireBytes(HashtableCodec.Serialize((System.Collections.Hashtable)obj));
 		}
 
 		static void WriteObjectArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 192;
+			block.Tag = (byte)DataType.ObjectArray;
 			object[] value = (object[])obj;
 
 			WireByteBlock[] blocks = ToWireValues(ref value);
@@ -138,7 +138,7 @@ namespace App.Session
 
 		static void WriteBoolArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 193;
+			block.Tag = (byte)DataType.BoolArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((bool[])obj).Length ))
 					return;
@@ -159,7 +159,7 @@ namespace App.Session
 
 		static void WriteSByteArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 194;
+			block.Tag = (byte)DataType.SByteArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((sbyte[])obj).Length ))
 					return;
@@ -181,7 +181,7 @@ namespace App.Session
 
 		static void WriteInt16Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 196;
+			block.Tag = (byte)DataType.Int16Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((short[])obj).Length ))
 					return;
@@ -203,7 +203,7 @@ namespace App.Session
 
 		static void WriteInt32Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 197;
+			block.Tag = (byte)DataType.Int32Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((int[])obj).Length ))
 					return;
@@ -225,7 +225,7 @@ namespace App.Session
 
 		static void WriteInt64Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 198;
+			block.Tag = (byte)DataType.Int64Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((Int64[])obj).Length ))
 					return;
@@ -247,7 +247,7 @@ namespace App.Session
 
 		static void WriteByteArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 199;
+			block.Tag = (byte)DataType.ByteArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((Byte[])obj).Length ))
 					return;
@@ -269,7 +269,7 @@ namespace App.Session
 
 		static void WriteUInt16Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 200;
+			block.Tag = (byte)DataType.UInt16Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((UInt16[])obj).Length ))
 					return;
@@ -293,7 +293,7 @@ namespace App.Session
 
 		static void WriteUInt32Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 201;
+			block.Tag = (byte)DataType.UInt32Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((UInt32[])obj).Length ))
 					return;
@@ -318,7 +318,7 @@ namespace App.Session
 
 		static void WriteUInt64Array(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 202;
+			block.Tag = (byte)DataType.UInt64Array;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((ulong[])obj).Length ))
 					return;
@@ -342,7 +342,7 @@ namespace App.Session
 
 		static void WriteSingleArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 203;
+			block.Tag = (byte)DataType.SingleArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((float[])obj).Length ))
 					return;
@@ -366,7 +366,7 @@ namespace App.Session
 
 		static void WriteDoubleArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 204;
+			block.Tag = (byte)DataType.DoubleArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((double[])obj).Length ))
 					return;
@@ -390,7 +390,7 @@ namespace App.Session
 
 		static void WriteStringArray(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 205;
+			block.Tag = (byte)DataType.StringArray;
 			using (var buffer = new Buffer(1024)) {
 				if (!buffer.WriteInt32( ((string[])obj).Length ))
 					return;
@@ -416,7 +416,7 @@ namespace App.Session
 
 		static void WriteVector2(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 112;
+			block.Tag = (byte)DataType.Vector2;
 
 			Vector2 value = (Vector2)obj;
 			using (var buffer = new Buffer(1024))
@@ -436,7 +436,7 @@ namespace App.Session
 		
 		static void WriteVector3(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 113;
+			block.Tag = (byte)DataType.Vector3;
 
 			Vector3 value = (Vector3)obj;
 			using (var buffer = new Buffer(1024))
@@ -458,7 +458,7 @@ namespace App.Session
 		
 		static void WriteVector4(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 114;
+			block.Tag = (byte)DataType.Vector4;
 
 			Vector4 value = (Vector4)obj;
 			using (var buffer = new Buffer(1024))
@@ -482,7 +482,7 @@ namespace App.Session
 		
 		static void WriteQuaternion(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 115;
+			block.Tag = (byte)DataType.Quaternion;
 
 			Quaternion value = (Quaternion)obj;
 			using (var buffer = new Buffer(1024))
@@ -506,7 +506,7 @@ namespace App.Session
 
 		static void WritePlayer(object obj, ref WireByteBlock block)
 		{
-			block.Tag = 116;
+			block.Tag = (byte)DataType.Player;
 
 			var value = (PelnoTia.NormerelPlayer)obj;
 			block.Payload = new WireBytes(BitConverter.GetBytes(value.ID));
@@ -560,13 +560,13 @@ namespace App.Session
 
 				if (item == null)
 				{
-					block.Tag = 0;
+					block.Tag = (byte)DataType.Null;
 					block.Payload = new WireBytes();
 				} else
 				if (item.GetType().IsGenericType &&
 				    item.GetType().GetGenericTypeDefinition().Equals(typeof(Dictionary<,>).GetGenericTypeDefinition()) )
 				{
-					block.Tag = 224;
+					block.Tag = (byte)DataType.Dictionary;
 					block.Payload = new WireBytes(DictionaryCodec.SerializeDictionary(item.GetType(), (IDictionary)item));
 				}
 				else
@@ -594,52 +594,52 @@ namespace App.Session
 				object result = new object();
 				switch (block.Tag)
 				{
-					case 129:
+					case (byte)DataType.Bool:
 						result = block.Payload.Bytes[0] != 0;
 						break;
-					case 130:
+					case (byte)DataType.SByte:
 						result = (sbyte)block.Payload.Bytes[0];
 						break;
-					case 131:
+					case (byte)DataType.Char:
 						result = block.Payload.Bytes.Length == 1 ? (char)block.Payload.Bytes[0] : BitConverter.ToChar(block.Payload.Bytes, 0);
 						break;
-					case 132:
+					case (byte)DataType.Int16:
 						result = FastConverter.ToInt16(block.Payload.Bytes, 0);
 						break;
-					case 133:
+					case (byte)DataType.Int32:
 						result = FastConverter.ToInt32(block.Payload.Bytes, 0);
 						break;
-					case 134:
+					case (byte)DataType.Int64:
 						result = FastConverter.ToInt64(block.Payload.Bytes, 0);
 						break;
-					case 135:
+					case (byte)DataType.Byte:
 						result = block.Payload.Bytes[0];
 						break;
-					case 136:
+					case (byte)DataType.UInt16:
 						result = FastConverter.ToUInt16(block.Payload.Bytes, 0);
 						break;
-					case 137:
+					case (byte)DataType.UInt32:
 						result = FastConverter.ToUInt32(block.Payload.Bytes, 0);
 						break;
-					case 138:
+					case (byte)DataType.UInt64:
 						result = FastConverter.ToUInt64(block.Payload.Bytes, 0);
 						break;
-					case 139:
+					case (byte)DataType.Single:
 						result = FastConverter.ToSingle(block.Payload.Bytes, 0);
 						break;
-					case 140:
+					case (byte)DataType.Double:
 						result = FastConverter.ToDouble(block.Payload.Bytes, 0);
 						break;
-					case 141:
+					case (byte)DataType.String:
 						result = Encoding.UTF8.GetString(block.Payload.Bytes);
 						break;
-					case 224:
+					case (byte)DataType.Dictionary:
 						result = DictionaryCodec.DeserializeDictionary(block.Payload.Bytes);
 						break;
-					case 225:
+					case (byte)DataType.Hashtable:
 						result = HashtableCodec.Deserialize(block.Payload.Bytes);
 						break;
-					case 192:
+					case (byte)DataType.ObjectArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -661,7 +661,7 @@ namespace App.Session
 							result = FromWireValues(ref blocks);
 						}
 						break;
-					case 193:
+					case (byte)DataType.BoolArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -673,7 +673,7 @@ namespace App.Session
 							result = buffer.ReadBoolArray ((uint) length);
 						}
 						break;
-					case 194:
+					case (byte)DataType.SByteArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -685,7 +685,7 @@ namespace App.Session
 							result = buffer.ReadInt8Array ((uint) length);
 						}
 						break;
-					case 196:
+					case (byte)DataType.Int16Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -697,7 +697,7 @@ namespace App.Session
 							result = buffer.ReadInt16Array ((uint) length);
 						}
 						break;
-					case 197:
+					case (byte)DataType.Int32Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -709,7 +709,7 @@ namespace App.Session
 							result = buffer.ReadInt32Array ((uint) length);
 						}
 						break;
-					case 198:
+					case (byte)DataType.Int64Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -721,7 +721,7 @@ namespace App.Session
 							result = buffer.ReadInt64Array((uint)length);
 						}
 						break;
-					case 199:
+					case (byte)DataType.ByteArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -735,7 +735,7 @@ namespace App.Session
 						break;
 
 
-					case 200:
+					case (byte)DataType.UInt16Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -751,7 +751,7 @@ namespace App.Session
 
 
 
-					case 201:
+					case (byte)DataType.UInt32Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -767,7 +767,7 @@ namespace App.Session
 
 
 
-					case 202:
+					case (byte)DataType.UInt64Array:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -782,7 +782,7 @@ namespace App.Session
 
 
 
-					case 203:
+					case (byte)DataType.SingleArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -806,7 +806,7 @@ namespace App.Session
 
 
 
-					case 204:
+					case (byte)DataType.DoubleArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -830,7 +830,7 @@ namespace App.Session
 
 
 
-					case 205:
+					case (byte)DataType.StringArray:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -857,7 +857,7 @@ namespace App.Session
 
 
 
-					case 112:
+					case (byte)DataType.Vector2:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -877,7 +877,7 @@ namespace App.Session
 						}
 						break;
 						
-					case 113:
+					case (byte)DataType.Vector3:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -897,7 +897,7 @@ namespace App.Session
 						}
 						break;
 						
-					case 114:
+					case (byte)DataType.Vector4:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -917,7 +917,7 @@ namespace App.Session
 						}
 						break;
 						
-					case 115:
+					case (byte)DataType.Quaternion:
 						using (var buffer = new Buffer (1024)) {
 							if (!buffer.Write(block.Payload.Bytes))
 								return new object[0];
@@ -937,14 +937,14 @@ namespace App.Session
 						}
 						break;
 						
-					case 116:
+					case (byte)DataType.Player:
 						{
 							int id = BitConverter.ToInt32(block.Payload.Bytes, 0);
 							result = PelnoTia.NormerelPlayer.Find(id);
 						}
 						break;
 					default:
-						if( block.Tag == 0 )
+						if( block.Tag == (byte)DataType.Null )
 							result = null;
 						break;
 				}
