@@ -669,7 +669,7 @@ namespace App.Session
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
 				// Every write is checked. If any step fails, for example by running past the
 				// buffer's capacity, the RPC is silently not sent.
-				if( !buf.WriteUInt8( (byte)216 ) ) {
+				if( !buf.WriteUInt8( (byte)PayloadKind.BinaryRpc ) ) {
 					return;
 				}
 				// The caller's viewId goes into the payload, while the mapped view id goes into
@@ -737,7 +737,7 @@ namespace App.Session
 			}
 
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
-				if( !buf.WriteUInt8( (byte)217 ) ) {
+				if( !buf.WriteUInt8( (byte)PayloadKind.RpcWithArgs ) ) {
 					return;
 				}
 				if( !buf.WriteUInt8( messageType ) ) {
@@ -766,7 +766,7 @@ namespace App.Session
 		//-------------------------------------------------------------
 		protected internal void SendRpcToPlayer( bool buffered, bool reliable, bool ordered, int viewId, int targetId, byte messageType, params object[] args ) {
 			using( Protocol2.Buffer buf = new Protocol2.Buffer( 1024 ) ) {
-				if( !buf.WriteUInt8( (byte)217 ) ) {
+				if( !buf.WriteUInt8( (byte)PayloadKind.RpcWithArgs ) ) {
 					return;
 				}
 				if( !buf.WriteUInt8( messageType ) ) {
@@ -826,7 +826,7 @@ namespace App.Session
 			}
 
 			using Protocol2.Buffer buf = new Protocol2.Buffer( 1024 );
-			if( !buf.WriteUInt8( (byte)218 ) ) {
+			if( !buf.WriteUInt8( (byte)PayloadKind.HashtableRpc ) ) {
 				return;
 			}
 			if( !buf.WriteInt32( senderId ) ) {
@@ -1209,12 +1209,12 @@ namespace App.Session
 				int dataLen = packet.Inner.Bytes.Length;
 
 				Protocol2.Buffer buf0 = buf;
-				// The leading byte selects the layout. 218, 217 and 216 match the first byte
-				// written by SendRpcFromHashtable, SendRpcWithArgs/SendRpcToPlayer and
+				// The leading byte selects the layout. HashtableRpc, RpcWithArgs and BinaryRpc match
+				// the first byte written by SendRpcFromHashtable, SendRpcWithArgs/SendRpcToPlayer and
 				// SendBinaryRpc respectively.
 				byte eventCode = buf0.ReadUInt8();
 				switch( eventCode ) {
-					case 218: {
+					case (byte)PayloadKind.HashtableRpc: {
 						int senderId = buf0.ReadInt32();
 						int t_body_size = buf0.ReadInt32();
 						short packet_seq = buf0.ReadInt16();
@@ -1253,7 +1253,7 @@ namespace App.Session
 						}
 					}
 					break;
-					case 217: {
+					case (byte)PayloadKind.RpcWithArgs: {
 						byte msgType = buf0.ReadUInt8();
 						int paramCount = buf0.ReadInt32();
 						if( paramCount < 0 || paramCount > dataLen ) {
@@ -1268,7 +1268,7 @@ namespace App.Session
 						this.OnRpcReceived( msgType, args );
 					}
 					break;
-					case 216: {
+					case (byte)PayloadKind.BinaryRpc: {
 						int viewId = buf0.ReadInt32();
 						int paramCount = buf0.ReadInt32();
 						if( paramCount < 0 || paramCount > dataLen ) {

@@ -124,9 +124,9 @@ namespace App.Session
 
     internal enum PayloadKind
     {
-        Payload216 = 216,
-        Payload217 = 217,
-        Payload218 = 218,
+        BinaryRpc = 216,
+        RpcWithArgs = 217,
+        HashtableRpc = 218,
     }
 
     internal enum ChannelKind
