@@ -3,27 +3,27 @@ using App.Session;
 namespace Messages
 {
     /// <summary>
-    /// Record of three flag bytes around a header, then up to 15 entries; it carries its opcode as
-    /// the field OpcodeId rather than a GetOpcode method.
+    /// Record of the custom authentication flags around the auth server address (Header), then up
+    /// to 15 entries; it carries its opcode as the field OpcodeId rather than a GetOpcode method.
     /// </summary>
     internal class LabeledBlock
     {
         private const ushort MaxEntries = 15;
 
-        public byte Flag1;
-        public byte Flag2;
+        public byte CustomAuth;
+        public byte AppointClient;
         public WireString Header;
-        public byte Flag3;
+        public byte IgnoreError;
         public StringAndBlock[] Entries;
         public ushort EntryCount;
         public ushort OpcodeId = 2004;
 
         public LabeledBlock()
         {
-            Flag1 = 0;
-            Flag2 = 0;
+            CustomAuth = 0;
+            AppointClient = 0;
             Header = new WireString();
-            Flag3 = 0;
+            IgnoreError = 0;
             Entries = new StringAndBlock[MaxEntries];
             for (ushort index = 0; index < MaxEntries; index++)
             {
@@ -32,19 +32,19 @@ namespace Messages
             EntryCount = 0;
         }
 
-        public LabeledBlock(ref byte flag1, ref byte flag2, ref WireString header, ref byte flag3,
+        public LabeledBlock(ref byte customAuth, ref byte appointClient, ref WireString header, ref byte ignoreError,
             ref StringAndBlock[] entries, ref ushort entryCount)
         {
             if (entryCount > MaxEntries)
             {
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.p());
             }
-            Flag1 = flag1;
-            Flag2 = flag2;
+            CustomAuth = customAuth;
+            AppointClient = appointClient;
             // The header is rebuilt from its Value rather than through the WireString copy
             // constructor.
             Header = new WireString(header.Value);
-            Flag3 = flag3;
+            IgnoreError = ignoreError;
             EntryCount = entryCount;
             Entries = new StringAndBlock[MaxEntries];
             for (ushort index = 0; index < MaxEntries; index++)
@@ -61,10 +61,10 @@ namespace Messages
             {
                 throw new System.ArgumentOutOfRangeException(Private.PrivateClass.Q());
             }
-            Flag1 = other.Flag1;
-            Flag2 = other.Flag2;
+            CustomAuth = other.CustomAuth;
+            AppointClient = other.AppointClient;
             Header = new WireString(other.Header.Value);
-            Flag3 = other.Flag3;
+            IgnoreError = other.IgnoreError;
             EntryCount = other.EntryCount;
             Entries = new StringAndBlock[MaxEntries];
             for (ushort index = 0; index < MaxEntries; index++)
@@ -84,10 +84,10 @@ namespace Messages
             }
             // Wire order: two flags, header, third flag, UInt16 count, entries; Read must follow
             // the same order.
-            if (!buffer.WriteUInt8(Flag1)
-                || !buffer.WriteUInt8(Flag2)
+            if (!buffer.WriteUInt8(CustomAuth)
+                || !buffer.WriteUInt8(AppointClient)
                 || !Header.Write(ref buffer)
-                || !buffer.WriteUInt8(Flag3)
+                || !buffer.WriteUInt8(IgnoreError)
                 || !buffer.WriteUInt16(EntryCount))
             {
                 return false;
@@ -103,17 +103,17 @@ namespace Messages
         }
 
         /// <summary>
-        /// Flag1 and Flag2 are overwritten before the header read can fail.
+        /// CustomAuth and AppointClient are overwritten before the header read can fail.
         /// </summary>
         public bool Read(ref Protocol2.Buffer buffer)
         {
-            Flag1 = buffer.ReadUInt8();
-            Flag2 = buffer.ReadUInt8();
+            CustomAuth = buffer.ReadUInt8();
+            AppointClient = buffer.ReadUInt8();
             if (!Header.Read(ref buffer))
             {
                 return false;
             }
-            Flag3 = buffer.ReadUInt8();
+            IgnoreError = buffer.ReadUInt8();
             EntryCount = buffer.ReadUInt16();
             // An oversize count from the buffer throws instead of returning false, so callers must
             // handle an exception on malformed input.

@@ -216,7 +216,7 @@ namespace Server
                     var req = new LabeledBlock();
                     if (!Parse(bytes, req.Read)) return;
                     var reply = new TimedHeaderMessage();
-                    if (refuseCustomAuth && req.Flag1 == 1) {
+                    if (refuseCustomAuth && req.CustomAuth == 1) {
                         reply.Result = -103;
                         reply.Header = new WireString("custom authentication refused by the stand-in server");
                         Say("custom authentication refused");

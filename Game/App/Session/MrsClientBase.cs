@@ -167,19 +167,19 @@ namespace App.Session
 		public void SendProxyAuthCheck() {
 			LabeledBlock authCheck = new LabeledBlock();
 
-			// The auth settings decide which flags and fields are sent. With None only Flag1 is
+			// The auth settings decide which flags and fields are sent. With None only CustomAuth is
 			// set. WebServer_AppointClient also sends the auth server address, while
 			// WebServer_AppointServer leaves the header empty. Any other setting sends an empty
 			// block.
 			switch( PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuthType ) {
 				case PelnoTia.ServerSettings.CustomAuthenticationType.None:
-					authCheck.Flag1 = 0;
+					authCheck.CustomAuth = 0;
 					break;
 				case PelnoTia.ServerSettings.CustomAuthenticationType.WebServer_AppointClient:
-					authCheck.Flag1 = 1;
-					authCheck.Flag2 = 1;
+					authCheck.CustomAuth = 1;
+					authCheck.AppointClient = 1;
 					authCheck.Header = new WireString( PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuthServerAddress );
-					authCheck.Flag3 = !PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuth_IgnoreError ? (byte)0 : (byte)1;
+					authCheck.IgnoreError = !PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuth_IgnoreError ? (byte)0 : (byte)1;
 					if( authParameters != null ) {
 						// Auth parameters are passed by ref, so the field itself is handed to the
 						// serializer. Entries stay unset when no parameters were given.
@@ -188,9 +188,9 @@ namespace App.Session
 					}
 					break;
 				case PelnoTia.ServerSettings.CustomAuthenticationType.WebServer_AppointServer:
-					authCheck.Flag1 = 1;
-					authCheck.Flag2 = 0;
-					authCheck.Flag3 = !PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuth_IgnoreError ? (byte)0 : (byte)1;
+					authCheck.CustomAuth = 1;
+					authCheck.AppointClient = 0;
+					authCheck.IgnoreError = !PelnoTia.NormerelNetworkSettings.NormerelServerSettings.CustomAuth_IgnoreError ? (byte)0 : (byte)1;
 					if( authParameters != null ) {
 						authCheck.Entries = ParameterSerializer.ToEntries( ref this.authParameters );
 						authCheck.EntryCount = (ushort)authCheck.Entries.Length;
