@@ -271,9 +271,9 @@ namespace Server
                     // The room connection may already be gone (then the player has left already).
                     if (c.Login?.Member != null) Leave(c.Login.Member);
                     SimpleRecordBlock[] list = RoomList(c.Login?.LobbyName ?? "", c.Login?.LobbyKind ?? 0);
-                    int sequence = 0;
+                    int result = 0;
                     ushort count = (ushort)list.Length;
-                    var reply = new BatchRecord(ref sequence, ref list, ref count);
+                    var reply = new BatchRecord(ref result, ref list, ref count);
                     Send(conn, reply.MessageId(), reply.Write);
                     break;
                 }
@@ -426,10 +426,10 @@ namespace Server
             Say($"'{m.Name}' joined room '{room.Name}' as player {m.Id} ({room.Members.Count} in room, host {room.HostId})");
 
             RecordBlock block = Block(room);
-            int account = 0;
+            int result = 0;
             ulong roomId = room.Id;
             int playerId = m.Id;
-            var joined = new LedgerEntry(ref account, ref roomId, ref block, ref playerId);
+            var joined = new LedgerEntry(ref result, ref roomId, ref block, ref playerId);
             Send(conn, joined.MessageId(), joined.Write);
 
             IntWithString newcomer = Slot(m);

@@ -157,8 +157,8 @@ namespace App.Session
             {
                 return false;
             }
-            // Field order here defines the wire layout and must match Read exactly: header, three
-            // flags, Int32 host id, then each count with its elements.
+            // Field order here defines the wire layout and must match Read exactly: header, max
+            // players, visible, open, Int32 host id, then each count with its elements.
             if (!Header.Write(ref buffer)
                 || !buffer.WriteUInt8(MaxPlayers)
                 || !buffer.WriteUInt8(IsVisible)

@@ -109,8 +109,8 @@ namespace App.Session
         }
 
         /// <summary>
-        /// Wire order must match Read: header, flags, host id, slot count and slots, group count
-        /// and groups.
+        /// Wire order must match Read: header, max players, visible, open, host id, slot count and
+        /// slots, group count and groups.
         /// </summary>
         public bool Write(ref Protocol2.Buffer buffer)
         {
