@@ -542,8 +542,8 @@ namespace Server
             // A wildcard bind address is no address to connect to; loopback is advertised instead.
             string advertised = host == "0.0.0.0" || host == "*" || host == "::" ? "127.0.0.1" : host;
             var anchor = new HeaderWithId();
-            anchor.Header = new WireString(advertised);
-            anchor.Id = (ushort)(basePort + offset);
+            anchor.Host = new WireString(advertised);
+            anchor.Port = (ushort)(basePort + offset);
             return anchor;
         }
 

@@ -1,46 +1,46 @@
 namespace App.Session
 {
     /// <summary>
-    /// A wire string followed by a UInt16 id; used as the anchor of several messages.
+    /// A server's host name followed by its UInt16 port; used as the anchor of several messages.
     /// </summary>
     internal class HeaderWithId
     {
-        public WireString Header;
-        public ushort Id;
+        public WireString Host;
+        public ushort Port;
 
         public HeaderWithId()
         {
-            Header = new WireString();
-            Id = 0;
+            Host = new WireString();
+            Port = 0;
         }
 
-        public HeaderWithId(ref WireString header, ref ushort id)
+        public HeaderWithId(ref WireString host, ref ushort port)
         {
-            Header = new WireString(ref header);
-            Id = id;
+            Host = new WireString(ref host);
+            Port = port;
         }
 
         public HeaderWithId(ref HeaderWithId other)
         {
-            Header = new WireString(ref other.Header);
-            Id = other.Id;
+            Host = new WireString(ref other.Host);
+            Port = other.Port;
         }
 
         public bool Write(ref Protocol2.Buffer buffer)
         {
-            return Header.Write(ref buffer) && buffer.WriteUInt16(Id);
+            return Host.Write(ref buffer) && buffer.WriteUInt16(Port);
         }
 
         /// <summary>
-        /// Id is read only after the header succeeds, otherwise it keeps its previous value.
+        /// Port is read only after the host succeeds, otherwise it keeps its previous value.
         /// </summary>
         public bool Read(ref Protocol2.Buffer buffer)
         {
-            if (!Header.Read(ref buffer))
+            if (!Host.Read(ref buffer))
             {
                 return false;
             }
-            Id = buffer.ReadUInt16();
+            Port = buffer.ReadUInt16();
             return true;
         }
     }

@@ -934,7 +934,7 @@ namespace App.Session
 			if( 0 <= message.Result ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
 
-				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
+				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.TCP, message.Anchor.Host.Value, message.Anchor.Port ) ) {
 					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
@@ -946,7 +946,7 @@ namespace App.Session
 		public void HandleProxyUdpConnect( ref KeyedMessage message ) {
 			if( 0 <= message.Result ) {
 				quanovel.QuanovelClientSessionToResolverServer.Disconnect();
-				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Header.Value, message.Anchor.Id ) ) {
+				if( false == quanovel.QuanovelClientSessionToProxyServer.Connect( Mrs.MrsConnectionType.UDP, message.Anchor.Host.Value, message.Anchor.Port ) ) {
 					MessageDispatcher.Broadcast( PelnoTia.NormerelNetworkingMessage.OnConnectToServerFailed, PelnoTia.DisconnectCause.ExceptionOnConnect );
 				}
 			} else {
@@ -1010,7 +1010,7 @@ namespace App.Session
 		public void HandleRoomCreateResponse( ref NumberedMessage message ) {
 			if( 0 <= message.Number ) {
 				this.currentOperation = OptionKind.CreateRoom;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Host.Value, message.Anchor.Port );
 			} else {
                 short result = -1;
                 // -403 is forwarded as 32766 without a warning. Every other failure is logged and
@@ -1027,7 +1027,7 @@ namespace App.Session
 		public void HandleRoomForceJoinResponse( ref NumberedIdMessage message ) {
 			if( 0 <= message.Number ) {
 				this.currentOperation = OptionKind.JoinRoom;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Host.Value, message.Anchor.Port );
 			} else {
                 short result = -1;
 				quanovel.QuanovelLogger.MRSEXT_LOG_WARNING( Private.PrivateClass.K(), message.Number );
@@ -1038,7 +1038,7 @@ namespace App.Session
 		public void HandleRoomJoinResponse( ref NumberedAnchorMessage message ) {
 			if( 0 <= message.Number ) {
 				this.currentOperation = OptionKind.JoinRoom;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Header.Value, message.Anchor.Id );
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Anchor.Host.Value, message.Anchor.Port );
 			} else {
                 short result = -1;
 				// Known join failures are translated to fixed result codes and sent under 226.
@@ -1064,7 +1064,7 @@ namespace App.Session
 		public void HandleRoomRandomJoinResponse( ref TimedEvent message ) {
 			if( 0 <= message.Result ) {
 				this.currentOperation = OptionKind.JoinRandomRoom;
-				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Header.Value, message.Channel.Id );
+				quanovel.QuanovelClientSessionToRoomServer.Connect( this.connectionType, message.Channel.Host.Value, message.Channel.Port );
 			} else {
 				// Message holds server text that is logged only when non-empty.
 				if( 0 < message.Message.Value.Length ) {
